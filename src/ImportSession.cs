@@ -1,0 +1,182 @@
+using System;
+using System.Data;
+using System.Windows.Forms;
+
+/// <summary>
+/// Holds one edit of a semicolon-separated list: the source text, the mode, and the table of rows
+/// the dialog edits.
+/// </summary>
+internal sealed class ImportSession
+{
+    private AppHost application;
+    private ImportMode mode;
+    private string source;
+    private DataTable table;
+    private string errorKey;
+
+    public ImportSession(AppHost start, ImportMode mode, string data)
+    {
+        SetApplication(start);
+        SetMode(mode);
+        SetSource(data);
+
+        // The table is built last. ParseEntries and LoadRows look up its two columns by name.
+        InitializeTable();
+    }
+
+    public AppHost GetApplication()
+    {
+        return this.application;
+    }
+
+    public void SetApplication(AppHost start)
+    {
+        this.application = start;
+    }
+
+    public ImportMode GetMode()
+    {
+        return this.mode;
+    }
+
+    public void SetMode(ImportMode mode)
+    {
+        this.mode = mode;
+    }
+
+    public string GetSource()
+    {
+        return this.source;
+    }
+
+    public void SetSource(string data)
+    {
+        this.source = data;
+    }
+
+    public DataTable GetTable()
+    {
+        return this.table;
+    }
+
+    public void SetTable(DataTable data)
+    {
+        this.table = data;
+    }
+
+    public string GetErrorKey()
+    {
+        return this.errorKey;
+    }
+
+    private void SetErrorKey(string errmsg)
+    {
+        this.errorKey = errmsg;
+    }
+
+    public bool Run()
+    {
+        bool result = false;
+
+        string msg = string.Empty;
+        string caption = string.Empty;
+        
+        switch (this.GetMode())
+        {
+            case ImportMode.bvc: msg = StringTable.wd(1285512762); caption = StringTable.wd(1285504181); break;
+            case ImportMode.bvm: msg = StringTable.wd(1285512712); caption = StringTable.wd(1285504222); break;
+            case ImportMode.bvh: msg = StringTable.wd(1285512746); caption = StringTable.wd(1285504201); break; 
+            case ImportMode.bww: msg = StringTable.wd(1285509563); caption = StringTable.wd(1285504788); break;
+            case ImportMode.bvv: msg = StringTable.wd(1285504822); caption = StringTable.wd(1285504807); break;
+        }
+
+        // Modes without a prompt leave msg empty and go straight to editing. A prompt answered
+        // with 0 calls aui instead, and Run returns false.
+        if ((!string.IsNullOrEmpty(msg)) && (this.GetApplication().atx().aso(msg) == 0))
+        {
+            this.GetApplication().aui(caption);
+        }
+        else
+        {
+            if (!this.ParseEntries())
+            {
+                this.GetApplication().uo(this.GetErrorKey(), false);
+
+            }
+            else
+            {
+
+                using (ImportDialog form = new ImportDialog())
+                {
+                    form.id(this);
+
+                    if (form.ShowDialog() == DialogResult.OK)
+                    {
+                        result = this.LoadRows();
+
+                        if (!result)
+                        {
+                            this.GetApplication().uo(this.GetErrorKey(), false);
+                        }
+                    }
+                }
+
+
+            }
+        }
+
+       return result;
+        
+    }
+
+    public bool ParseEntries()
+    {
+        if (!string.IsNullOrEmpty(this.GetSource()))
+        {
+            // Split keeps empty segments, so "a;;b" gives three rows and the middle one is empty.
+            var params_ = this.GetSource().Split(';');
+
+            foreach (var param in params_)
+            {
+                // Rows are appended to any already present, so parsing twice duplicates entries.
+                // An empty or null source adds no rows.
+                var dr = this.GetTable().NewRow();
+                dr[StringTable.wd(1285512407)] = Guid.NewGuid();
+                dr[StringTable.wd(1285504884)] = param;
+                this.GetTable().Rows.Add(dr);
+            }       
+        }
+        return true;
+    }
+
+
+
+    public bool LoadRows()
+    {
+        // Rebuilds the source from the rows in table order. For example, rows a and b become a,
+        // then the separator, then b.
+        this.SetSource(string.Empty);
+        foreach (DataRow row in this.GetTable().Rows)
+        {
+            // The separator is added only after a non-empty prefix, so leading empty values add no
+            // separator.
+            if (!string.IsNullOrEmpty(this.GetSource()))
+            {
+                this.SetSource(this.GetSource() + StringTable.wd(1285504870));
+            }
+
+            this.SetSource(this.GetSource() + row[StringTable.wd(1285504884)].ToString());
+
+        }
+        
+        return true;
+    }
+
+    private void InitializeTable()
+    {
+        this.SetTable(new DataTable());
+
+        this.GetTable().Columns.Add(StringTable.wd(1285512407), typeof(Guid));
+        this.GetTable().Columns.Add(StringTable.wd(1285504884), typeof(string));
+    }
+}

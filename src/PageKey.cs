@@ -1,0 +1,9 @@
+/// <summary>
+/// Immutable wrapper holding one key string, set only in the constructor.
+/// </summary>
+public sealed class PageKey {
+    public readonly string key;
+    public PageKey(string post) {
+        this.key = post;
+    }
+}

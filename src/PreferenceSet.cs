@@ -1,0 +1,278 @@
+/// <summary>
+/// Holds the preference values, reads them from the configuration store in DataFolder and writes
+/// them back; EditOptions runs load, dialog and save in that order.
+/// </summary>
+internal sealed class PreferenceSet
+{
+    private AppHost _owner;
+    private string _dataFolder;
+    private bool _autoStart;
+
+    private ChoiceIndex _mode;
+    private ChoiceIndex _priority;
+    private ChoiceIndex _retention;
+    private ChoiceIndex _format;
+    private ChoiceIndex _layout;
+    private ChoiceIndex _limit;
+    private ChoiceIndex _order;
+    private ChoiceIndex _sorting;
+    private ChoiceIndex _density;
+
+    private string _caption;
+
+    public PreferenceSet(AppHost owner, string dataFolder)
+    {
+        this.Owner = owner;
+        this.DataFolder = dataFolder;
+    }
+
+    /// <summary>
+    /// Gets the owner.
+    /// </summary>
+    /// <value>The owner.</value>
+    public AppHost Owner
+    {
+        get { return this._owner; }
+        set { this._owner = value; }
+    }
+
+    /// <summary>
+    /// Gets the data folder.
+    /// </summary>
+    /// <value>The data folder.</value>
+    public string DataFolder
+    {
+        get { return this._dataFolder; }
+        set { this._dataFolder = value; }
+    }
+
+    /// <summary>
+    /// Gets the auto start flag.
+    /// </summary>
+    /// <value>The auto start flag.</value>
+    public bool AutoStart
+    {
+        get { return this._autoStart; }
+        set { this._autoStart = value; }
+    }
+
+    /// <summary>
+    /// Gets the mode.
+    /// </summary>
+    /// <value>The mode.</value>
+    public ChoiceIndex Mode
+    {
+        get { return this._mode; }
+        set { this._mode = value; }
+    }
+
+    /// <summary>
+    /// Gets the priority.
+    /// </summary>
+    /// <value>The priority.</value>
+    public ChoiceIndex Priority
+    {
+        get { return this._priority; }
+        set { this._priority = value; }
+    }
+
+    /// <summary>
+    /// Gets the retention.
+    /// </summary>
+    /// <value>The retention.</value>
+    public ChoiceIndex Retention
+    {
+        get { return this._retention; }
+        set { this._retention = value; }
+    }
+
+    /// <summary>
+    /// Gets the format.
+    /// </summary>
+    /// <value>The format.</value>
+    public ChoiceIndex Format
+    {
+        get { return this._format; }
+        set { this._format = value; }
+    }
+
+    /// <summary>
+    /// Gets the layout.
+    /// </summary>
+    /// <value>The layout.</value>
+    public ChoiceIndex Layout
+    {
+        get { return this._layout; }
+        set { this._layout = value; }
+    }
+
+    /// <summary>
+    /// Gets the limit.
+    /// </summary>
+    /// <value>The limit.</value>
+    public ChoiceIndex Limit
+    {
+        get { return this._limit; }
+        set { this._limit = value; }
+    }
+
+    /// <summary>
+    /// Gets the order.
+    /// </summary>
+    /// <value>The order.</value>
+    public ChoiceIndex Order
+    {
+        get { return this._order; }
+        set { this._order = value; }
+    }
+
+    /// <summary>
+    /// Gets the sorting.
+    /// </summary>
+    /// <value>The sorting.</value>
+    public ChoiceIndex Sorting
+    {
+        get { return this._sorting; }
+        set { this._sorting = value; }
+    }
+
+    /// <summary>
+    /// Gets the density.
+    /// </summary>
+    /// <value>The density.</value>
+    public ChoiceIndex Density
+    {
+        get { return this._density; }
+        set { this._density = value; }
+    }
+
+    /// <summary>
+    /// Gets the error MSG.
+    /// </summary>
+    /// <value>The error MSG.</value>
+    public string Caption
+    {
+        get { return this._caption; }
+        private set { this._caption = value; }
+    }
+
+
+    /// <summary>
+    /// Loads the settings and lets the user edit them.
+    /// </summary>
+    /// <returns>True if the edited settings were saved successfuly, false otherwise.</returns>
+    public bool EditOptions()
+    {
+        // The result stays false when loading fails or the dialog is not confirmed with OK, and it
+        // is true only when the save after OK succeeds.
+        bool result = false;
+
+        if (!this.LoadSettings())
+        {
+            // When loading fails the Caption text is shown and the dialog is never opened.
+            this.Owner.ShowMessage(this.Caption, false);
+            return result;
+        }
+
+        using (SettingsForm dialog = new SettingsForm())
+        {
+            dialog.SetOptions(this);
+
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                result = this.SaveSettings();
+            }
+        }
+
+        return result;
+    }
+
+
+    #region Settings methods
+
+    /// <summary>
+    /// Loads the settings from the data folder.
+    /// </summary>
+    /// <returns>True if the settings were loaded successfuly, false otherwise.</returns>
+    public bool LoadSettings()
+    {
+        ConfigStore ini = new ConfigStore(this.DataFolder, false);
+        // Entry keys and property names differ; this mapping must match SaveSettings entry for
+        // entry, or after a round trip the values land in the wrong properties.
+        this.AutoStart = ini.BindFile(Constants.Group_Default, Constants.Entry_DataFile, true);
+        // Casting an int to an enum accepts any value, including numbers with no named ChoiceIndex
+        // member.
+        this.Mode      = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_StateCode, 0);
+        this.Priority  = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_BrandCode, 0);
+        this.Retention = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Name, 0);
+        this.Format    = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Address, 0);
+        this.Layout    = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_AddressNumber, 0);
+        this.Limit     = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_ZipCode, 0);
+        this.Order     = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_City, 0);
+        this.Sorting   = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_State, 0);
+        this.Density   = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Country, 0);
+        ini.Close();
+        ini = null;
+
+        // When AutoStart is true, the nine values just read are replaced by the defaults, and
+        // AutoStart itself keeps its loaded value.
+        if (this.AutoStart)
+        {
+            this.ResetDefaults();
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Saves the settings.
+    /// </summary>
+    /// <returns>True if the settings were saved successfuly, false otherwise.</returns>
+    public bool SaveSettings()
+    {
+        // The store is opened with an empty path rather than DataFolder, and DataFolder is set
+        // afterwards from the path the store reports.
+        ConfigStore ini = new ConfigStore(string.Empty, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_DataFile, this.AutoStart, false);
+        // Each enum is stored as its integer, so renumbering ChoiceIndex members changes what
+        // files that are already saved load as.
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_StateCode, (int) this.Mode, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_BrandCode, (int) this.Priority, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Name,      (int) this.Retention, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Address,   (int) this.Format, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_AddressNumber, (int) this.Layout, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_ZipCode,   (int) this.Limit, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_City,      (int) this.Order, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_State,     (int) this.Sorting, false);
+        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Country,   (int) this.Density, false);
+        ini.SaveFile();
+        // Read before Close, and only after SaveFile has run.
+        this.DataFolder = ini.BindFile();
+        ini.Close();
+        ini = null;
+
+        return true;
+    }
+
+
+    /// <summary>
+    /// Sets all settings to their default values.
+    /// </summary>
+    public void ResetDefaults()
+    {
+        // AutoStart is left unchanged, and the order of these assignments has no effect because
+        // each sets a separate field.
+        this.Mode      = ChoiceIndex.Third;
+        this.Limit     = ChoiceIndex.Seventh;
+        this.Layout    = ChoiceIndex.Third;
+        this.Format    = ChoiceIndex.Second;
+        this.Priority  = ChoiceIndex.Ninth;
+        this.Retention = ChoiceIndex.Eighth;
+        this.Order     = ChoiceIndex.First;
+        this.Sorting   = ChoiceIndex.First;
+        this.Density   = ChoiceIndex.First;
+    }
+
+    #endregion
+
+}

@@ -1,0 +1,16 @@
+namespace evmetor.Properties {
+
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
+    internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        /// <summary>
+        /// Synchronized wraps the shared instance so that access from several threads is
+        /// serialized.
+        /// </summary>
+        private  static  Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings GetInstance() {
+            return defaultInstance;
+        }
+    }
+}
