@@ -6,6 +6,7 @@ using System.Collections.Specialized; //NameValueCollection
 /// follow the exact order the backend writes them.
 /// </summary>
 public sealed class PageClient : RecordGateway {
+    public PageClient(NativeBridge bridge, byte[] key) : base(bridge, key) { }
 
     public Page FetchCurrentPage() {
         BinaryStream result = CreateCommand( StringTable.wd(1285508405) , false );

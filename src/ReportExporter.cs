@@ -1016,17 +1016,17 @@ internal sealed class ReportExporter
             case ReportStage.Primary:
                 type_code = StringTable.wd(1285492022);
                 document_id = header.wn(StringTable.wd(1285512250)).ayy();
-                document_date = header.wn(StringTable.wd(1285491673)).aks();
+                document_date = header.wn(StringTable.wd(1285491673)).azf();
                 break;
             case ReportStage.Secondary:
                 type_code = StringTable.wd(1285491982);
                 document_id = header.wn(StringTable.wd(1285512250)).ayy();
-                document_date = header.wn(StringTable.wd(1285491673)).aks();
+                document_date = header.wn(StringTable.wd(1285491673)).azf();
                 break;
             case ReportStage.Combined:
                 type_code = StringTable.wd(1285492030);
                 document_id = header.wn(StringTable.wd(1285492126)).ayy();
-                document_date = header.wn(StringTable.wd(1285491234)).aks();
+                document_date = header.wn(StringTable.wd(1285491234)).azf();
                 break;
             default:
                 break;

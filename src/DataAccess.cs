@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+
+/// <summary>
+/// Queries over RecordGateway.OpenCursor: a table name and a filter go out, rows come back as a
+/// Cursor, a DataTable or lookup records.
+/// </summary>
+internal static class DataAccess
+{
+    /// <summary>The engine table of lookup records, one a year, with the fields ID and Year.</summary>
+    public const string LookupTable = "Lookup";
+
+    public static Cursor abj(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second)
+    {
+        Cursor cursor = gateway.OpenCursor(table, blocks ?? new BlockList(), filter, parameters, first, second);
+        return cursor.wn() ? cursor : null;
+    }
+
+    /// <summary>Rows as a table; with keepEmpty false, no rows give null.</summary>
+    public static DataTable abj(RecordStore store, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second, bool keepEmpty)
+    {
+        Cursor cursor = abj(store, table, filter, blocks, parameters, first, second);
+        DataTable result = new DataTable(table);
+        if (cursor == null) return keepEmpty ? result : null;
+        do
+        {
+            foreach (string name in cursor.Names)
+            {
+                object value = cursor.wn(name).Value;
+                if (!result.Columns.Contains(name)) result.Columns.Add(name, value == null ? typeof(string) : value.GetType());
+            }
+            DataRow row = result.NewRow();
+            foreach (string name in cursor.Names) row[name] = cursor.wn(name).Value ?? DBNull.Value;
+            result.Rows.Add(row);
+        }
+        while (cursor.wn());
+        return result;
+    }
+
+    public static LookupResult abj(RecordStore store, int year)
+    {
+        Cursor cursor = abj(store, LookupTable, QueryHelper.abk(new[] { "Year=" + year }), null, null, 0, 1);
+        return cursor == null ? null : new LookupResult(cursor.wn("ID").ayz(), cursor.wn("Year").ayz());
+    }
+
+    /// <summary>The lookup record of the date's year, or with byDate false every lookup record.</summary>
+    public static List<LookupResult> abj(RecordStore store, bool byDate, DateTime date)
+    {
+        List<LookupResult> result = new List<LookupResult>();
+        Cursor cursor = abj(store, LookupTable, byDate ? QueryHelper.abk(new[] { "Year=" + date.Year }) : null, null, null, 0, -1);
+        if (cursor != null)
+        {
+            do result.Add(new LookupResult(cursor.wn("ID").ayz(), cursor.wn("Year").ayz()));
+            while (cursor.wn());
+        }
+        return result;
+    }
+
+    internal static class QueryHelper
+    {
+        private static readonly string[] Operators = { ">=", "<=", "<>", "=", "<", ">" };
+        private static readonly FilterKind[] Kinds = { FilterKind.GreaterOrEqual, FilterKind.LessOrEqual, FilterKind.NotEqual, FilterKind.Equal, FilterKind.Less, FilterKind.Greater };
+
+        public static ArgumentList abk(string[] conditions)
+        {
+            ArgumentList result = new ArgumentList();
+            abk(ref result, conditions);
+            return result;
+        }
+
+        /// <summary>
+        /// Appends "name op value" conditions joined by commas (AND). A text without an operator
+        /// becomes an argument with no filter.
+        /// </summary>
+        public static void abk(ref ArgumentList arguments, string[] conditions)
+        {
+            for (int i = 0; i < conditions.Length; i++)
+            {
+                if (i != 0) arguments.AddComma();
+                string text = conditions[i];
+                int at = -1, op = 0;
+                for (int k = 0; k < Operators.Length; k++)
+                {
+                    int found = text.IndexOf(Operators[k], StringComparison.Ordinal);
+                    if (found >= 0 && (at < 0 || found < at)) { at = found; op = k; }
+                }
+                if (at < 0)
+                {
+                    arguments.AddArgumentList(text.Trim(), FilterKind.None, new ConditionList());
+                    continue;
+                }
+                arguments.AddArgument(text.Substring(0, at).Trim(), Kinds[op], Parse(text.Substring(at + Operators[op].Length).Trim()));
+            }
+        }
+
+        /// <summary>A date as a quoted literal that abk reads back as a DateTime.</summary>
+        public static string abl(DateTime date)
+        {
+            return "'" + date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+        }
+
+        private static Condition Parse(string text)
+        {
+            DateTime date;
+            long number;
+            if (text.Length >= 2 && text[0] == '\'' && text[text.Length - 1] == '\'')
+            {
+                text = text.Substring(1, text.Length - 2).Replace("''", "'");
+                if (DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                    return new Condition(BinaryStream.ValueKind.DateTime, date);
+                return Condition.azk(text);
+            }
+            if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+                return new Condition(BinaryStream.ValueKind.Int64, number);
+            return Condition.azk(text);
+        }
+    }
+}
+
+/// <summary>One lookup record: jp is its ID, used in the queries of its period.</summary>
+public sealed class LookupResult
+{
+    public readonly int jp;
+    public readonly int Year;
+    public LookupResult(int id, int year) { jp = id; Year = year; }
+}
