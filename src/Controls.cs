@@ -1,0 +1,90 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+
+/// <summary>A horizontal rule: a line and its shadow below it.</summary>
+internal sealed class Divider : Control
+{
+    public BorderStyle2 LineStyle { get; set; }
+    public new BevelStyle BorderStyle { get; set; }
+    public Color LineColor { get; set; }
+    public Color ShadowColor { get; set; }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        if (LineStyle == BorderStyle2.None) return;
+        bool raised = BorderStyle == BevelStyle.Raised;
+        using (Pen top = new Pen(raised ? ShadowColor : LineColor))
+        using (Pen bottom = new Pen(raised ? LineColor : ShadowColor))
+        {
+            top.DashStyle = bottom.DashStyle = LineStyle == BorderStyle2.Dashed ? System.Drawing.Drawing2D.DashStyle.Dash : System.Drawing.Drawing2D.DashStyle.Solid;
+            e.Graphics.DrawLine(top, 0, 0, Width, 0);
+            e.Graphics.DrawLine(bottom, 0, 1, Width, 1);
+        }
+    }
+}
+
+/// <summary>A section caption with a line in its accent colour; highlighted, it is bold.</summary>
+internal sealed class SectionLabel : Label
+{
+    private Color accent = Color.SteelBlue;
+
+    public void SetAccentColor(Color color) { accent = color; Invalidate(); }
+    public void SetHighlighted(bool value) { Font = new Font(Font, value ? FontStyle.Bold : FontStyle.Regular); }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        base.OnPaint(e);
+        using (Pen pen = new Pen(accent)) e.Graphics.DrawLine(pen, 0, Height - 1, Width, Height - 1);
+    }
+}
+
+/// <summary>What the About window shows of the program.</summary>
+internal sealed class AppModel
+{
+    public ProgramSettings ProgramSettings { get; set; }
+}
+
+internal sealed class ProgramSettings
+{
+    private readonly AppHost host;
+    public ProgramSettings(AppHost host) { this.host = host; }
+
+    public string AssemblyVersion { get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); } }
+    public string AssemblyCopyright { get { return Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright; } }
+
+    public void ShowUserMessageWindow(string text, bool fromWorker) { host.auh(text, fromWorker); }
+}
+
+/// <summary>A dialog of one grid with OK and Cancel; OK runs Accept first.</summary>
+internal class GridDialog : Form
+{
+    protected readonly DataGridView grid = new DataGridView();
+    protected readonly Button okButton = new Button();
+    protected readonly Button cancelButton = new Button();
+
+    public GridDialog()
+    {
+        FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
+        okButton.Text = "OK";
+        cancelButton.Text = "Cancel";
+        cancelButton.DialogResult = DialogResult.Cancel;
+        okButton.Click += (s, e) => { if (Accept()) DialogResult = DialogResult.OK; };
+        buttons.Controls.Add(cancelButton);
+        buttons.Controls.Add(okButton);
+        grid.Dock = DockStyle.Fill;
+        grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+        Controls.Add(grid);
+        Controls.Add(buttons);
+        AcceptButton = okButton;
+        CancelButton = cancelButton;
+        Size = new Size(560, 380);
+        StartPosition = FormStartPosition.CenterParent;
+        ShowInTaskbar = false;
+    }
+
+    public DataGridView Grid { get { return grid; } }
+    public Button OkButton { get { return okButton; } }
+
+    protected virtual bool Accept() { grid.EndEdit(); return true; }
+}
