@@ -377,7 +377,7 @@ internal sealed class AboutForm : Form
         this.llLicense.TabIndex = 18;
         this.llLicense.TabStop = true;
         this.llLicense.Text = "Display the GNU license text here.";
-        this.llLicense.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.__OnLicenseLinkClicked);
+        this.llLicense.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.__OnGnuLicenseClicked);
         // 
         // lcsHr2
         // 
@@ -412,7 +412,7 @@ internal sealed class AboutForm : Form
         this.tsbProjectPage.Name = "tsbProjectPage";
         this.tsbProjectPage.Size = new System.Drawing.Size(48, 22);
         this.tsbProjectPage.Text = "Project";
-        this.tsbProjectPage.Click += new System.EventHandler(this.__OnGnuLicenseClicked);
+        this.tsbProjectPage.Click += new System.EventHandler(this.__OnProjectPageItem);
         // 
         // AboutForm
         // 

@@ -95,14 +95,14 @@ internal sealed class SelectionForm : Form {
     ************************************************************************************************/
     private bool UpdateData() {
         // Builds the list in grid.SelectedRows order, separated by comma and space. For example,
-        // serials 12 and 40 give "12, 40".
+        // serials 12 and 40 give "12;40", the separator BuildSelectionText splits on.
         if(grid.SelectedCount > 0) {
             // Clearing first keeps a value from an earlier call from being extended, and lets the
             // check below add separators only between items.
             GetPageSource().SetSelectedTags(string.Empty);
             foreach(DataRow data in grid.SelectedRows) {
                 if(!string.IsNullOrEmpty(GetPageSource().GetSelectedTags())) {
-                    GetPageSource().SetSelectedTags(GetPageSource().GetSelectedTags() + ", ");
+                    GetPageSource().SetSelectedTags(GetPageSource().GetSelectedTags() + ";");
                 }
                 GetPageSource().SetSelectedTags(GetPageSource().GetSelectedTags() + data["serial"].ToString());
             }
