@@ -56,35 +56,42 @@ internal sealed class ProgramSettings
     public void ShowUserMessageWindow(string text, bool fromWorker) { host.auh(text, fromWorker); }
 }
 
-/// <summary>A dialog of one grid with OK and Cancel; OK runs Accept first.</summary>
-internal class GridDialog : Form
+/// <summary>A dialog of one body control with OK and Cancel; OK closes it when Accept agrees.</summary>
+internal class OkCancelDialog : Form
 {
-    protected readonly DataGridView grid = new DataGridView();
-    protected readonly Button okButton = new Button();
-    protected readonly Button cancelButton = new Button();
+    protected readonly Button okButton = new Button { Text = "OK" };
+    protected readonly Button cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
 
-    public GridDialog()
+    public OkCancelDialog(Control body, Size size)
     {
         FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
-        okButton.Text = "OK";
-        cancelButton.Text = "Cancel";
-        cancelButton.DialogResult = DialogResult.Cancel;
         okButton.Click += (s, e) => { if (Accept()) DialogResult = DialogResult.OK; };
         buttons.Controls.Add(cancelButton);
         buttons.Controls.Add(okButton);
-        grid.Dock = DockStyle.Fill;
-        grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-        Controls.Add(grid);
+        body.Dock = DockStyle.Fill;
+        Controls.Add(body);
         Controls.Add(buttons);
         AcceptButton = okButton;
         CancelButton = cancelButton;
-        Size = new Size(560, 380);
+        Size = size;
         StartPosition = FormStartPosition.CenterParent;
         ShowInTaskbar = false;
     }
 
-    public DataGridView Grid { get { return grid; } }
     public Button OkButton { get { return okButton; } }
 
-    protected virtual bool Accept() { grid.EndEdit(); return true; }
+    protected virtual bool Accept() { return true; }
+}
+
+/// <summary>A dialog of one grid with OK and Cancel.</summary>
+internal class GridDialog : OkCancelDialog
+{
+    protected readonly DataGridView grid;
+
+    public GridDialog() : this(new DataGridView { SelectionMode = DataGridViewSelectionMode.FullRowSelect }) { }
+    private GridDialog(DataGridView grid) : base(grid, new Size(560, 380)) { this.grid = grid; }
+
+    public DataGridView Grid { get { return grid; } }
+
+    protected override bool Accept() { grid.EndEdit(); return true; }
 }

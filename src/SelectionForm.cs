@@ -94,7 +94,7 @@ internal sealed class SelectionForm : Form {
     * 選択データ設定
     ************************************************************************************************/
     private bool UpdateData() {
-        // Builds the list in grid.SelectedRows order, separated by comma and space. For example,
+        // Builds the list in grid.SelectedRows order, separated by semicolons. For example,
         // serials 12 and 40 give "12;40", the separator BuildSelectionText splits on.
         if(grid.SelectedCount > 0) {
             // Clearing first keeps a value from an earlier call from being extended, and lets the

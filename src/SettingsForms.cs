@@ -6,27 +6,13 @@ using System.Reflection;
 using System.Windows.Forms;
 
 /// <summary>A dialog of labelled fields, one control per value type; OK runs Apply first.</summary>
-internal class FieldsDialog : Form
+internal class FieldsDialog : OkCancelDialog
 {
-    private readonly TableLayoutPanel table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+    private readonly TableLayoutPanel table;
     protected readonly Dictionary<string, Control> Fields = new Dictionary<string, Control>();
-    public readonly Button OkButton = new Button { Text = "OK" };
 
-    public FieldsDialog()
-    {
-        Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-        FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
-        buttons.Controls.Add(cancel);
-        buttons.Controls.Add(OkButton);
-        OkButton.Click += (s, e) => { Apply(); DialogResult = DialogResult.OK; };
-        Controls.Add(table);
-        Controls.Add(buttons);
-        AcceptButton = OkButton;
-        CancelButton = cancel;
-        Size = new Size(520, 560);
-        StartPosition = FormStartPosition.CenterParent;
-        ShowInTaskbar = false;
-    }
+    public FieldsDialog() : this(new TableLayoutPanel { ColumnCount = 2, AutoScroll = true }) { }
+    private FieldsDialog(TableLayoutPanel table) : base(table, new Size(520, 560)) { this.table = table; }
 
     public IDictionary<string, Control> FieldControls { get { return Fields; } }
 
@@ -56,6 +42,8 @@ internal class FieldsDialog : Form
         if (control is ComboBox) return ((ComboBox)control).SelectedItem;
         return control.Text;
     }
+
+    protected override bool Accept() { Apply(); return true; }
 
     protected virtual void Apply() { }
 }
