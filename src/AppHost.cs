@@ -16,8 +16,7 @@ internal sealed class AppHost : IDisposable
     private readonly StatusLine status = new StatusLine();
     private MailSettings mail;
 
-    /// <summary>Messages shown so far; with Interactive false they are only kept here.</summary>
-    public readonly List<string> Messages = new List<string>();
+    /// <summary>False where no user answers: messages are not shown then.</summary>
     public bool Interactive;
     public volatile bool CancelRequested;
     public readonly NativeBridge Bridge = new NativeBridge();
@@ -73,7 +72,6 @@ internal sealed class AppHost : IDisposable
     /// <summary>Shows a message; without a user the answer is Yes (or OK).</summary>
     public DialogResult un(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, bool fromWorker)
     {
-        lock (Messages) Messages.Add(text);
         if (!Interactive) return buttons == MessageBoxButtons.OK ? DialogResult.OK : DialogResult.Yes;
         return MessageBox.Show(text, caption, buttons, icon);
     }
@@ -100,7 +98,7 @@ internal sealed class DataSession
     public string vl() { return host.atz().hk(); }
     public int vq() { return DateTime.Now.Year; }
     public string vs() { return Environment.MachineName; }
-    public void auo() { host.CancelRequested = false; host.aty().lu(vs()); }
+    public void auo() { host.aty().lu(vs()); }
     public void aun() { aum().Commit(); }
     public RecordStore aum() { return host.Store; }
     /// <summary>The engine table that ImportSource reads.</summary>
@@ -119,18 +117,18 @@ internal sealed class Availability
     }
 
     public bool ast(int period) { return host.Store != null && DataAccess.abj(host.Store, period) != null; }
-    public CheckResult asm() { return Has(1285491621); }
-    public CheckResult pu() { return Has(1285491217); }
-    public CheckResult asr() { return Has(1285491202); }
-    public bool asn() { return Has(1285492216) == CheckResult.Available; }
-    public CheckResult qs() { return Has(1285501861); }
-    public CheckResult qr() { return Has(1285501894); }
-    public CheckResult pw() { return Has(1285501896); }
-    public CheckResult ql() { return host.Store != null && host.Store.ExecuteCount(host.atw().auj()) > 0 ? CheckResult.Available : CheckResult.NotAvailable; }
+    public CheckResult asm() { return Has(StringTable.wd(1285491621)); }
+    public CheckResult pu() { return Has(StringTable.wd(1285491217)); }
+    public CheckResult asr() { return Has(StringTable.wd(1285491202)); }
+    public bool asn() { return Has(StringTable.wd(1285492216)) == CheckResult.Available; }
+    public CheckResult qs() { return Has(StringTable.wd(1285501861)); }
+    public CheckResult qr() { return Has(StringTable.wd(1285501894)); }
+    public CheckResult pw() { return Has(StringTable.wd(1285501896)); }
+    public CheckResult ql() { return Has(host.atw().auj()); }
 
-    private CheckResult Has(int table)
+    private CheckResult Has(string table)
     {
-        return host.Store != null && host.Store.ExecuteCount(StringTable.wd(table)) > 0 ? CheckResult.Available : CheckResult.NotAvailable;
+        return host.Store != null && host.Store.ExecuteCount(table) > 0 ? CheckResult.Available : CheckResult.NotAvailable;
     }
 }
 
@@ -155,7 +153,6 @@ internal sealed class MailSettings
 
     public MailSettings(string path) { file = new IniFile(path); }
 
-    public IniFile File { get { return file; } }
     public ConnectionKind aqs() { return (ConnectionKind)file.ReadInt(Section, "Kind", 0); }
     public bool aqt() { return file.ReadInt(Section, "Program", 0) != 0; }
     public int aqu() { return file.ReadInt(Section, "Port", 25); }

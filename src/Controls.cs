@@ -78,8 +78,6 @@ internal class OkCancelDialog : Form
         ShowInTaskbar = false;
     }
 
-    public Button OkButton { get { return okButton; } }
-
     protected virtual bool Accept() { return true; }
 }
 
@@ -90,8 +88,6 @@ internal class GridDialog : OkCancelDialog
 
     public GridDialog() : this(new DataGridView { SelectionMode = DataGridViewSelectionMode.FullRowSelect }) { }
     private GridDialog(DataGridView grid) : base(grid, new Size(560, 380)) { this.grid = grid; }
-
-    public DataGridView Grid { get { return grid; } }
 
     protected override bool Accept() { grid.EndEdit(); return true; }
 }

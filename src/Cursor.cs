@@ -6,13 +6,11 @@ using System.Collections.Generic;
 /// </summary>
 public sealed class Cursor
 {
-    private readonly RecordGateway gateway;
     private readonly List<Dictionary<string, Condition>> rows = new List<Dictionary<string, Condition>>();
     private int position = -1;
 
     public Cursor(RecordGateway gateway, BinaryStream request)
     {
-        this.gateway = gateway;
         uint count = request.awf();
         for (uint i = 0; i < count; i++)
         {

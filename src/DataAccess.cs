@@ -41,15 +41,20 @@ internal static class DataAccess
 
     public static LookupResult abj(RecordStore store, int year)
     {
-        Cursor cursor = abj(store, LookupTable, QueryHelper.abk(new[] { "Year=" + year }), null, null, 0, 1);
-        return cursor == null ? null : new LookupResult(cursor.wn("ID").ayz(), cursor.wn("Year").ayz());
+        List<LookupResult> found = Lookups(store, QueryHelper.abk(new[] { "Year=" + year }), 1);
+        return found.Count == 0 ? null : found[0];
     }
 
     /// <summary>The lookup record of the date's year, or with byDate false every lookup record.</summary>
     public static List<LookupResult> abj(RecordStore store, bool byDate, DateTime date)
     {
+        return Lookups(store, byDate ? QueryHelper.abk(new[] { "Year=" + date.Year }) : null, -1);
+    }
+
+    private static List<LookupResult> Lookups(RecordStore store, ArgumentList filter, int max)
+    {
         List<LookupResult> result = new List<LookupResult>();
-        Cursor cursor = abj(store, LookupTable, byDate ? QueryHelper.abk(new[] { "Year=" + date.Year }) : null, null, null, 0, -1);
+        Cursor cursor = abj(store, LookupTable, filter, null, null, 0, max);
         if (cursor != null)
         {
             do result.Add(new LookupResult(cursor.wn("ID").ayz(), cursor.wn("Year").ayz()));

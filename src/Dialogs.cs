@@ -16,7 +16,7 @@ internal sealed class ImportDialog : GridDialog
 
     protected override bool Accept()
     {
-        grid.EndEdit();
+        base.Accept();
         BindingContext[grid.DataSource].EndCurrentEdit();
         return true;
     }

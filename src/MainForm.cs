@@ -12,7 +12,7 @@ internal sealed class MainForm : Form
     private readonly AppHost host;
     private readonly MenuStrip menu = new MenuStrip();
     private readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
-    private readonly BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+    private readonly BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
     private readonly Dictionary<ImportMode, string> lists = new Dictionary<ImportMode, string>();
 
     public MainForm(AppHost host)
@@ -43,7 +43,7 @@ internal sealed class MainForm : Form
         ToolStripMenuItem report = Add(null, "Report", null);
         Add(report, "Settings", () => new ReportExporter(host, true).RunExport());
         Add(report, "Run", () => { if (!worker.IsBusy) worker.RunWorkerAsync(); });
-        Add(report, "Cancel", () => { host.CancelRequested = true; worker.CancelAsync(); });
+        Add(report, "Cancel", () => host.CancelRequested = true);
         ToolStripMenuItem transfer = Add(null, "Transfer", null);
         foreach (ImportMode mode in new[] { ImportMode.First, ImportMode.Second, ImportMode.Third, ImportMode.DataSource, ImportMode.Custom })
             Add(transfer, mode.ToString(), () => new TransferRequest(host, mode, false).ShowConfirmDialog());
@@ -55,7 +55,6 @@ internal sealed class MainForm : Form
     }
 
     public MenuStrip Menu { get { return menu; } }
-    public string StatusText { get { return status.Text; } }
 
     private ToolStripMenuItem Add(ToolStripMenuItem parent, string text, Action job)
     {

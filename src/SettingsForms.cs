@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
-/// <summary>A dialog of labelled fields, one control per value type; OK runs Apply first.</summary>
+/// <summary>A dialog of labelled fields, one control per value type.</summary>
 internal class FieldsDialog : OkCancelDialog
 {
     private readonly TableLayoutPanel table;
@@ -13,8 +13,6 @@ internal class FieldsDialog : OkCancelDialog
 
     public FieldsDialog() : this(new TableLayoutPanel { ColumnCount = 2, AutoScroll = true }) { }
     private FieldsDialog(TableLayoutPanel table) : base(table, new Size(520, 560)) { this.table = table; }
-
-    public IDictionary<string, Control> FieldControls { get { return Fields; } }
 
     protected void AddField(string name, Type type, object value)
     {
@@ -43,9 +41,6 @@ internal class FieldsDialog : OkCancelDialog
         return control.Text;
     }
 
-    protected override bool Accept() { Apply(); return true; }
-
-    protected virtual void Apply() { }
 }
 
 /// <summary>Options: a choice for each column setting, and AutoStart.</summary>
@@ -65,9 +60,10 @@ internal sealed class SettingsForm : FieldsDialog
         return typeof(PreferenceSet).GetProperties().Where(p => p.PropertyType == typeof(ChoiceIndex) || p.Name == "AutoStart");
     }
 
-    protected override void Apply()
+    protected override bool Accept()
     {
         foreach (PropertyInfo property in Editable()) property.SetValue(options, ReadField(property.Name));
+        return true;
     }
 }
 
@@ -92,9 +88,10 @@ internal sealed class SettingsForm3 : FieldsDialog
     }
 
     /// <summary>OK keeps the values and asks for them to be saved.</summary>
-    protected override void Apply()
+    protected override bool Accept()
     {
         foreach (MethodInfo getter in Settings()) typeof(ReportExporter).GetMethod("Set" + getter.Name.Substring(3)).Invoke(exporter, new[] { ReadField(getter.Name.Substring(3)) });
         exporter.SetIsCompleted(true);
+        return true;
     }
 }
