@@ -1,8 +1,9 @@
 /* Stand-in for the host program's native engine: a plain in-memory store of tables that answers
  * the commands NativeBridge, RecordGateway and PageClient send through the two entry points.
  * Wire format as in BinaryStream.cs: a buffer is an int32 total length and then values, each a
- * kind byte and its data. Tables start empty and are filled by ExecuteWrite and ExecuteUpdate;
- * PageClient reads the table "Pages" (Title, Path, Author, Format, Version, ReadOnly, Description). */
+ * kind byte and its data. Tables start with the rows of engine.tsv in the work folder, if any, and
+ * are filled by ExecuteWrite and ExecuteUpdate. PageClient reads the table "Pages" (Title, Path,
+ * Author, Format, Version, ReadOnly, Description). */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -97,6 +98,39 @@ static void set_field(Row *row, const char *name, Value v) {
     if (old) { *old = v; return; }
     row->f = realloc(row->f, (row->n + 1) * sizeof(Field));
     row->f[row->n].name = strdup(name); row->f[row->n].v = v; row->n++;
+}
+static Row *new_row(Table *t) {
+    t->rows = realloc(t->rows, (t->n + 1) * sizeof(Row));
+    Row *row = &t->rows[t->n++];
+    memset(row, 0, sizeof *row);
+    return row;
+}
+/* The rows to start with: engine.tsv in the work folder, a row a line, "Table<TAB>Field=Value...";
+ * a whole number is an Int32, true or false a Boolean, anything else text. */
+static void load_rows(const char *folder) {
+    char path[4096], line[4096], *save, *cell, *end;
+    snprintf(path, sizeof path, "%sengine.tsv", folder);
+    FILE *f = fopen(path, "r");
+    while (f && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        char *name = strtok_r(line, "\t", &save);
+        if (!name) continue;
+        Table *t = table(name, 1);
+        Row *row = new_row(t);
+        while ((cell = strtok_r(NULL, "\t", &save)) && strchr(cell, '=')) {
+            char *text = strchr(cell, '=');
+            *text++ = 0;
+            Value v = {K_INT32};
+            v.i = strtol(text, &end, 10);
+            if (!*text || *end) {
+                if (!strcmp(text, "true") || !strcmp(text, "false")) { v.kind = K_BOOL; v.i = *text == 't'; }
+                else { v.kind = K_STRING; v.s = strdup(text); v.n = (int32_t)strlen(text); }
+            }
+            set_field(row, cell, v);
+        }
+        t->committed = t->n;
+    }
+    if (f) fclose(f);
 }
 static const char *page_text(Row *row, const char *name) { Value *v = field(row, name); return v && v->kind == K_STRING ? v->s : ""; }
 
@@ -248,7 +282,7 @@ static void run(const char *cmd, Reader *r, Writer *w) {
     Table *pages = table("Pages", 0);
     int npages = pages ? pages->n : 0;
     if (!strcmp(cmd, "1285507712")) {               /* initialize: version, folder, library, install path */
-        rd(r); rd(r); rd(r); rd(r);
+        rd(r); load_rows(rd_str(r)); rd(r); rd(r);
         session_id++;
         Value v = {K_BINARY}; v.n = 8; v.s = (char *)&session_id; w_val(w, &v);
     } else if (!strcmp(cmd, "1285507762")) {        /* close */
@@ -291,9 +325,7 @@ static void run(const char *cmd, Reader *r, Writer *w) {
     } else if (!strcmp(cmd, "1285507847")) {        /* insert a row of the arguments' first values */
         Table *t = table(rd_str(r), 1);
         Args a = rd_args(r);
-        t->rows = realloc(t->rows, (t->n + 1) * sizeof(Row));
-        Row *row = &t->rows[t->n++];
-        memset(row, 0, sizeof *row);
+        Row *row = new_row(t);
         for (uint32_t i = 0; i < a.n; i++) if (a.a[i].kind == A_ARG && a.a[i].nv) set_field(row, a.a[i].name, a.a[i].vals[0]);
         w_num(w, K_INT64, t->n);
     } else if (!strcmp(cmd, "1285507893")) open_cursor(r, w);
