@@ -59,8 +59,8 @@ internal sealed class ProgramSettings
 /// <summary>A dialog of one body control with OK and Cancel; OK closes it when Accept agrees.</summary>
 internal class OkCancelDialog : Form
 {
-    protected readonly Button okButton = new Button { Text = "OK" };
-    protected readonly Button cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
+    protected readonly Button okButton = new Button { Text = "OK", AutoSize = true };
+    protected readonly Button cancelButton = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
 
     public OkCancelDialog(Control body, Size size)
     {

@@ -2,31 +2,35 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 
-/// <summary>Edits the rows of a list: add, change and delete entries.</summary>
+/// <summary>
+/// Edits the rows of a list: add, change and delete entries. The grid is unbound, as Mono's bound
+/// grid doubles the rows a user adds; OK writes its rows back to the table.
+/// </summary>
 internal sealed class ImportDialog : GridDialog
 {
+    private ImportSession session;
+
     public void id(ImportSession session)
     {
+        this.session = session;
         Text = session.GetMode().ToString();
-        grid.DataSource = session.GetTable();
-        grid.Columns[0].Visible = false;
-        grid.Columns[1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-        session.GetTable().TableNewRow += (s, e) => e.Row[0] = System.Guid.NewGuid();
+        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = session.GetTable().Columns[1].ColumnName, AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill });
+        foreach (DataRow row in session.GetTable().Rows) grid.Rows.Add(row[1]);
     }
 
     protected override bool Accept()
     {
         base.Accept();
-        BindingContext[grid.DataSource].EndCurrentEdit();
+        session.GetTable().Rows.Clear();
+        foreach (DataGridViewRow row in grid.Rows)
+            if (!row.IsNewRow) session.GetTable().Rows.Add(System.Guid.NewGuid(), System.Convert.ToString(row.Cells[0].Value));
         return true;
     }
 }
 
-/// <summary>Shows the series numbers found for a choice; Chosen is the row picked.</summary>
+/// <summary>Shows the series numbers found for a choice; OK needs a row picked.</summary>
 internal sealed class RecordPickerForm : GridDialog
 {
-    public DataRow Chosen { get; private set; }
-
     public void SetRecords(LogImporter importer)
     {
         grid.ReadOnly = true;
@@ -35,12 +39,7 @@ internal sealed class RecordPickerForm : GridDialog
         grid.DataSource = importer.Table;
     }
 
-    protected override bool Accept()
-    {
-        if (grid.CurrentRow == null) return false;
-        Chosen = ((DataRowView)grid.CurrentRow.DataBoundItem).Row;
-        return true;
-    }
+    protected override bool Accept() { return grid.CurrentRow != null; }
 }
 
 /// <summary>Lists the rows of a transfer and hands the chosen ones back to the request.</summary>

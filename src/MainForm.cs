@@ -10,7 +10,7 @@ using System.Windows.Forms;
 internal sealed class MainForm : Form
 {
     private readonly AppHost host;
-    private readonly MenuStrip menu = new MenuStrip();
+    private readonly MenuStrip menu = new MenuStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
     private readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
     private readonly BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
     private readonly Dictionary<ImportMode, string> lists = new Dictionary<ImportMode, string>();
@@ -20,7 +20,7 @@ internal sealed class MainForm : Form
         this.host = host;
         host.Interactive = true;
         Text = Application.ProductName;
-        Width = 640;
+        Width = 800;
         Height = 240;
         StatusStrip strip = new StatusStrip();
         strip.Items.Add(status);
@@ -46,7 +46,7 @@ internal sealed class MainForm : Form
         Add(report, "Cancel", () => host.CancelRequested = true);
         ToolStripMenuItem transfer = Add(null, "Transfer", null);
         foreach (ImportMode mode in new[] { ImportMode.First, ImportMode.Second, ImportMode.Third, ImportMode.DataSource, ImportMode.Custom })
-            Add(transfer, mode.ToString(), () => new TransferRequest(host, mode, false).ShowConfirmDialog());
+            Add(transfer, mode.ToString(), () => Transfer(mode));
         Add(null, "Tag selection", SelectTags);
         Add(null, "Mode and time", () => { using (SettingsForm2 form = new SettingsForm2()) { form.SetSettings(new AppSettings(host)); form.ShowDialog(this); } });
         ToolStripMenuItem setup = Add(null, "Setup helper", null);
@@ -92,6 +92,12 @@ internal sealed class MainForm : Form
         ImportSession session = new ImportSession(host, mode, text);
         if (session.Run()) lists[mode] = session.GetSource();
         ShowStatus(session.GetSource());
+    }
+
+    private void Transfer(ImportMode mode)
+    {
+        TransferRequest request = new TransferRequest(host, mode, false);
+        if (request.ShowConfirmDialog()) ShowStatus(mode + ": " + request.GetSelectedRows().Length);
     }
 
     private void SelectTags()

@@ -1,18 +1,19 @@
 // Stand-in for the outside LcdGrid control library: a DataGridView (dgwMain) with only the members
 // that SelectionForm sets and calls. Rows are selected with the grid's own row selection
-// (click, Ctrl+click, Shift+click, space bar), SelectAll and UnSelectAll.
+// (click, Shift+click, space bar), Ctrl+click through RowGrid, SelectAll and UnSelectAll.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace LcdGrid
 {
     public class LCGrid : UserControl
     {
-        public readonly DataGridView dgwMain = new DataGridView();
+        public readonly DataGridView dgwMain = new RowGrid();
 
         public LCGrid()
         {
@@ -88,6 +89,27 @@ namespace LcdGrid
 
         public void SelectAll() { dgwMain.SelectAll(); }
         public void UnSelectAll() { dgwMain.ClearSelection(); }
+
+        /// <summary>Ctrl+click toggles the clicked row and keeps the others, which Mono's grid does not do.</summary>
+        private sealed class RowGrid : DataGridView
+        {
+            private List<DataGridViewRow> kept;
+
+            protected override void OnMouseDown(MouseEventArgs e)
+            {
+                kept = (ModifierKeys & Keys.Control) != 0 ? new List<DataGridViewRow>(SelectedRows.Cast<DataGridViewRow>()) : null;
+                base.OnMouseDown(e);
+            }
+
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                base.OnMouseUp(e);
+                int index = HitTest(e.X, e.Y).RowIndex;
+                if (kept == null || index < 0) return;
+                foreach (DataGridViewRow row in Rows) row.Selected = kept.Contains(row) != (row.Index == index);
+                kept = null;
+            }
+        }
 
         protected virtual void OnScrollDataChanged()
         {
