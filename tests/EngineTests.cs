@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -94,7 +95,7 @@ public class EngineTests
     }
 
     [Fact]
-    public void TransferFallsBackToLastYear()
+    public void TransferPreparation()
     {
         using (var f = new HostFixture())
         {
@@ -104,6 +105,15 @@ public class EngineTests
             f.Insert(StringTable.wd(1285501861), "Name", "row");
             Assert.True(request.PrepareSource());
             Assert.Equal(1, request.GetResultTable().Rows.Count);
+            // The import source leaves out rows flagged -1 and keeps its sort order.
+            Action<string, int, int> source = (name, flag, order) => f.Insert(f.Host.atw().auj(), StringTable.wd(1285512407), Guid.NewGuid().ToString(),
+                StringTable.wd(1285512285), 1, StringTable.wd(1285512369), "x", StringTable.wd(1285512257), name, StringTable.wd(1285512250), flag, StringTable.wd(1285501467), order);
+            source("A", 0, 2);
+            source("B", -1, 1);
+            source("C", 1, 1);
+            var fromSource = new TransferRequest(f.Host, ImportMode.DataSource, false);
+            Assert.True(fromSource.PrepareSource());
+            Assert.Equal(new object[] { "C", "A" }, fromSource.GetResultTable().Rows.Cast<DataRow>().Select(r => r[StringTable.wd(1285512257)]).ToArray());
         }
     }
 }

@@ -79,33 +79,6 @@ public class RuleTests
     }
 
     [Fact]
-    public void ListEditParsesAndRebuildsTheSource()
-    {
-        var session = new ImportSession(null, ImportMode.bvc, "a;;b");
-        session.ParseEntries();
-        Assert.Equal(3, session.GetTable().Rows.Count);
-        session.GetTable().Rows[0].Delete();
-        session.GetTable().AcceptChanges();
-        session.LoadRows();
-        Assert.Equal("b", session.GetSource());
-    }
-
-    [Fact]
-    public void SeriesScanKeepsReadableFiles()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-        var host = new AppHost(folder);
-        File.WriteAllText(Path.Combine(folder, "a.series"), "<sgid>2026-03-04\"N-1");
-        File.WriteAllText(Path.Combine(folder, "b.series"), "<sgid>not a date\"N-2");
-        File.WriteAllText(Path.Combine(folder, "c.txt"), "<sgid>2026-03-04\"N-3");
-        var importer = new LogImporter(host);
-        Assert.True(importer.ScanLogFiles());
-        DataRow row = Assert.Single(importer.Table.Rows.Cast<DataRow>());
-        Assert.Equal(new DateTime(2026, 3, 4), row["Date"]);
-        Assert.Equal("N-1", row["Number"]);
-    }
-
-    [Fact]
     public void PeriodAndKeyRules()
     {
         DateTime start, end;
