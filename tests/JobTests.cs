@@ -92,6 +92,22 @@ public class JobTests
     }
 
     [Fact]
+    public void AboutShowsTheAssemblyVersionAndCopyright()
+    {
+        var host = new AppHost(NewFolder());
+        string[] texts = null;
+        using (var form = new MainForm(host))
+        {
+            host.Interactive = false;
+            WhenShown<AboutForm>(d => { texts = d.Controls.OfType<Label>().Select(l => l.Text).ToArray(); Find<ToolStrip>(d).Items["tsbOk"].PerformClick(); });
+            Click(form, 1);
+        }
+        var assembly = typeof(MainForm).Assembly;
+        Assert.Contains(assembly.GetName().Version.ToString(), texts);
+        Assert.Contains("Copyright: " + assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyCopyrightAttribute), false).Cast<System.Reflection.AssemblyCopyrightAttribute>().Single().Copyright, texts);
+    }
+
+    [Fact]
     public void ListEditChangesDeletesAndAddsRows()
     {
         // "a;;b" keeps its empty middle entry, and an empty first row adds no separator.
