@@ -443,6 +443,7 @@ internal sealed class AboutForm : Form
         this.Text = "About";
         this.Load += new System.EventHandler(this._OnLoad);
         this.KeyDown += new System.Windows.Forms.KeyEventHandler(this._OnKeyDown);
+        this.KeyPreview = true;
         this.tsMain.ResumeLayout(false);
         this.tsMain.PerformLayout();
         ((System.ComponentModel.ISupportInitialize)(this.pbIcon)).EndInit();
