@@ -108,7 +108,7 @@ static Row *new_row(Table *t) {
 /* The rows to start with: engine.tsv in the work folder, a row a line, "Table<TAB>Field=Value...";
  * a whole number is an Int32, true or false a Boolean, anything else text. */
 static void load_rows(const char *folder) {
-    char path[4096], line[4096], *save, *cell, *end;
+    char path[4096], line[4096], *save, *cell, *text, *end;
     snprintf(path, sizeof path, "%sengine.tsv", folder);
     FILE *f = fopen(path, "r");
     while (f && fgets(line, sizeof line, f)) {
@@ -117,8 +117,7 @@ static void load_rows(const char *folder) {
         if (!name) continue;
         Table *t = table(name, 1);
         Row *row = new_row(t);
-        while ((cell = strtok_r(NULL, "\t", &save)) && strchr(cell, '=')) {
-            char *text = strchr(cell, '=');
+        while ((cell = strtok_r(NULL, "\t", &save)) && (text = strchr(cell, '='))) {
             *text++ = 0;
             Value v = {K_INT32};
             v.i = strtol(text, &end, 10);
