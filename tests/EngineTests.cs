@@ -10,7 +10,7 @@ using Xunit;
 public sealed class HostFixture : IDisposable
 {
     internal readonly AppHost Host;
-    public readonly string Folder = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+    public readonly string Folder = JobTests.NewFolder();
 
     public HostFixture()
     {

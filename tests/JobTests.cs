@@ -39,19 +39,25 @@ public class JobTests
         return table.Controls[table.Controls.IndexOf(table.Controls.OfType<Label>().First(l => l.Text == name)) + 1];
     }
 
-    private static string NewFolder() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")); }
+    internal static string NewFolder() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")); }
 
-    private static void Click(MainForm form, int entry, int item = -1)
+    /// <summary>Clicks a main window entry (or its item), with act run on the dialog it opens.</summary>
+    private static void FromMenu<T>(AppHost host, int entry, int item, Action<T> act) where T : Form
     {
-        var menu = (ToolStripMenuItem)form.Menu.Items[entry];
-        (item < 0 ? menu : menu.DropDownItems[item]).PerformClick();
+        using (var form = new MainForm(host))
+        {
+            host.Interactive = false;
+            WhenShown(act);
+            var menu = (ToolStripMenuItem)form.Menu.Items[entry];
+            (item < 0 ? menu : menu.DropDownItems[item]).PerformClick();
+        }
     }
 
     [Fact]
     public void MainWindowStartsEveryJobAndConnects()
     {
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        var host = new AppHost(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+        var host = new AppHost(NewFolder());
         using (var form = new MainForm(host))
         {
             var entries = form.Menu.Items.Cast<ToolStripMenuItem>().Select(i => i.Text).ToArray();
@@ -66,7 +72,7 @@ public class JobTests
     public void SetupHelperRunsEachMode()
     {
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-        var host = new AppHost(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+        var host = new AppHost(NewFolder());
         var settings = new AppSettings(host);
         settings.adu(ModeTarget.Scheduled);
         Func<ImportMode2, SetupRunner> run = mode => { var r = new SetupRunner(host, mode); r.SetSettings(settings); Assert.True(r.Run(), r.GetLastError()); return r; };
@@ -96,12 +102,7 @@ public class JobTests
     {
         var host = new AppHost(NewFolder());
         string[] texts = null;
-        using (var form = new MainForm(host))
-        {
-            host.Interactive = false;
-            WhenShown<AboutForm>(d => { texts = d.Controls.OfType<Label>().Select(l => l.Text).ToArray(); Find<ToolStrip>(d).Items["tsbOk"].PerformClick(); });
-            Click(form, 1);
-        }
+        FromMenu<AboutForm>(host, 1, -1, d => { texts = d.Controls.OfType<Label>().Select(l => l.Text).ToArray(); Find<ToolStrip>(d).Items["tsbOk"].PerformClick(); });
         var assembly = typeof(MainForm).Assembly;
         Assert.Contains(assembly.GetName().Version.ToString(), texts);
         Assert.Contains("Copyright: " + assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyCopyrightAttribute), false).Cast<System.Reflection.AssemblyCopyrightAttribute>().Single().Copyright, texts);
@@ -184,15 +185,10 @@ public class JobTests
     public void OptionsDialogSavesWhatWasChosen()
     {
         var host = new AppHost(NewFolder());
-        using (var form = new MainForm(host))
-        {
-            host.Interactive = false;
-            WhenShown<SettingsForm>(d => { ((CheckBox)Field(d, "AutoStart")).Checked = false; ((ComboBox)Field(d, "Density")).SelectedItem = ChoiceIndex.Note; d.AcceptButton.PerformClick(); });
-            Click(form, 2);
-            var options = new PreferenceSet(host, File.ReadAllText(host.uo() + "options.ini"));
-            Assert.True(options.LoadSettings());
-            Assert.Equal(ChoiceIndex.Note, options.Density);
-        }
+        FromMenu<SettingsForm>(host, 2, -1, d => { ((CheckBox)Field(d, "AutoStart")).Checked = false; ((ComboBox)Field(d, "Density")).SelectedItem = ChoiceIndex.Note; d.AcceptButton.PerformClick(); });
+        var options = new PreferenceSet(host, File.ReadAllText(host.uo() + "options.ini"));
+        Assert.True(options.LoadSettings());
+        Assert.Equal(ChoiceIndex.Note, options.Density);
     }
 
     [Fact]
@@ -202,12 +198,7 @@ public class JobTests
         var host = new AppHost(NewFolder());
         var exporter = new ReportExporter(host, false);
         File.Delete(exporter.ComposeFilePath());
-        using (var form = new MainForm(host))
-        {
-            host.Interactive = false;
-            WhenShown<SettingsForm3>(d => { Field(d, "SourceFilter").Text = "typed"; ((CheckBox)Field(d, "RequireRegion")).Checked = false; d.AcceptButton.PerformClick(); });
-            Click(form, 5, 0);
-        }
+        FromMenu<SettingsForm3>(host, 5, 0, d => { Field(d, "SourceFilter").Text = "typed"; ((CheckBox)Field(d, "RequireRegion")).Checked = false; d.AcceptButton.PerformClick(); });
         Assert.True(exporter.LoadSettings());
         Assert.Equal("typed", exporter.GetSourceFilter());
         Assert.False(exporter.GetRequireRegion());
@@ -222,12 +213,7 @@ public class JobTests
     public void ModeAndTimeDialogSavesTheMode()
     {
         var host = new AppHost(NewFolder());
-        using (var form = new MainForm(host))
-        {
-            host.Interactive = false;
-            WhenShown<SettingsForm2>(d => { Find<ComboBox>(d).SelectedIndex = 1; Find<ToolStrip>(d).Items[0].PerformClick(); });
-            Click(form, 8);
-        }
+        FromMenu<SettingsForm2>(host, 8, -1, d => { Find<ComboBox>(d).SelectedIndex = 1; Find<ToolStrip>(d).Items[0].PerformClick(); });
         Assert.Equal(ModeKind.Scheduled, new AppSettings(host).axc());
     }
 }

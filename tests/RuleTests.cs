@@ -49,7 +49,7 @@ public class RuleTests
     [Fact]
     public void OptionsSurviveSaveAndLoad()
     {
-        var host = new AppHost(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
+        var host = new AppHost(JobTests.NewFolder());
         var saved = new PreferenceSet(host, string.Empty) { AutoStart = false, Mode = ChoiceIndex.Body, Density = ChoiceIndex.Location };
         saved.SaveSettings();
         var loaded = new PreferenceSet(host, saved.DataFolder);
