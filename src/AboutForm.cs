@@ -184,14 +184,11 @@ internal sealed class AboutForm : Form
     }
 
     /// <summary>
-    /// Opens the link of the license label.
+    /// Opens the link of the license label: the license text.
     /// </summary>
     private void _OpenLicenseLink()
     {
-        System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo();
-        psi.UseShellExecute = true;
-        psi.FileName = Strings.Form_About_EMail;
-        System.Diagnostics.Process.Start(psi);
+        this._DisplayGnuLicense();
     }
 
     /// <summary>
@@ -377,7 +374,7 @@ internal sealed class AboutForm : Form
         this.llLicense.TabIndex = 18;
         this.llLicense.TabStop = true;
         this.llLicense.Text = "Display the GNU license text here.";
-        this.llLicense.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.__OnGnuLicenseClicked);
+        this.llLicense.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.__OnLicenseLinkClicked);
         // 
         // lcsHr2
         // 

@@ -8,18 +8,19 @@ using Xunit;
 
 public class JobTests
 {
-    /// <summary>Runs act on the dialog of type T once its modal loop shows it.</summary>
-    private static void WhenShown<T>(Action<T> act) where T : Form
+    /// <summary>Runs act on the dialog of type T (that which picks, if given) once its modal loop shows it.</summary>
+    private static Timer WhenShown<T>(Action<T> act, Func<T, bool> which = null) where T : Form
     {
         var timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
-            T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+            T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f)));
             if (form == null) return;
             timer.Dispose();
             act(form);
         };
         timer.Start();
+        return timer;
     }
 
     private static T Find<T>(Control parent) where T : Control
@@ -102,7 +103,21 @@ public class JobTests
     {
         var host = new AppHost(NewFolder());
         string[] texts = null;
-        FromMenu<AboutForm>(host, 1, -1, d => { texts = d.Controls.OfType<Label>().Select(l => l.Text).ToArray(); Find<ToolStrip>(d).Items["tsbOk"].PerformClick(); });
+        int messages = 0;
+        FromMenu<AboutForm>(host, 1, -1, d =>
+        {
+            texts = d.Controls.OfType<Label>().Select(l => l.Text).ToArray();
+            // The licence link shows the licence text in a message; the Project button opens the web page instead.
+            host.Interactive = true;
+            var link = (LinkLabel)d.Controls["llLicense"];
+            using (WhenShown<Form>(m => { messages++; m.Close(); }, m => !(m is AboutForm)))
+                typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            using (WhenShown<Form>(m => { messages++; m.Close(); }, m => !(m is AboutForm)))
+                try { Find<ToolStrip>(d).Items["tsbProjectPage"].PerformClick(); } catch (System.ComponentModel.Win32Exception) { }
+            host.Interactive = false;
+            Find<ToolStrip>(d).Items["tsbOk"].PerformClick();
+        });
+        Assert.Equal(1, messages);
         var assembly = typeof(MainForm).Assembly;
         Assert.Contains(assembly.GetName().Version.ToString(), texts);
         Assert.Contains("Copyright: " + assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyCopyrightAttribute), false).Cast<System.Reflection.AssemblyCopyrightAttribute>().Single().Copyright, texts);
