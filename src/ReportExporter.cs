@@ -334,7 +334,6 @@ internal sealed class ReportExporter
         this.SetRequireSource(wf_main.jh(section, StringTable.wd(1285521018), true));
         this.SetRequireDestination(wf_main.jh(section, StringTable.wd(1285521041), true));
         this.SetUseDateRange(wf_main.jh(section, StringTable.wd(1285521039), true));
-        this.SetUseDateRange(true);
 
         // Start and end are parsed with the invariant culture, matching how SaveSettings writes
         // them, so the values round-trip whatever the user's culture. A stored value that cannot

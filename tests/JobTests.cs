@@ -213,10 +213,11 @@ public class JobTests
         var host = new AppHost(NewFolder());
         var exporter = new ReportExporter(host, false);
         File.Delete(exporter.ComposeFilePath());
-        FromMenu<SettingsForm3>(host, 5, 0, d => { Field(d, "SourceFilter").Text = "typed"; ((CheckBox)Field(d, "RequireRegion")).Checked = false; d.AcceptButton.PerformClick(); });
+        FromMenu<SettingsForm3>(host, 5, 0, d => { Field(d, "SourceFilter").Text = "typed"; ((CheckBox)Field(d, "RequireRegion")).Checked = ((CheckBox)Field(d, "UseDateRange")).Checked = false; d.AcceptButton.PerformClick(); });
         Assert.True(exporter.LoadSettings());
         Assert.Equal("typed", exporter.GetSourceFilter());
         Assert.False(exporter.GetRequireRegion());
+        Assert.False(exporter.GetUseDateRange());
         // A saved file that cannot be read gives the load error with its path.
         using (new FileStream(exporter.ComposeFilePath(), FileMode.Open, FileAccess.Read, FileShare.None))
             Assert.False(exporter.LoadSettings());
