@@ -45,9 +45,8 @@ internal sealed class SettingsForm2 : Form {
 
     private void LoadValues()
     {
-        // The picker always opens at 12:00 on 2000-01-01. Only the mode comes from the settings,
-        // so the time shown here does not depend on them.
-        this.box4.Value = new DateTime(2000, 1, 1, 12, 0, 0);
+        // The picker opens at the saved time of day, so OK keeps it unless the user changes it.
+        this.box4.Value = GetSettings().axe();
         // Combo index 0 means Immediate and index 1 means Scheduled. Any other mode also shows
         // index 0.
         switch (GetSettings().axc())
@@ -93,7 +92,7 @@ internal sealed class SettingsForm2 : Form {
         // The combo index is cast straight to ModeTarget, so the item order in box3 must match
         // ModeTarget values 0 and 1.
         GetSettings().adu((ModeTarget)this.box3.SelectedIndex);
-        // The full DateTime is passed on, including the fixed 2000-01-01 date part.
+        // The full DateTime is passed on, including the date part the picker opened with.
         GetSettings().adu(this.box4.Value);
         result = true;
         return result;

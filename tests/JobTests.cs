@@ -229,7 +229,10 @@ public class JobTests
     public void ModeAndTimeDialogSavesTheMode()
     {
         var host = new AppHost(NewFolder());
+        // The saved time of day is kept when only the mode is changed.
+        new AppSettings(host).adu(new DateTime(2000, 1, 1, 7, 30, 0));
         FromMenu<SettingsForm2>(host, 8, -1, d => { Find<ComboBox>(d).SelectedIndex = 1; Find<ToolStrip>(d).Items[0].PerformClick(); });
         Assert.Equal(ModeKind.Scheduled, new AppSettings(host).axc());
+        Assert.Equal(new TimeSpan(7, 30, 0), new AppSettings(host).axe().TimeOfDay);
     }
 }
