@@ -832,6 +832,7 @@ internal sealed class ReportExporter
             // WaitForExit blocks the calling thread, which may be the background worker, until the
             // external program ends.
             process.WaitForExit();
+            process.Dispose();
 
             // The entry file is not deleted here. Its path is handed to the host's aua() list.
             this.GetHost().aua().Add(entry_file);

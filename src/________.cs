@@ -610,9 +610,11 @@ internal sealed class SetupRunner
 			// prompt or a missing helper throws, and the message becomes the last error.
 			processStartInfo.UseShellExecute = true;
 			processStartInfo.Verb = StringTable.wd(1285538451);
-			Process process = Process.Start(processStartInfo);
-			// Waiting matters: the result keys are only present once the helper has exited.
-			process.WaitForExit();
+			using (Process process = Process.Start(processStartInfo))
+			{
+				// Waiting matters: the result keys are only present once the helper has exited.
+				process.WaitForExit();
+			}
 		}
 		catch (Exception ex)
 		{
