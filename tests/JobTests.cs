@@ -110,9 +110,10 @@ public class JobTests
             // The licence link shows the licence text in a message; the Project button opens the web page instead.
             host.Interactive = true;
             var link = (LinkLabel)d.Controls["llLicense"];
-            using (WhenShown<Form>(m => { messages++; m.Close(); }, m => !(m is AboutForm)))
+            Func<Timer> countMessage = () => WhenShown<Form>(m => { messages++; m.Close(); }, m => !(m is AboutForm));
+            using (countMessage())
                 typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
-            using (WhenShown<Form>(m => { messages++; m.Close(); }, m => !(m is AboutForm)))
+            using (countMessage())
                 try { Find<ToolStrip>(d).Items["tsbProjectPage"].PerformClick(); } catch (System.ComponentModel.Win32Exception) { }
             host.Interactive = false;
             Find<ToolStrip>(d).Items["tsbOk"].PerformClick();
