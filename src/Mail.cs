@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Mail;
+using System.Net.Security;
 
 /// <summary>Sends one mail with its attachments through an SMTP server.</summary>
 internal sealed class SmtpMailSender
@@ -39,7 +40,7 @@ internal sealed class SmtpMailSender
                     message.Attachments.Add(new Attachment(file));
                 client.EnableSsl = SecurityMode;
                 if (UseAuthentication) client.Credentials = new NetworkCredential(UserName, Password);
-                if (!ValidateCertificates) ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+                ServicePointManager.ServerCertificateValidationCallback = ValidateCertificates ? null : (RemoteCertificateValidationCallback)((s, c, ch, e) => true);
                 client.Send(message);
             }
             StatusMessage = string.Empty;
