@@ -1,0 +1,143 @@
+using System;
+using System.Diagnostics;
+
+internal sealed class SetupRunner
+{
+	private AppHost context;
+
+	private ImportMode2 mode;
+
+	private AppSettings settings;
+
+	private string lastError;
+
+	public SetupRunner(AppHost contextFlowManagerCls, ImportMode2 targetApp)
+	{
+		SetContext(contextFlowManagerCls);
+		SetMode(targetApp);
+	}
+
+	public AppHost GetContext()
+	{
+		return context;
+	}
+
+	public void SetContext(AppHost contextFlowManagerCls)
+	{
+		context = contextFlowManagerCls;
+	}
+
+	public ImportMode2 GetMode()
+	{
+		return mode;
+	}
+
+	public void SetMode(ImportMode2 targetApp)
+	{
+		mode = targetApp;
+	}
+
+	public AppSettings GetSettings()
+	{
+		return settings;
+	}
+
+	public void SetSettings(AppSettings paramCls)
+	{
+		settings = paramCls;
+	}
+
+	public string GetLastError()
+	{
+		return lastError;
+	}
+
+	private void SetLastError(string value)
+	{
+		lastError = value;
+	}
+
+	/// <summary>
+	/// Writes a uniquely named INI, runs the helper elevated with that file name as its only
+	/// argument, and reads back what the helper wrote.
+	/// </summary>
+	public bool Run()
+	{
+		bool result = false;
+		// A new Guid per run keeps concurrent or repeated runs from sharing a settings file.
+		string iniName = string.Format(StringTable.wd(1285490971), GetContext().uo(), Guid.NewGuid().ToString());
+		GetContext().aua().Add(iniName);
+		ConfigStore config = new ConfigStore(iniName, true);
+		config.jh(StringTable.wd(1285514949), StringTable.wd(1285538701), StringTable.wd(1285538750), false);
+		string modeName = string.Empty;
+		switch (GetMode())
+		{
+		case ImportMode2.Setup:
+			modeName = StringTable.wd(1285538774);
+			break;
+		case ImportMode2.Update:
+			modeName = StringTable.wd(1285538761);
+			break;
+		case ImportMode2.Verify:
+			modeName = StringTable.wd(1285538812);
+			break;
+		case ImportMode2.Remove:
+			modeName = StringTable.wd(1285538794);
+			break;
+		}
+		config.jh(StringTable.wd(1285514949), StringTable.wd(1285538320), modeName, false);
+		if (GetMode() == ImportMode2.Setup)
+		{
+			string argumentText = string.Empty;
+			// Only Setup writes the argument text; its placeholders are replaced with the
+			// formatted setting value and the host folder.
+			argumentText = ((GetSettings().axd() != 0) ? ResourceStrings.GetPrimaryText() : ResourceStrings.GetSecondaryText());
+			argumentText = argumentText.Replace(StringTable.wd(1285538316), GetSettings().axe().ToString(StringTable.wd(1285538367)));
+			argumentText = argumentText.Replace(StringTable.wd(1285538336), string.Format(StringTable.wd(1285538396), GetContext().un()));
+			config.jh(StringTable.wd(1285514949), StringTable.wd(1285538377), argumentText, false);
+		}
+		config.arf();
+		config.ji();
+		// The helper gets only the file name, so every setting must be written to the file before
+		// it starts.
+		try
+		{
+			ProcessStartInfo processStartInfo = new ProcessStartInfo();
+			processStartInfo.FileName = string.Format(StringTable.wd(1285538427), GetContext().un());
+			processStartInfo.Arguments = iniName;
+			// Shell execute is required for the Verb to take effect. Declining the elevation
+			// prompt or a missing helper throws, and the message becomes the last error.
+			processStartInfo.UseShellExecute = true;
+			processStartInfo.Verb = StringTable.wd(1285538451);
+			using (Process process = Process.Start(processStartInfo))
+			{
+				// Waiting matters: the result keys are only present once the helper has exited.
+				process.WaitForExit();
+			}
+		}
+		catch (Exception ex)
+		{
+			SetLastError(ex.Message);
+			return result;
+		}
+		// Reopened so that values written by the helper process are read, not the ones cached from
+		// before.
+		config = new ConfigStore(iniName, true);
+		if (!config.jh(StringTable.wd(1285514949), StringTable.wd(1285538439), false))
+		{
+			SetLastError(config.jh(StringTable.wd(1285514949), StringTable.wd(1285538442), string.Empty));
+			config.ji();
+			return result;
+		}
+		// In Verify mode a successful run can still fail if the returned text contains the marker,
+		// compared in lower case.
+		if (GetMode() == ImportMode2.Verify && config.jh(StringTable.wd(1285514949), StringTable.wd(1285538377), string.Empty).ToLower().Contains(StringTable.wd(1285538471)))
+		{
+			SetLastError(StringTable.wd(1285538520));
+			config.ji();
+			return result;
+		}
+		result = true;
+		return result;
+	}
+}

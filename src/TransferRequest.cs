@@ -1,0 +1,276 @@
+using System;
+using System.Data;
+using System.Windows.Forms;
+
+internal sealed class TransferRequest
+{
+	private AppHost context;
+
+	private ImportMode kind;
+
+	private bool hasChanges;
+
+	private DataTable resultTable;
+
+	private string sourceName;
+
+	private DataRow[] selectedRows;
+
+	private string lastError;
+
+	public TransferRequest(AppHost contextFlowManagerCls, ImportMode providerCode, bool isRerun)
+	{
+		SetContext(contextFlowManagerCls);
+		SetKind(providerCode);
+		SetHasChanges(isRerun);
+	}
+
+	public AppHost GetContext()
+	{
+		return context;
+	}
+
+	public void SetContext(AppHost contextFlowManagerCls)
+	{
+		context = contextFlowManagerCls;
+	}
+
+	public ImportMode GetKind()
+	{
+		return kind;
+	}
+
+	public void SetKind(ImportMode providerCode)
+	{
+		kind = providerCode;
+	}
+
+	public bool GetHasChanges()
+	{
+		return hasChanges;
+	}
+
+	public void SetHasChanges(bool isRerun)
+	{
+		hasChanges = isRerun;
+	}
+
+	public DataTable GetResultTable()
+	{
+		return resultTable;
+	}
+
+	public void SetResultTable(DataTable value)
+	{
+		resultTable = value;
+	}
+
+	public string GetSourceName()
+	{
+		return sourceName;
+	}
+
+	public void SetSourceName(string value)
+	{
+		sourceName = value;
+	}
+
+	public DataRow[] GetSelectedRows()
+	{
+		return selectedRows;
+	}
+
+	public void SetSelectedRows(DataRow[] value)
+	{
+		selectedRows = value;
+	}
+
+	public string GetStatusMessage()
+	{
+		return (GetKind() == ImportMode.Custom) ? StringTable.wd(1285500940) : StringTable.wd(1285500977);
+	}
+
+	public string GetTitleText()
+	{
+		switch (GetKind())
+		{
+		case ImportMode.Custom:
+			return StringTable.wd(1285500965);
+		case ImportMode.DataSource:
+			return StringTable.wd(1285501014);
+		default:
+			return StringTable.wd(1285512369);
+		}
+	}
+
+	public string GetActionCaption()
+	{
+		// For Custom, the action and cancel captions use the same text.
+		return (GetKind() != ImportMode.Custom) ? StringTable.wd(1285512257) : StringTable.wd(1285501031);
+	}
+
+	public string GetCancelCaption()
+	{
+		return (GetKind() != ImportMode.Custom) ? StringTable.wd(1285501035) : StringTable.wd(1285501031);
+	}
+
+	public string GetLastError()
+	{
+		return lastError;
+	}
+
+	private void SetLastError(string value)
+	{
+		lastError = value;
+	}
+
+	public bool ShowConfirmDialog()
+	{
+		bool result = false;
+		bool isUnavailable = false;
+		// Kinds not listed here skip the availability check and go straight to preparation.
+		switch (GetKind())
+		{
+		case ImportMode.First:
+			isUnavailable = (GetContext().atx().qs() == CheckResult.NotAvailable);
+			break;
+		case ImportMode.Second:
+			isUnavailable = (GetContext().atx().qr() == CheckResult.NotAvailable);
+			break;
+		case ImportMode.Third:
+			isUnavailable = (GetContext().atx().pw() == CheckResult.NotAvailable);
+			break;
+		case ImportMode.DataSource:
+			isUnavailable = (GetContext().atx().ql() == CheckResult.NotAvailable);
+			break;
+		case ImportMode.Custom:
+			isUnavailable = (GetContext().atx().aso(StringTable.wd(1285504822)) == CheckResult.NotAvailable);
+			break;
+		}
+		if (isUnavailable)
+		{
+			GetContext().uo(StringTable.wd(1285501087), false);
+		}
+		else if (!PrepareSource())
+		{
+			GetContext().uo(GetLastError(), false);
+		}
+		else
+		{
+			using (TransferDialog dialog = new TransferDialog())
+			{
+				dialog.tn(this);
+				// True only when the dialog closes with OK; an unavailable kind or failed
+				// preparation shows a message and returns false.
+				if (dialog.ShowDialog() == DialogResult.OK)
+				{
+					result = true;
+				}
+			}
+		}
+		return result;
+	}
+
+	public bool PrepareSource()
+	{
+		bool result = false;
+		RecordStore store = GetContext().atw().aum();
+		DateTime now = DateTime.Now;
+		// Tries the current year's record first, then the previous year's. Only if both are
+		// missing does preparation fail.
+		LookupResult lookup = DataAccess.abj(store, now.Year);
+		if (lookup == null)
+		{
+			RecordStore store2 = GetContext().atw().aum();
+			DateTime now2 = DateTime.Now;
+			lookup = DataAccess.abj(store2, now2.Year - 1);
+			if (lookup == null)
+			{
+				SetLastError(StringTable.wd(1285501780));
+				return result;
+			}
+		}
+		ArgumentList filter = null;
+		string tableName = string.Empty;
+		switch (GetKind())
+		{
+		case ImportMode.First:
+			tableName = StringTable.wd(1285501861);
+			filter = DataAccess.QueryHelper.abk(new string[2]
+			{
+				string.Format(StringTable.wd(1285491337), lookup.jp),
+				StringTable.wd(1285501864)
+			});
+			break;
+		case ImportMode.Second:
+			tableName = StringTable.wd(1285501894);
+			filter = DataAccess.QueryHelper.abk(new string[2]
+			{
+				string.Format(StringTable.wd(1285491337), lookup.jp),
+				StringTable.wd(1285501864)
+			});
+			break;
+		case ImportMode.Third:
+			tableName = StringTable.wd(1285501896);
+			filter = DataAccess.QueryHelper.abk(new string[2]
+			{
+				string.Format(StringTable.wd(1285491337), lookup.jp),
+				StringTable.wd(1285501864)
+			});
+			break;
+		case ImportMode.Custom:
+			tableName = StringTable.wd(1285501946);
+			filter = DataAccess.QueryHelper.abk(new string[1]
+			{
+				StringTable.wd(1285501932)
+			});
+			break;
+		}
+		// DataSource builds its table from the import source instead of querying, and a null table
+		// means BuildSourceTable has already set the error.
+		if (GetKind() == ImportMode.DataSource)
+		{
+			SetResultTable(BuildSourceTable());
+			if (GetResultTable() == null)
+			{
+				return result;
+			}
+		}
+		else
+		{
+			SetResultTable(DataAccess.abj(GetContext().atw().aum(), tableName, filter, null, null, 0, -1, true));
+		}
+		result = true;
+		return result;
+	}
+
+	private DataTable BuildSourceTable()
+	{
+		DataTable result = null;
+		ImportSource source = new ImportSource(GetContext().atw().aum(), GetContext().atw().auj(), false);
+		if (!source.alc())
+		{
+			SetLastError(source.azv());
+			return result;
+		}
+		// The result has three columns: a Guid id, a formatted display text and a name.
+		result = new DataTable();
+		result.Columns.Add(StringTable.wd(1285512407), typeof(Guid));
+		result.Columns.Add(StringTable.wd(1285500977), typeof(string));
+		result.Columns.Add(StringTable.wd(1285512257), typeof(string));
+		// Rows are read in sorted order, and those whose flag column holds -1 are left out.
+		DataRow[] rows = source.azs().Select(string.Empty, StringTable.wd(1285501467));
+		foreach (DataRow dataRow in rows)
+		{
+			if (Convert.ToInt32(dataRow[StringTable.wd(1285512250)]) != -1)
+			{
+				DataRow newRow = result.NewRow();
+				newRow[StringTable.wd(1285512407)] = dataRow[StringTable.wd(1285512407)];
+				newRow[StringTable.wd(1285500977)] = string.Format(StringTable.wd(1285491748), Convert.ToInt32(dataRow[StringTable.wd(1285512285)]), dataRow[StringTable.wd(1285512369)].ToString());
+				newRow[StringTable.wd(1285512257)] = dataRow[StringTable.wd(1285512257)].ToString();
+				result.Rows.Add(newRow);
+			}
+		}
+		return result;
+	}
+}
