@@ -31,12 +31,12 @@ internal sealed class AppHost : IDisposable
         availability = new Availability(this);
     }
 
-    public string TempPath { get { return uo(); } }
+    public string TempPath { get { return GetWorkFolder(); } }
 
     /// <summary>The engine library: EnginePath in the work folder's engine.ini, else the one beside the program.</summary>
     public string EnginePath
     {
-        get { return new IniFile(uo() + "engine.ini").ReadString("Engine", "Path", un() + "libengine.so"); }
+        get { return new IniFile(GetWorkFolder() + "engine.ini").ReadString("Engine", "Path", GetProgramFolder() + "libengine.so"); }
     }
 
     public RecordStore Store { get; private set; }
@@ -44,33 +44,32 @@ internal sealed class AppHost : IDisposable
     /// <summary>Loads the engine and opens the data session on it.</summary>
     public void Connect()
     {
-        Bridge.Initialize(EnginePath, uo(), aq.Default);
+        Bridge.Initialize(EnginePath, GetWorkFolder(), aq.Default);
         Store = Bridge.QueryConnection();
     }
 
-    public DataSession atw() { return session; }
-    public Availability atx() { return availability; }
-    public StatusLine aty() { return status; }
-    public MailSettings atz() { return mail ?? (mail = new MailSettings(uo() + "mail.ini")); }
+    public DataSession GetSession() { return session; }
+    public Availability GetAvailability() { return availability; }
+    public StatusLine GetStatusLine() { return status; }
+    public MailSettings GetMailSettings() { return mail ?? (mail = new MailSettings(GetWorkFolder() + "mail.ini")); }
 
-    public string uo() { return workFolder; }
-    public string un() { return AppServices.br.xt(AppDomain.CurrentDomain.BaseDirectory); }
-    public List<string> aua() { return tempFiles; }
-    public bool atv() { return CancelRequested; }
+    public string GetWorkFolder() { return workFolder; }
+    public string GetProgramFolder() { return AppServices.br.xt(AppDomain.CurrentDomain.BaseDirectory); }
+    public List<string> GetTempFiles() { return tempFiles; }
+    public bool IsCancelRequested() { return CancelRequested; }
 
     /// <summary>True when neither external mail program is beside the program, so mail goes by SMTP.</summary>
-    public bool auc()
+    public bool HasNoMailProgram()
     {
-        return !File.Exists(un() + StringTable.wd(1285491592)) && !File.Exists(un() + StringTable.wd(1285491611));
+        return !File.Exists(GetProgramFolder() + StringTable.wd(1285491592)) && !File.Exists(GetProgramFolder() + StringTable.wd(1285491611));
     }
 
-    public void uo(string message, bool fromWorker) { un(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, fromWorker); }
-    public void ShowMessage(string message, bool fromWorker) { uo(message, fromWorker); }
-    public void auh(string message, bool fromWorker) { un(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information, fromWorker); }
-    public void aui(string caption) { auh(caption, false); }
+    public void ShowError(string message, bool fromWorker) { ShowMessageBox(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, fromWorker); }
+    public void ShowInformation(string message, bool fromWorker) { ShowMessageBox(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information, fromWorker); }
+    public void ShowInformation(string caption) { ShowInformation(caption, false); }
 
     /// <summary>Shows a message; without a user the answer is Yes (or OK).</summary>
-    public DialogResult un(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, bool fromWorker)
+    public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, bool fromWorker)
     {
         if (!Interactive) return buttons == MessageBoxButtons.OK ? DialogResult.OK : DialogResult.Yes;
         return MessageBox.Show(text, caption, buttons, icon);
@@ -94,15 +93,15 @@ internal sealed class DataSession
     private readonly AppHost host;
     public DataSession(AppHost host) { this.host = host; }
 
-    public string vk() { return Environment.UserName; }
-    public string vl() { return host.atz().hk(); }
-    public int vq() { return DateTime.Now.Year; }
-    public string vs() { return Environment.MachineName; }
-    public void auo() { host.aty().lu(vs()); }
-    public void aun() { aum().Commit(); }
-    public RecordStore aum() { return host.Store; }
+    public string GetUserName() { return Environment.UserName; }
+    public string GetSenderAddress() { return host.GetMailSettings().GetFromAddress(); }
+    public int GetYear() { return DateTime.Now.Year; }
+    public string GetName() { return Environment.MachineName; }
+    public void Begin() { host.GetStatusLine().SetText(GetName()); }
+    public void Commit() { GetStore().Commit(); }
+    public RecordStore GetStore() { return host.Store; }
     /// <summary>The engine table that ImportSource reads.</summary>
-    public string auj() { return "Source"; }
+    public string GetSourceTable() { return "Source"; }
 }
 
 /// <summary>Checks before a job: a question to the user, or whether the engine holds its data.</summary>
@@ -111,22 +110,22 @@ internal sealed class Availability
     private readonly AppHost host;
     public Availability(AppHost host) { this.host = host; }
 
-    public CheckResult aso(string question)
+    public CheckResult Ask(string question)
     {
-        return host.un(question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, false) == DialogResult.Yes ? CheckResult.Available : CheckResult.NotAvailable;
+        return host.ShowMessageBox(question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, false) == DialogResult.Yes ? CheckResult.Available : CheckResult.NotAvailable;
     }
 
-    public bool ast(int period) { return host.Store != null && DataAccess.abj(host.Store, period) != null; }
-    public CheckResult asm() { return Has(StringTable.wd(1285491621)); }
-    public CheckResult pu() { return Has(StringTable.wd(1285491217)); }
-    public CheckResult asr() { return Has(StringTable.wd(1285491202)); }
-    public bool asn() { return Has(StringTable.wd(1285492216)) == CheckResult.Available; }
-    public CheckResult qs() { return Has(StringTable.wd(1285501861)); }
-    public CheckResult qr() { return Has(StringTable.wd(1285501894)); }
-    public CheckResult pw() { return Has(StringTable.wd(1285501896)); }
-    public CheckResult ql() { return Has(host.atw().auj()); }
+    public bool HasLookup(int year) { return host.Store != null && DataAccess.abj(host.Store, year) != null; }
+    public CheckResult HasPrimaryTable() { return HasRows(StringTable.wd(1285491621)); }
+    public CheckResult HasSecondaryTable() { return HasRows(StringTable.wd(1285491217)); }
+    public CheckResult HasCombinedTable() { return HasRows(StringTable.wd(1285491202)); }
+    public bool HasLinkTable() { return HasRows(StringTable.wd(1285492216)) == CheckResult.Available; }
+    public CheckResult HasFirstTable() { return HasRows(StringTable.wd(1285501861)); }
+    public CheckResult HasSecondTable() { return HasRows(StringTable.wd(1285501894)); }
+    public CheckResult HasThirdTable() { return HasRows(StringTable.wd(1285501896)); }
+    public CheckResult HasSourceTable() { return HasRows(host.GetSession().GetSourceTable()); }
 
-    private CheckResult Has(string table)
+    private CheckResult HasRows(string table)
     {
         return host.Store != null && host.Store.ExecuteCount(table) > 0 ? CheckResult.Available : CheckResult.NotAvailable;
     }
@@ -137,7 +136,7 @@ internal sealed class StatusLine
 {
     public string Text { get; private set; }
     public event EventHandler Changed;
-    public void lu(string text)
+    public void SetText(string text)
     {
         Text = text;
         if (Changed != null) Changed(this, EventArgs.Empty);
@@ -153,25 +152,25 @@ internal sealed class MailSettings
 
     public MailSettings(string path) { file = new IniFile(path); }
 
-    public ConnectionKind aqs() { return (ConnectionKind)file.ReadInt(Section, "Kind", 0); }
-    public bool aqt() { return file.ReadInt(Section, "Program", 0) != 0; }
-    public int aqu() { return file.ReadInt(Section, "Port", 25); }
-    public bool aqv() { return file.ReadInt(Section, "Ssl", 0) != 0; }
-    public bool aqw() { return file.ReadInt(Section, "Authenticate", 0) != 0; }
-    public bool aqx() { return file.ReadInt(Section, "ValidateCertificates", 1) != 0; }
-    public string hj() { return file.ReadString(Section, "Host", "127.0.0.1"); }
-    public string hk() { return file.ReadString(Section, "From", string.Empty); }
-    public string hl() { return file.ReadString(Section, "FromName", string.Empty); }
-    public string hm() { return file.ReadString(Section, "User", string.Empty); }
-    public string hn() { return file.ReadString(Section, "Password", string.Empty); }
-    public string ho() { return error; }
+    public ConnectionKind GetConnectionKind() { return (ConnectionKind)file.ReadInt(Section, "Kind", 0); }
+    public bool UsesFirstProgram() { return file.ReadInt(Section, "Program", 0) != 0; }
+    public int GetPort() { return file.ReadInt(Section, "Port", 25); }
+    public bool UsesSsl() { return file.ReadInt(Section, "Ssl", 0) != 0; }
+    public bool UsesAuthentication() { return file.ReadInt(Section, "Authenticate", 0) != 0; }
+    public bool ValidatesCertificates() { return file.ReadInt(Section, "ValidateCertificates", 1) != 0; }
+    public string GetHost() { return file.ReadString(Section, "Host", "127.0.0.1"); }
+    public string GetFromAddress() { return file.ReadString(Section, "From", string.Empty); }
+    public string GetFromName() { return file.ReadString(Section, "FromName", string.Empty); }
+    public string GetUserName() { return file.ReadString(Section, "User", string.Empty); }
+    public string GetPassword() { return file.ReadString(Section, "Password", string.Empty); }
+    public string GetError() { return error; }
 
-    public void hi(string fromAddress) { file.WriteString(Section, "From", fromAddress); }
+    public void SetFromAddress(string fromAddress) { file.WriteString(Section, "From", fromAddress); }
 
-    /// <summary>Checks that a host and a sender are set; ho() tells what is missing.</summary>
-    public bool aqz()
+    /// <summary>Checks that a host and a sender are set; GetError() tells what is missing.</summary>
+    public bool Validate()
     {
-        error = string.IsNullOrEmpty(hj()) ? "No mail host is set." : string.IsNullOrEmpty(hk()) ? "No sender address is set." : null;
+        error = string.IsNullOrEmpty(GetHost()) ? "No mail host is set." : string.IsNullOrEmpty(GetFromAddress()) ? "No sender address is set." : null;
         return error == null;
     }
 }

@@ -138,7 +138,7 @@ internal sealed class AppSettings
     public AppSettings(AppHost host)
     {
         this.host = host;
-        path = host.uo() + "settings.ini";
+        path = host.GetWorkFolder() + "settings.ini";
     }
 
     private ConfigStore Open() { return new ConfigStore(path, true); }

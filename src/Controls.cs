@@ -53,7 +53,7 @@ internal sealed class ProgramSettings
     public string AssemblyVersion { get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); } }
     public string AssemblyCopyright { get { return Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyCopyrightAttribute>().Copyright; } }
 
-    public void ShowUserMessageWindow(string text, bool fromWorker) { host.auh(text, fromWorker); }
+    public void ShowUserMessageWindow(string text, bool fromWorker) { host.ShowInformation(text, fromWorker); }
 }
 
 /// <summary>A dialog of one body control with OK and Cancel; OK closes it when Accept agrees.</summary>

@@ -91,16 +91,16 @@ internal sealed class ImportSession
         }
 
         // Modes without a prompt leave msg empty and go straight to editing. A prompt answered
-        // with 0 calls aui instead, and Run returns false.
-        if ((!string.IsNullOrEmpty(msg)) && (this.GetApplication().atx().aso(msg) == 0))
+        // with 0 calls ShowInformation instead, and Run returns false.
+        if ((!string.IsNullOrEmpty(msg)) && (this.GetApplication().GetAvailability().Ask(msg) == 0))
         {
-            this.GetApplication().aui(caption);
+            this.GetApplication().ShowInformation(caption);
         }
         else
         {
             if (!this.ParseEntries())
             {
-                this.GetApplication().uo(this.GetErrorKey(), false);
+                this.GetApplication().ShowError(this.GetErrorKey(), false);
 
             }
             else
@@ -116,7 +116,7 @@ internal sealed class ImportSession
 
                         if (!result)
                         {
-                            this.GetApplication().uo(this.GetErrorKey(), false);
+                            this.GetApplication().ShowError(this.GetErrorKey(), false);
                         }
                     }
                 }

@@ -61,7 +61,7 @@ internal sealed class LogImporter
 
         if (!this.ScanLogFiles())
         {
-            this.Owner.ShowMessage(this.ErrorMessage, false);
+            this.Owner.ShowError(this.ErrorMessage, false);
             return result;
         }
 

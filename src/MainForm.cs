@@ -27,10 +27,10 @@ internal sealed class MainForm : Form
         Controls.Add(strip);
         Controls.Add(menu);
         MainMenuStrip = menu;
-        host.aty().Changed += (s, e) => ShowStatus(host.aty().Text);
+        host.GetStatusLine().Changed += (s, e) => ShowStatus(host.GetStatusLine().Text);
         worker.DoWork += RunReport;
         worker.ProgressChanged += (s, e) => ShowStatus((string)e.UserState);
-        worker.RunWorkerCompleted += (s, e) => { if (e.Error != null) host.uo(e.Error.Message, false); };
+        worker.RunWorkerCompleted += (s, e) => { if (e.Error != null) host.ShowError(e.Error.Message, false); };
         FormClosed += (s, e) => host.Dispose();
 
         Add(null, "Connect engine", () => { host.Connect(); ShowStatus(host.EnginePath); });
@@ -64,7 +64,7 @@ internal sealed class MainForm : Form
             item.Click += (s, e) =>
             {
                 try { job(); }
-                catch (Exception ex) when (!(ex is OutOfMemoryException)) { host.uo(ex.Message, false); }
+                catch (Exception ex) when (!(ex is OutOfMemoryException)) { host.ShowError(ex.Message, false); }
             };
         }
         (parent == null ? menu.Items : parent.DropDownItems).Add(item);
@@ -80,7 +80,7 @@ internal sealed class MainForm : Form
     /// <summary>The options are kept as INI text in options.ini in the work folder.</summary>
     private void EditOptions()
     {
-        string path = host.uo() + "options.ini";
+        string path = host.GetWorkFolder() + "options.ini";
         PreferenceSet options = new PreferenceSet(host, File.Exists(path) ? File.ReadAllText(path) : string.Empty);
         if (options.EditOptions()) File.WriteAllText(path, options.DataFolder);
     }
@@ -111,7 +111,7 @@ internal sealed class MainForm : Form
         SetupRunner runner = new SetupRunner(host, mode);
         runner.SetSettings(new AppSettings(host));
         if (runner.Run()) ShowStatus(mode.ToString());
-        else host.uo(runner.GetLastError(), false);
+        else host.ShowError(runner.GetLastError(), false);
     }
 
     /// <summary>Runs the report with the saved settings, reporting progress to the status line.</summary>
@@ -120,7 +120,7 @@ internal sealed class MainForm : Form
         host.CancelRequested = false;
         ReportExporter exporter = new ReportExporter(host, false);
         exporter.SetWorker(worker);
-        if (!exporter.LoadSettings()) host.uo(exporter.GetErrorMessage(), true);
-        else if (!exporter.ExecuteExport() && !string.IsNullOrEmpty(exporter.GetErrorMessage())) host.uo(exporter.GetErrorMessage(), true);
+        if (!exporter.LoadSettings()) host.ShowError(exporter.GetErrorMessage(), true);
+        else if (!exporter.ExecuteExport() && !string.IsNullOrEmpty(exporter.GetErrorMessage())) host.ShowError(exporter.GetErrorMessage(), true);
     }
 }

@@ -170,7 +170,7 @@ internal sealed class PreferenceSet
         if (!this.LoadSettings())
         {
             // When loading fails the Caption text is shown and the dialog is never opened.
-            this.Owner.ShowMessage(this.Caption, false);
+            this.Owner.ShowError(this.Caption, false);
             return result;
         }
 

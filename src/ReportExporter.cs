@@ -251,7 +251,7 @@ internal sealed class ReportExporter
 
     public string ComposeFilePath()
     {
-        return string.Format(StringTable.wd(1285521196), this.GetHost().atw().vk());
+        return string.Format(StringTable.wd(1285521196), this.GetHost().GetSession().GetUserName());
     }
 
     /// <summary>
@@ -267,7 +267,7 @@ internal sealed class ReportExporter
 
         if (!this.LoadSettings())
         {
-            this.GetHost().uo(this.GetErrorMessage(), false);
+            this.GetHost().ShowError(this.GetErrorMessage(), false);
             return go;
         }
 
@@ -287,21 +287,21 @@ internal sealed class ReportExporter
     }
 
     /// <summary>
-    /// auo() and aun() bracket report creation. The result chooses between the success and failure
+    /// Begin() and Commit() bracket report creation. The result chooses between the success and failure
     /// text, shown on the host and sent to the worker when there is one.
     /// </summary>
     public bool ExecuteExport()
     {
         bool go = false;
 
-        this.GetHost().atw().auo();
+        this.GetHost().GetSession().Begin();
 
         go = this.CreateReport();
 
-        this.GetHost().atw().aun();
+        this.GetHost().GetSession().Commit();
 
         string progress = (go) ? StringTable.wd(1285521260) : StringTable.wd(1285521241);
-        this.GetHost().aty().lu(progress);
+        this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
@@ -449,10 +449,10 @@ internal sealed class ReportExporter
         {
             if (this.GetShowPreview())
             {
-                this.GetHost().atz().hi(this.GetHost().atw().vl());
-                if (!this.GetHost().atz().aqz())
+                this.GetHost().GetMailSettings().SetFromAddress(this.GetHost().GetSession().GetSenderAddress());
+                if (!this.GetHost().GetMailSettings().Validate())
                 {
-                    this.SetErrorMessage(this.GetHost().atz().ho());
+                    this.SetErrorMessage(this.GetHost().GetMailSettings().GetError());
                     go = false;
                     return go;
                 }
@@ -465,7 +465,7 @@ internal sealed class ReportExporter
     public XmlDocument BuildXmlDocument()
     {
         string progress = StringTable.wd(1285489105);
-        this.GetHost().aty().lu(progress);
+        this.GetHost().GetStatusLine().SetText(progress);
         // The worker is optional. Without it, progress is shown only on the host.
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
@@ -481,7 +481,7 @@ internal sealed class ReportExporter
         // root. CreateReport still saves and sends it.
         if (!preferences.LoadSettings())
         {
-            this.GetHost().uo(preferences.Caption, true);
+            this.GetHost().ShowError(preferences.Caption, true);
             return document;
         }
 
@@ -604,8 +604,8 @@ internal sealed class ReportExporter
     {
         bool go = false;
 
-        string progress = string.Format(StringTable.wd(1285518324), this.GetHost().atw().vs(), this.GetHost().atw().vq());
-        this.GetHost().aty().lu(progress);
+        string progress = string.Format(StringTable.wd(1285518324), this.GetHost().GetSession().GetName(), this.GetHost().GetSession().GetYear());
+        this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
@@ -613,14 +613,14 @@ internal sealed class ReportExporter
         // load uses the new start.
         this.CalculatePeriod();
         if (this.GetUseDateRange())
-            this.SetRecords(DataAccess.abj(this.GetHost().atw().aum(), true, this.GetPeriodStart()));
+            this.SetRecords(DataAccess.abj(this.GetHost().GetSession().GetStore(), true, this.GetPeriodStart()));
         else
-            this.SetRecords(DataAccess.abj(this.GetHost().atw().aum(), false, DateTime.Now));
+            this.SetRecords(DataAccess.abj(this.GetHost().GetSession().GetStore(), false, DateTime.Now));
 
         string missing_format = StringTable.wd(1285517867);
-        if (!this.GetHost().atx().ast(this.GetHost().atw().vq()))
+        if (!this.GetHost().GetAvailability().HasLookup(this.GetHost().GetSession().GetYear()))
         {
-            this.GetHost().uo(string.Format(StringTable.wd(1285518703), this.GetHost().atw().vs()), true);
+            this.GetHost().ShowError(string.Format(StringTable.wd(1285518703), this.GetHost().GetSession().GetName()), true);
             return go;
         }
 
@@ -631,35 +631,35 @@ internal sealed class ReportExporter
 
         // Each required kind needs a non-zero value from the host before any data is read. The
         // first missing one is reported and the report stops.
-        if (this.GetRequireAssembly() && (int)this.GetHost().atx().asm() == 0)
+        if (this.GetRequireAssembly() && (int)this.GetHost().GetAvailability().HasPrimaryTable() == 0)
         {
-            this.GetHost().uo(string.Format(missing_format, StringTable.wd(1285518500)), true);
+            this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518500)), true);
             return go;
         }
 
-        if (this.GetRequireDivision() && (int)this.GetHost().atx().pu() == 0)
+        if (this.GetRequireDivision() && (int)this.GetHost().GetAvailability().HasSecondaryTable() == 0)
         {
-            this.GetHost().uo(string.Format(missing_format, StringTable.wd(1285518556)), true);
+            this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518556)), true);
             return go;
         }
 
-        // The combined stage needs asr() to be non-zero whenever any of its five flags is set.
+        // The combined stage needs HasCombinedTable() to be non-zero whenever any of its five flags is set.
         if (this.GetRequireRegion() || this.GetRequireSource() || this.GetRequireDepartment() || this.GetRequireDestination() || this.GetRequireRoute())
         {
-            if ((int)this.GetHost().atx().asr() == 0)
+            if ((int)this.GetHost().GetAvailability().HasCombinedTable() == 0)
             {
-                this.GetHost().uo(string.Format(missing_format, StringTable.wd(1285518567)), true);
+                this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518567)), true);
                 return go;
             }
         }
 
-        // asn() must succeed for division, source, department or destination. It is not checked
+        // HasLinkTable() must succeed for division, source, department or destination. It is not checked
         // for assembly, region or route alone.
         if (this.GetRequireDivision() || this.GetRequireSource() || this.GetRequireDepartment() || this.GetRequireDestination())
         {
-            if (!this.GetHost().atx().asn())
+            if (!this.GetHost().GetAvailability().HasLinkTable())
             {
-                this.GetHost().uo(StringTable.wd(1285519120), true);
+                this.GetHost().ShowError(StringTable.wd(1285519120), true);
                 return go;
             }
         }
@@ -708,7 +708,7 @@ internal sealed class ReportExporter
             }
         }
 
-        string file_path = string.Format(StringTable.wd(1285490971), this.GetDeleteAfterSend() ? AppServices.br.xt(this.GetMailBcc()) : this.GetHost().uo(), period_text);
+        string file_path = string.Format(StringTable.wd(1285490971), this.GetDeleteAfterSend() ? AppServices.br.xt(this.GetMailBcc()) : this.GetHost().GetWorkFolder(), period_text);
         // Deleting first means a locked or read-only old file is reported with its own message
         // before the save is attempted.
         if (File.Exists(file_path))
@@ -719,7 +719,7 @@ internal sealed class ReportExporter
             }
             catch (Exception ex)
             {
-                this.GetHost().uo(string.Format(StringTable.wd(1285490958), file_path, ex.Message), true);
+                this.GetHost().ShowError(string.Format(StringTable.wd(1285490958), file_path, ex.Message), true);
                 return go;
             }
         }
@@ -730,7 +730,7 @@ internal sealed class ReportExporter
         }
         catch (Exception ex)
         {
-            this.GetHost().uo(string.Format(StringTable.wd(1285491045), file_path, ex.Message), true);
+            this.GetHost().ShowError(string.Format(StringTable.wd(1285491045), file_path, ex.Message), true);
             return go;
         }
 
@@ -742,7 +742,7 @@ internal sealed class ReportExporter
         }
         else
         {
-            this.GetHost().auh(string.Format(StringTable.wd(1285491160), file_path), true);
+            this.GetHost().ShowInformation(string.Format(StringTable.wd(1285491160), file_path), true);
         }
 
         go = true;
@@ -754,24 +754,24 @@ internal sealed class ReportExporter
         bool go = false;
 
         string progress = StringTable.wd(1285490723);
-        this.GetHost().aty().lu(progress);
+        this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
-        // SMTP is used when the connection kind is Smtp or when auc() returns true. Any other
+        // SMTP is used when the connection kind is Smtp or when HasNoMailProgram() returns true. Any other
         // configuration goes through an entry file and an external program.
-        if (this.GetHost().atz().aqs() == ConnectionKind.Smtp || this.GetHost().auc())
+        if (this.GetHost().GetMailSettings().GetConnectionKind() == ConnectionKind.Smtp || this.GetHost().HasNoMailProgram())
         {
             SmtpMailSender sender = new SmtpMailSender();
-            sender.Host = this.GetHost().atz().hj();
-            sender.Port = this.GetHost().atz().aqu();
-            sender.FromAddress = this.GetHost().atz().hk();
-            sender.FromName = this.GetHost().atz().hl();
-            sender.UseAuthentication = this.GetHost().atz().aqw();
-            sender.UserName = this.GetHost().atz().hm();
-            sender.Password = this.GetHost().atz().hn();
-            sender.SecurityMode = this.GetHost().atz().aqv();
-            sender.ValidateCertificates = this.GetHost().atz().aqx();
+            sender.Host = this.GetHost().GetMailSettings().GetHost();
+            sender.Port = this.GetHost().GetMailSettings().GetPort();
+            sender.FromAddress = this.GetHost().GetMailSettings().GetFromAddress();
+            sender.FromName = this.GetHost().GetMailSettings().GetFromName();
+            sender.UseAuthentication = this.GetHost().GetMailSettings().UsesAuthentication();
+            sender.UserName = this.GetHost().GetMailSettings().GetUserName();
+            sender.Password = this.GetHost().GetMailSettings().GetPassword();
+            sender.SecurityMode = this.GetHost().GetMailSettings().UsesSsl();
+            sender.ValidateCertificates = this.GetHost().GetMailSettings().ValidatesCertificates();
 
             // A body template replaces the To and Cc addresses entirely. Otherwise the Cc text is
             // appended to To only when it is non-empty.
@@ -787,16 +787,16 @@ internal sealed class ReportExporter
             }
 
             sender.Subject = StringTable.wd(1285490813);
-            sender.Body = string.Format(StringTable.wd(1285490796), this.GetHost().atw().vs());
+            sender.Body = string.Format(StringTable.wd(1285490796), this.GetHost().GetSession().GetName());
             sender.Attachments = file_path;
 
             if (sender.SendMessage())
             {
-                this.GetHost().auh(string.Format(StringTable.wd(1285490885), sender.Recipients), true);
+                this.GetHost().ShowInformation(string.Format(StringTable.wd(1285490885), sender.Recipients), true);
             }
             else
             {
-                this.GetHost().uo(string.Format(StringTable.wd(1285491490), sender.StatusMessage), true);
+                this.GetHost().ShowError(string.Format(StringTable.wd(1285491490), sender.StatusMessage), true);
                 return go;
             }
         }
@@ -815,27 +815,27 @@ internal sealed class ReportExporter
             }
 
             entry.Section = StringTable.wd(1285490813);
-            entry.Label = string.Format(StringTable.wd(1285490796), this.GetHost().atw().vs());
+            entry.Label = string.Format(StringTable.wd(1285490796), this.GetHost().GetSession().GetName());
             entry.Value = file_path;
 
-            string program = this.GetHost().atz().aqt() ? StringTable.wd(1285491592) : StringTable.wd(1285491611);
+            string program = this.GetHost().GetMailSettings().UsesFirstProgram() ? StringTable.wd(1285491592) : StringTable.wd(1285491611);
             // Each send writes a new entry file named with a fresh GUID, so two sends never share
             // a file.
-            string entry_file = this.GetHost().uo() + Guid.NewGuid().ToString();
+            string entry_file = this.GetHost().GetWorkFolder() + Guid.NewGuid().ToString();
             entry.SaveToFile(entry_file);
 
             Process process = new Process();
             // The same string is placed on both sides of the entry file path in the argument.
             process.StartInfo.Arguments = StringTable.wd(1285515561) + entry_file + StringTable.wd(1285515561);
-            process.StartInfo.FileName = this.GetHost().un() + program;
+            process.StartInfo.FileName = this.GetHost().GetProgramFolder() + program;
             process.Start();
             // WaitForExit blocks the calling thread, which may be the background worker, until the
             // external program ends.
             process.WaitForExit();
             process.Dispose();
 
-            // The entry file is not deleted here. Its path is handed to the host's aua() list.
-            this.GetHost().aua().Add(entry_file);
+            // The entry file is not deleted here. Its path is handed to the host's GetTempFiles() list.
+            this.GetHost().GetTempFiles().Add(entry_file);
         }
 
         go = true;
@@ -890,7 +890,7 @@ internal sealed class ReportExporter
         }
 
         string progress = string.Format(StringTable.wd(1285491286), caption, record.jp);
-        this.GetHost().aty().lu(progress);
+        this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
@@ -966,8 +966,8 @@ internal sealed class ReportExporter
 
         // The cancel flag is checked right after the query, and then on every 10th row below. A
         // long result set is abandoned within ten rows of a cancel request.
-        Cursor header = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(), table_name, arguments, (BlockList)null, (ParameterList)null, 0, -1);
-        if (this.GetHost().atv())
+        Cursor header = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(), table_name, arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
             return go;
@@ -984,7 +984,7 @@ internal sealed class ReportExporter
                 count++;
                 // count starts at 0 and is raised first, so the check runs on rows 10, 20, 30 and
                 // so on, never on the first row.
-                if (count % 10 == 0 && this.GetHost().atv())
+                if (count % 10 == 0 && this.GetHost().IsCancelRequested())
                 {
                     this.SetErrorMessage(StringTable.wd(1285492057));
                     return go;
@@ -1039,8 +1039,8 @@ internal sealed class ReportExporter
             string.Format(StringTable.wd(1285492134), document_id)
         });
 
-        Cursor items = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(), StringTable.wd(1285492177), arguments, (BlockList)null, (ParameterList)null, 0, -1);
-        if (this.GetHost().atv())
+        Cursor items = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(), StringTable.wd(1285492177), arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
             return go;
@@ -1052,7 +1052,7 @@ internal sealed class ReportExporter
             do
             {
                 count++;
-                if (count % 10 == 0 && this.GetHost().atv())
+                if (count % 10 == 0 && this.GetHost().IsCancelRequested())
                 {
                     this.SetErrorMessage(StringTable.wd(1285492057));
                     return go;
@@ -1069,7 +1069,7 @@ internal sealed class ReportExporter
                 // nothing will match.
                 if (this.GetRunExternalCommand())
                 {
-                    Cursor link = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(),
+                    Cursor link = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
                                                  StringTable.wd(1285492216),
                                                  DataAccess.QueryHelper.abk(new string[]
                                                  {
@@ -1081,7 +1081,7 @@ internal sealed class ReportExporter
                         continue;
                 }
 
-                Cursor status = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(),
+                Cursor status = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
                                                StringTable.wd(1285491800),
                                                DataAccess.QueryHelper.abk(new string[]
                                                {
@@ -1262,7 +1262,7 @@ internal sealed class ReportExporter
         bool go = false;
 
         string progress = StringTable.wd(1285489027);
-        this.GetHost().aty().lu(progress);
+        this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
@@ -1275,7 +1275,7 @@ internal sealed class ReportExporter
         foreach (DataRow row in this.GetReportTable().Rows)
         {
             count++;
-            if (count % 10 == 0 && this.GetHost().atv())
+            if (count % 10 == 0 && this.GetHost().IsCancelRequested())
             {
                 this.SetErrorMessage(StringTable.wd(1285492057));
                 return go;
@@ -1283,7 +1283,7 @@ internal sealed class ReportExporter
 
             row.BeginEdit();
 
-            cursor = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(),
+            cursor = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
                                     StringTable.wd(1285492216),
                                     DataAccess.QueryHelper.abk(new string[]
                                     {
@@ -1298,7 +1298,7 @@ internal sealed class ReportExporter
                 // body are filled only when both lookups return a row.
                 parent_id = cursor.wn(StringTable.wd(1285491798)).ayy();
 
-                cursor = DataAccess.abj((RecordGateway)this.GetHost().atw().aum(),
+                cursor = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
                                         StringTable.wd(1285512309),
                                         DataAccess.QueryHelper.abk(new string[]
                                         {
@@ -1434,7 +1434,7 @@ internal sealed class ReportExporter
 
     private void BuildKeyFilter()
     {
-        ImportSource source = new ImportSource(this.GetHost().atw().aum(), this.GetHost().atw().auj(), false);
+        ImportSource source = new ImportSource(this.GetHost().GetSession().GetStore(), this.GetHost().GetSession().GetSourceTable(), false);
         source.alc();
 
         BindingSource bs = new BindingSource();

@@ -77,13 +77,13 @@ internal sealed class SettingsForm2 : Form {
             case ModeKind.Immediate:
                 // The prompt appears only when the selection moves away from the current mode. Any
                 // answer other than Yes cancels the whole apply, including the time.
-                if (this.box3.SelectedIndex != 0 && GetSettings().adu().un(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.box3.SelectedIndex != 0 && GetSettings().adu().ShowMessageBox(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }
                 break;
             case ModeKind.Scheduled:
-                if (this.box3.SelectedIndex != 1 && GetSettings().adu().un(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.box3.SelectedIndex != 1 && GetSettings().adu().ShowMessageBox(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }

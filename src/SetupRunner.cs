@@ -65,8 +65,8 @@ internal sealed class SetupRunner
 	{
 		bool result = false;
 		// A new Guid per run keeps concurrent or repeated runs from sharing a settings file.
-		string iniName = string.Format(StringTable.wd(1285490971), GetContext().uo(), Guid.NewGuid().ToString());
-		GetContext().aua().Add(iniName);
+		string iniName = string.Format(StringTable.wd(1285490971), GetContext().GetWorkFolder(), Guid.NewGuid().ToString());
+		GetContext().GetTempFiles().Add(iniName);
 		ConfigStore config = new ConfigStore(iniName, true);
 		config.jh(StringTable.wd(1285514949), StringTable.wd(1285538701), StringTable.wd(1285538750), false);
 		string modeName = string.Empty;
@@ -93,7 +93,7 @@ internal sealed class SetupRunner
 			// formatted setting value and the host folder.
 			argumentText = ((GetSettings().axd() != 0) ? ResourceStrings.GetPrimaryText() : ResourceStrings.GetSecondaryText());
 			argumentText = argumentText.Replace(StringTable.wd(1285538316), GetSettings().axe().ToString(StringTable.wd(1285538367)));
-			argumentText = argumentText.Replace(StringTable.wd(1285538336), string.Format(StringTable.wd(1285538396), GetContext().un()));
+			argumentText = argumentText.Replace(StringTable.wd(1285538336), string.Format(StringTable.wd(1285538396), GetContext().GetProgramFolder()));
 			config.jh(StringTable.wd(1285514949), StringTable.wd(1285538377), argumentText, false);
 		}
 		config.arf();
@@ -103,7 +103,7 @@ internal sealed class SetupRunner
 		try
 		{
 			ProcessStartInfo processStartInfo = new ProcessStartInfo();
-			processStartInfo.FileName = string.Format(StringTable.wd(1285538427), GetContext().un());
+			processStartInfo.FileName = string.Format(StringTable.wd(1285538427), GetContext().GetProgramFolder());
 			processStartInfo.Arguments = iniName;
 			// Shell execute is required for the Verb to take effect. Declining the elevation
 			// prompt or a missing helper throws, and the message becomes the last error.

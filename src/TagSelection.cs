@@ -61,7 +61,7 @@ internal sealed class TagSelection
 		bool result = false;
 		if (!LoadTable())
 		{
-			GetContext().uo(GetLastError(), false);
+			GetContext().ShowError(GetLastError(), false);
 			return result;
 		}
 		using (SelectionForm form = new SelectionForm())
@@ -77,7 +77,7 @@ internal sealed class TagSelection
 
 	public bool LoadTable()
 	{
-		RecordStore store = GetContext().atw().aum();
+		RecordStore store = GetContext().GetSession().GetStore();
 		string tableName = StringTable.wd(1285512201);
 		string[] filter = new string[1]
 		{

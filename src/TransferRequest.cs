@@ -132,28 +132,28 @@ internal sealed class TransferRequest
 		switch (GetKind())
 		{
 		case ImportMode.First:
-			isUnavailable = (GetContext().atx().qs() == CheckResult.NotAvailable);
+			isUnavailable = (GetContext().GetAvailability().HasFirstTable() == CheckResult.NotAvailable);
 			break;
 		case ImportMode.Second:
-			isUnavailable = (GetContext().atx().qr() == CheckResult.NotAvailable);
+			isUnavailable = (GetContext().GetAvailability().HasSecondTable() == CheckResult.NotAvailable);
 			break;
 		case ImportMode.Third:
-			isUnavailable = (GetContext().atx().pw() == CheckResult.NotAvailable);
+			isUnavailable = (GetContext().GetAvailability().HasThirdTable() == CheckResult.NotAvailable);
 			break;
 		case ImportMode.DataSource:
-			isUnavailable = (GetContext().atx().ql() == CheckResult.NotAvailable);
+			isUnavailable = (GetContext().GetAvailability().HasSourceTable() == CheckResult.NotAvailable);
 			break;
 		case ImportMode.Custom:
-			isUnavailable = (GetContext().atx().aso(StringTable.wd(1285504822)) == CheckResult.NotAvailable);
+			isUnavailable = (GetContext().GetAvailability().Ask(StringTable.wd(1285504822)) == CheckResult.NotAvailable);
 			break;
 		}
 		if (isUnavailable)
 		{
-			GetContext().uo(StringTable.wd(1285501087), false);
+			GetContext().ShowError(StringTable.wd(1285501087), false);
 		}
 		else if (!PrepareSource())
 		{
-			GetContext().uo(GetLastError(), false);
+			GetContext().ShowError(GetLastError(), false);
 		}
 		else
 		{
@@ -174,14 +174,14 @@ internal sealed class TransferRequest
 	public bool PrepareSource()
 	{
 		bool result = false;
-		RecordStore store = GetContext().atw().aum();
+		RecordStore store = GetContext().GetSession().GetStore();
 		DateTime now = DateTime.Now;
 		// Tries the current year's record first, then the previous year's. Only if both are
 		// missing does preparation fail.
 		LookupResult lookup = DataAccess.abj(store, now.Year);
 		if (lookup == null)
 		{
-			RecordStore store2 = GetContext().atw().aum();
+			RecordStore store2 = GetContext().GetSession().GetStore();
 			DateTime now2 = DateTime.Now;
 			lookup = DataAccess.abj(store2, now2.Year - 1);
 			if (lookup == null)
@@ -238,7 +238,7 @@ internal sealed class TransferRequest
 		}
 		else
 		{
-			SetResultTable(DataAccess.abj(GetContext().atw().aum(), tableName, filter, null, null, 0, -1, true));
+			SetResultTable(DataAccess.abj(GetContext().GetSession().GetStore(), tableName, filter, null, null, 0, -1, true));
 		}
 		result = true;
 		return result;
@@ -247,7 +247,7 @@ internal sealed class TransferRequest
 	private DataTable BuildSourceTable()
 	{
 		DataTable result = null;
-		ImportSource source = new ImportSource(GetContext().atw().aum(), GetContext().atw().auj(), false);
+		ImportSource source = new ImportSource(GetContext().GetSession().GetStore(), GetContext().GetSession().GetSourceTable(), false);
 		if (!source.alc())
 		{
 			SetLastError(source.azv());

@@ -106,7 +106,7 @@ public class EngineTests
             Assert.True(request.PrepareSource());
             Assert.Equal(1, request.GetResultTable().Rows.Count);
             // The import source leaves out rows flagged -1 and keeps its sort order.
-            Action<string, int, int> source = (name, flag, order) => f.Insert(f.Host.atw().auj(), StringTable.wd(1285512407), Guid.NewGuid().ToString(),
+            Action<string, int, int> source = (name, flag, order) => f.Insert(f.Host.GetSession().GetSourceTable(), StringTable.wd(1285512407), Guid.NewGuid().ToString(),
                 StringTable.wd(1285512285), 1, StringTable.wd(1285512369), "x", StringTable.wd(1285512257), name, StringTable.wd(1285512250), flag, StringTable.wd(1285501467), order);
             source("A", 0, 2);
             source("B", -1, 1);

@@ -64,7 +64,7 @@ public class JobTests
             var entries = form.Menu.Items.Cast<ToolStripMenuItem>().Select(i => i.Text).ToArray();
             Assert.Equal(new[] { "Connect engine", "About", "Options", "List edit", "Series numbers", "Report", "Transfer", "Tag selection", "Mode and time", "Setup helper" }, entries);
             form.Menu.Items[0].PerformClick();
-            Assert.NotNull(host.atw().aum());
+            Assert.NotNull(host.GetSession().GetStore());
             host.Interactive = false;
         }
     }
@@ -202,7 +202,7 @@ public class JobTests
     {
         var host = new AppHost(NewFolder());
         FromMenu<SettingsForm>(host, 2, -1, d => { ((CheckBox)Field(d, "AutoStart")).Checked = false; ((ComboBox)Field(d, "Density")).SelectedItem = ChoiceIndex.Note; d.AcceptButton.PerformClick(); });
-        var options = new PreferenceSet(host, File.ReadAllText(host.uo() + "options.ini"));
+        var options = new PreferenceSet(host, File.ReadAllText(host.GetWorkFolder() + "options.ini"));
         Assert.True(options.LoadSettings());
         Assert.Equal(ChoiceIndex.Note, options.Density);
     }
