@@ -10,7 +10,7 @@ internal static class AppServices
         /// <summary>The status of a status row, from its Status field.</summary>
         public static StatusCode xs(Cursor status)
         {
-            return (StatusCode)status.wn("Status").ayz();
+            return (StatusCode)status.GetField("Status").AsInt32();
         }
 
         /// <summary>The Monday to Sunday week that holds the day.</summary>

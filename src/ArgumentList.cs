@@ -65,22 +65,22 @@ public sealed class ArgumentList : List<ArgumentItem> {
                 case FilterKind.Equal:
                 // Comparison filters use only the first value. An empty value list throws
                 // ArgumentOutOfRangeException.
-                sb.Append(StringTable.wd(1285508117) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508117) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.NotEqual:
-                sb.Append(StringTable.wd(1285508125) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508125) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.Less:
-                sb.Append(StringTable.wd(1285508100) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508100) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.LessOrEqual:
-                sb.Append(StringTable.wd(1285508108) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508108) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.Greater:
-                sb.Append(StringTable.wd(1285508147) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508147) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.GreaterOrEqual:
-                sb.Append(StringTable.wd(1285508155) + em.aea[0].azo());
+                sb.Append(StringTable.wd(1285508155) + em.aea[0].ToSqlLiteral());
                 continue;
                 case FilterKind.StartsWith:
                 case FilterKind.NotStartsWith:
@@ -98,7 +98,7 @@ public sealed class ArgumentList : List<ArgumentItem> {
                 if (p == FilterKind.EndsWith || p == FilterKind.NotEndsWith || p == FilterKind.Contains || p == FilterKind.NotContains) {
                     sb.Append('%');
                 }
-                string pattern = em.aea[0].azb();
+                string pattern = em.aea[0].AsString();
                 // Single quotes are doubled, so O'Brien becomes O''Brien. A null pattern adds
                 // nothing.
                 sb.Append(pattern == null ? null : pattern.Replace("'", "''"));
@@ -119,7 +119,7 @@ public sealed class ArgumentList : List<ArgumentItem> {
                     if (i != 0) {
                         sb.Append(',');
                     }
-                    sb.Append(em.aea[i].azo());
+                    sb.Append(em.aea[i].ToSqlLiteral());
                 }
                 sb.Append(')');
                 continue;
@@ -130,7 +130,7 @@ public sealed class ArgumentList : List<ArgumentItem> {
                 }
                 // Only the first two values are used. Fewer than two throws
                 // ArgumentOutOfRangeException.
-                sb.Append(StringTable.wd(1285508174) + em.aea[0].azo() + StringTable.wd(1285508556) + em.aea[1].azo());
+                sb.Append(StringTable.wd(1285508174) + em.aea[0].ToSqlLiteral() + StringTable.wd(1285508556) + em.aea[1].ToSqlLiteral());
                 continue;
             }
         }

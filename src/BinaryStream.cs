@@ -23,37 +23,36 @@ public sealed class BinaryStream
         this.bridge = bridge;
         writer = new BinaryWriter(output);
         writer.Write(0);
-        abd(name);
-        abf(session);
-        abf(payload);
-        abd(isDispose);
+        Write(name);
+        Write(session);
+        Write(payload);
+        Write(isDispose);
     }
 
     private void Kind(ValueKind kind) { writer.Write((byte)kind); }
 
-    public void abd(string value)
+    public void Write(string value)
     {
-        if (value == null) { awe(); return; }
+        if (value == null) { WriteNull(); return; }
         Kind(ValueKind.String);
         byte[] data = Encoding.UTF8.GetBytes(value);
         writer.Write(data.Length);
         writer.Write(data);
     }
-    public void abd(int value) { Kind(ValueKind.Int32); writer.Write(value); }
-    public void abd(long value) { Kind(ValueKind.Int64); writer.Write(value); }
-    public void abd(short value) { Kind(ValueKind.Int16); writer.Write(value); }
-    public void abd(byte value) { Kind(ValueKind.Byte); writer.Write(value); }
-    public void abd(bool value) { Kind(ValueKind.Boolean); writer.Write(value ? (byte)1 : (byte)0); }
-    public void abd(double value) { Kind(ValueKind.Double); writer.Write(value); }
-    public void abd(DateTime value) { Kind(ValueKind.DateTime); writer.Write(value.Ticks); }
-    public void abe(uint value) { Kind(ValueKind.UInt32); writer.Write(value); }
-    public void abe(DateTime value) { Kind(ValueKind.Time); writer.Write(value.Ticks); }
-    public void avu(uint value) { abe(value); }
-    public void awe() { Kind(ValueKind.Null); }
+    public void Write(int value) { Kind(ValueKind.Int32); writer.Write(value); }
+    public void Write(long value) { Kind(ValueKind.Int64); writer.Write(value); }
+    public void Write(short value) { Kind(ValueKind.Int16); writer.Write(value); }
+    public void Write(byte value) { Kind(ValueKind.Byte); writer.Write(value); }
+    public void Write(bool value) { Kind(ValueKind.Boolean); writer.Write(value ? (byte)1 : (byte)0); }
+    public void Write(double value) { Kind(ValueKind.Double); writer.Write(value); }
+    public void Write(DateTime value) { Kind(ValueKind.DateTime); writer.Write(value.Ticks); }
+    public void Write(uint value) { Kind(ValueKind.UInt32); writer.Write(value); }
+    public void WriteTime(DateTime value) { Kind(ValueKind.Time); writer.Write(value.Ticks); }
+    public void WriteNull() { Kind(ValueKind.Null); }
 
-    public void abf(byte[] value)
+    public void Write(byte[] value)
     {
-        if (value == null) { awe(); return; }
+        if (value == null) { WriteNull(); return; }
         Kind(ValueKind.Binary);
         writer.Write(value.Length);
         writer.Write(value);
@@ -62,7 +61,7 @@ public sealed class BinaryStream
     /// <summary>
     /// Sends the request through the bridge and keeps a copy of the reply for the read calls.
     /// </summary>
-    public void awo()
+    public void Send()
     {
         writer.Flush();
         byte[] data = output.ToArray();
@@ -109,11 +108,11 @@ public sealed class BinaryStream
         }
     }
 
-    public string awb() { return ReadValue().azb(); }
-    public int avx() { return ReadValue().ayz(); }
-    public byte avv() { return Convert.ToByte(ReadValue().Value); }
-    public long avz() { return ReadValue().aza(); }
-    public uint awf() { return Convert.ToUInt32(ReadValue().Value); }
-    public byte[] awd() { return ReadValue().aks(); }
-    public bool abd() { return ReadValue().azc(); }
+    public string ReadString() { return ReadValue().AsString(); }
+    public int ReadInt32() { return ReadValue().AsInt32(); }
+    public byte ReadByte() { return Convert.ToByte(ReadValue().Value); }
+    public long ReadInt64() { return ReadValue().AsInt64(); }
+    public uint ReadUInt32() { return Convert.ToUInt32(ReadValue().Value); }
+    public byte[] ReadBytes() { return ReadValue().AsBytes(); }
+    public bool ReadBoolean() { return ReadValue().AsBoolean(); }
 }

@@ -15,33 +15,33 @@ public sealed class Condition
         Value = value;
     }
 
-    public static Condition azk(string value)
+    public static Condition FromString(string value)
     {
         return new Condition(BinaryStream.ValueKind.String, value);
     }
 
-    public BinaryStream.ValueKind ayx() { return kind; }
-    public short ayy() { return Convert.ToInt16(Value); }
-    public int ayz() { return Convert.ToInt32(Value); }
-    public long aza() { return Convert.ToInt64(Value); }
-    public string azb() { return Value == null ? null : Convert.ToString(Value, CultureInfo.InvariantCulture); }
-    public bool azc() { return Convert.ToBoolean(Value); }
-    public double azd() { return Convert.ToDouble(Value); }
-    public TimeSpan aze() { return (TimeSpan)Value; }
-    public DateTime azf() { return Convert.ToDateTime(Value); }
-    public byte[] aks() { return (byte[])Value; }
+    public BinaryStream.ValueKind GetKind() { return kind; }
+    public short AsInt16() { return Convert.ToInt16(Value); }
+    public int AsInt32() { return Convert.ToInt32(Value); }
+    public long AsInt64() { return Convert.ToInt64(Value); }
+    public string AsString() { return Value == null ? null : Convert.ToString(Value, CultureInfo.InvariantCulture); }
+    public bool AsBoolean() { return Convert.ToBoolean(Value); }
+    public double AsDouble() { return Convert.ToDouble(Value); }
+    public TimeSpan AsTimeSpan() { return (TimeSpan)Value; }
+    public DateTime AsDateTime() { return Convert.ToDateTime(Value); }
+    public byte[] AsBytes() { return (byte[])Value; }
 
     /// <summary>The value as an SQL literal: quoted text with doubled quotes, NULL for no value.</summary>
-    public string azo()
+    public string ToSqlLiteral()
     {
         switch (kind)
         {
             case BinaryStream.ValueKind.Null: return "NULL";
-            case BinaryStream.ValueKind.String: return "'" + azb().Replace("'", "''") + "'";
-            case BinaryStream.ValueKind.Boolean: return azc() ? "1" : "0";
-            case BinaryStream.ValueKind.DateTime: return "'" + azf().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-            case BinaryStream.ValueKind.Time: return "'" + aze().ToString("c", CultureInfo.InvariantCulture) + "'";
-            case BinaryStream.ValueKind.Binary: return "0x" + BitConverter.ToString(aks()).Replace("-", "");
+            case BinaryStream.ValueKind.String: return "'" + AsString().Replace("'", "''") + "'";
+            case BinaryStream.ValueKind.Boolean: return AsBoolean() ? "1" : "0";
+            case BinaryStream.ValueKind.DateTime: return "'" + AsDateTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+            case BinaryStream.ValueKind.Time: return "'" + AsTimeSpan().ToString("c", CultureInfo.InvariantCulture) + "'";
+            case BinaryStream.ValueKind.Binary: return "0x" + BitConverter.ToString(AsBytes()).Replace("-", "");
             default: return Convert.ToString(Value, CultureInfo.InvariantCulture);
         }
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The rows of an OpenCursor reply: a row count, then for each row a field count and name/value
-/// pairs. wn() moves to the next row, wn(name) gives a field of the current row.
+/// pairs. MoveNext() moves to the next row, GetField(name) gives a field of the current row.
 /// </summary>
 public sealed class Cursor
 {
@@ -11,14 +11,14 @@ public sealed class Cursor
 
     public Cursor(RecordGateway gateway, BinaryStream request)
     {
-        uint count = request.awf();
+        uint count = request.ReadUInt32();
         for (uint i = 0; i < count; i++)
         {
             var row = new Dictionary<string, Condition>();
-            uint fields = request.awf();
+            uint fields = request.ReadUInt32();
             for (uint j = 0; j < fields; j++)
             {
-                string name = request.awb();
+                string name = request.ReadString();
                 row[name] = request.ReadValue();
             }
             rows.Add(row);
@@ -27,14 +27,14 @@ public sealed class Cursor
 
     public IEnumerable<string> Names { get { return position < rows.Count ? rows[position].Keys : (IEnumerable<string>)new string[0]; } }
 
-    public bool wn()
+    public bool MoveNext()
     {
         if (position < rows.Count) position++;
         return position < rows.Count;
     }
 
     /// <summary>A field missing from the row reads as a null value.</summary>
-    public Condition wn(string name)
+    public Condition GetField(string name)
     {
         Condition value;
         return rows[position].TryGetValue(name, out value) ? value : new Condition(BinaryStream.ValueKind.Null, null);

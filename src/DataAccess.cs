@@ -15,7 +15,7 @@ internal static class DataAccess
     public static Cursor abj(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second)
     {
         Cursor cursor = gateway.OpenCursor(table, blocks ?? new BlockList(), filter, parameters, first, second);
-        return cursor.wn() ? cursor : null;
+        return cursor.MoveNext() ? cursor : null;
     }
 
     /// <summary>Rows as a table; with keepEmpty false, no rows give null.</summary>
@@ -28,14 +28,14 @@ internal static class DataAccess
         {
             foreach (string name in cursor.Names)
             {
-                object value = cursor.wn(name).Value;
+                object value = cursor.GetField(name).Value;
                 if (!result.Columns.Contains(name)) result.Columns.Add(name, value == null ? typeof(string) : value.GetType());
             }
             DataRow row = result.NewRow();
-            foreach (string name in cursor.Names) row[name] = cursor.wn(name).Value ?? DBNull.Value;
+            foreach (string name in cursor.Names) row[name] = cursor.GetField(name).Value ?? DBNull.Value;
             result.Rows.Add(row);
         }
-        while (cursor.wn());
+        while (cursor.MoveNext());
         return result;
     }
 
@@ -57,8 +57,8 @@ internal static class DataAccess
         Cursor cursor = abj(store, LookupTable, filter, null, null, 0, max);
         if (cursor != null)
         {
-            do result.Add(new LookupResult(cursor.wn("ID").ayz(), cursor.wn("Year").ayz()));
-            while (cursor.wn());
+            do result.Add(new LookupResult(cursor.GetField("ID").AsInt32(), cursor.GetField("Year").AsInt32()));
+            while (cursor.MoveNext());
         }
         return result;
     }
@@ -115,11 +115,11 @@ internal static class DataAccess
                 text = text.Substring(1, text.Length - 2).Replace("''", "'");
                 if (DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                     return new Condition(BinaryStream.ValueKind.DateTime, date);
-                return Condition.azk(text);
+                return Condition.FromString(text);
             }
             if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                 return new Condition(BinaryStream.ValueKind.Int64, number);
-            return Condition.azk(text);
+            return Condition.FromString(text);
         }
     }
 }

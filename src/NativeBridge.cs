@@ -201,12 +201,12 @@ public sealed partial class NativeBridge
 			// skips the closing call and only frees the library.
 			session = null;
 			BinaryStream channel = CreateChannel(StringTable.wd(1285507712), false);
-			channel.avu(1u);
-			channel.abd(workingDir);
-			channel.abd(nltPath);
-			channel.abd(FindInstallPath(nltHelper));
-			channel.awo();
-			session = channel.awd();
+			channel.Write(1u);
+			channel.Write(workingDir);
+			channel.Write(nltPath);
+			channel.Write(FindInstallPath(nltHelper));
+			channel.Send();
+			session = channel.ReadBytes();
 		}
 		catch
 		{
@@ -226,7 +226,7 @@ public sealed partial class NativeBridge
 		if (session != null)
 		{
 			BinaryStream channel = CreateChannel(StringTable.wd(1285507762), true);
-			channel.awo();
+			channel.Send();
 		}
 		FreeLibrary(moduleHandle);
 		moduleHandle = IntPtr.Zero;
@@ -240,38 +240,38 @@ public sealed partial class NativeBridge
 	public string QueryText()
 	{
 		BinaryStream channel = CreateChannel(StringTable.wd(1285507746), false);
-		channel.awo();
-		return channel.awb();
+		channel.Send();
+		return channel.ReadString();
 	}
 
 	public void SendText(string text)
 	{
 		BinaryStream channel = CreateChannel(StringTable.wd(1285507795), false);
-		channel.abd(text);
-		channel.awo();
+		channel.Write(text);
+		channel.Send();
 	}
 
 	public PageClient QueryPayload()
 	{
 		BinaryStream channel = CreateChannel(StringTable.wd(1285507777), false);
-		channel.awo();
-		byte[] data = channel.awd();
+		channel.Send();
+		byte[] data = channel.ReadBytes();
 		return new PageClient(this, data);
 	}
 
 	public RecordStore QueryConnection()
 	{
 		BinaryStream channel = CreateChannel(StringTable.wd(1285507832), false);
-		channel.awo();
-		byte[] data = channel.awd();
+		channel.Send();
+		byte[] data = channel.ReadBytes();
 		return new RecordStore(this, data);
 	}
 
 	public ResponseBlock QueryDetails()
 	{
 		BinaryStream channel = CreateChannel(StringTable.wd(1285508368), false);
-		channel.awo();
-		byte[] data = channel.awd();
+		channel.Send();
+		byte[] data = channel.ReadBytes();
 		return new ResponseBlock(this, data);
 	}
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized; //NameValueCollection
 
 /// <summary>
-/// Each call creates a command, writes any arguments, calls awo, then reads the reply. Reads must
+/// Each call creates a command, writes any arguments, calls Send, then reads the reply. Reads must
 /// follow the exact order the backend writes them.
 /// </summary>
 public sealed class PageClient : RecordGateway {
@@ -10,8 +10,8 @@ public sealed class PageClient : RecordGateway {
 
     public Page FetchCurrentPage() {
         BinaryStream result = CreateCommand( StringTable.wd(1285508405) , false );
-            result.awo();
-        return (Page) result.avv();
+            result.Send();
+        return (Page) result.ReadByte();
     }
     public string GetTextByHandle(System.IntPtr data) {
         BinaryStream request = CreateCommand( StringTable.wd(1285508395) , false );
@@ -19,67 +19,67 @@ public sealed class PageClient : RecordGateway {
         // The handle is written at pointer width. Casting IntPtr to int in a 64-bit process throws
         // OverflowException when the value does not fit.
         if(Environment.Is64BitProcess) {
-            request.abd((long) data);
+            request.Write((long) data);
         }
         else {
-            request.abd((int) data);
+            request.Write((int) data);
         }
 
-        request.awo();
-        string result = request.awb();
+        request.Send();
+        string result = request.ReadString();
 
         return result;
     }
     public string GetTextByName(string info) {
         BinaryStream request = CreateCommand( StringTable.wd(1285508441) , false );
-            request.abd(info);
+            request.Write(info);
 
-        request.awo();
-        string result = request.awb();
+        request.Send();
+        string result = request.ReadString();
 
         return result;
     }
     public bool HasPage(string info) {
         BinaryStream request = CreateCommand( StringTable.wd(1285508465) , false);
-            request.abd(info);
+            request.Write(info);
 
-        request.awo();
-        bool result = request.abd();
+        request.Send();
+        bool result = request.ReadBoolean();
         return result;
     }
     public void Refresh() {
 
         BinaryStream request = CreateCommand(StringTable.wd(1285508453) , false);
-        request.awo();
+        request.Send();
 
     }
     
     public PageSummary GetPageSummary() { 
         BinaryStream result = CreateCommand(StringTable.wd(1285508456) , false);
-        result.awo();
+        result.Send();
 
         // Field order is fixed: a string, an int, then three strings.
-        string acount = result.awb();
-        int serial = result.avx();
-        string name = result.awb();
-        string secret = result.awb();
-        string group = result.awb();
+        string acount = result.ReadString();
+        int serial = result.ReadInt32();
+        string name = result.ReadString();
+        string secret = result.ReadString();
+        string group = result.ReadString();
 
         return new PageSummary(acount, serial, name, secret, group);
 
     }
     public PageList GetPageList() { 
         BinaryStream result = CreateCommand(StringTable.wd(1285508486) , false);
-        result.awo();
+        result.Send();
 
         // The entry count comes first and presizes the list. A zero count returns an empty list.
-        uint param = result.awf();
+        uint param = result.ReadUInt32();
         PageList information = new PageList();
         information.Capacity = (int) param;
         for(int i = 0; i < param; ++i) {
             // Each entry is two strings, symbol first and then value.
-            string symbol = result.awb();
-            string val    = result.awb();
+            string symbol = result.ReadString();
+            string val    = result.ReadString();
             PageItem inf = new PageItem(symbol, val);
             information.Add(inf);
         }
@@ -87,8 +87,8 @@ public sealed class PageClient : RecordGateway {
     }
     public PageInfoList GetPageEntries() { 
         BinaryStream result = CreateCommand( StringTable.wd(1285508530) , false );
-        result.awo();
-        uint param = result.awf();
+        result.Send();
+        uint param = result.ReadUInt32();
         PageInfoList information = new PageInfoList();
         information.Capacity = (int) param;
         for(int i = 0; i < param; ++i) {
@@ -100,10 +100,10 @@ public sealed class PageClient : RecordGateway {
 
     public PageInfo GetPageInfo(string data) {
         BinaryStream request = CreateCommand(StringTable.wd(1285508527) , false);
-        // The argument must be written before awo. The reply is then read the same way as in
+        // The argument must be written before Send. The reply is then read the same way as in
         // GetPageEntries.
-        request.abd(data);
-        request.awo();
+        request.Write(data);
+        request.Send();
         return ReadRecord(request);
 
     }

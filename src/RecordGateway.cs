@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// Sends commands to the native engine over channels from NativeBridge. Each method creates a
-/// request, writes its fields, calls awo and then reads the reply. Fields on both sides must stay
+/// request, writes its fields, calls Send and then reads the reply. Fields on both sides must stay
 /// in the order written here.
 /// </summary>
 public class RecordGateway {
@@ -21,34 +21,34 @@ public class RecordGateway {
     public int GetCount ()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507073), false);
-        request.awo();
-        return request.avx();
+        request.Send();
+        return request.ReadInt32();
     }
 
     public void SetCount(int value)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507108), false);
-        request.abd(value);
-        request.awo();
+        request.Write(value);
+        request.Send();
     }
 
     public void Restart()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507187), false);
-        request.awo();
+        request.Send();
     }
 
     public void Pause()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507169), false);
-        request.awo();
+        request.Send();
     }
     
     public RecordList ReadRecords()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507228), false);
-        request.awo();
-        uint num = request.awf();
+        request.Send();
+        uint num = request.ReadUInt32();
         RecordList list = new RecordList();
         // The count arrives as a uint. A value above int.MaxValue turns negative here, and setting
         // List.Capacity then throws ArgumentOutOfRangeException.
@@ -57,10 +57,10 @@ public class RecordGateway {
         for (int i = 0; i < (long)(ulong)num; i++)
         {
             // Each record is a name followed by three category values, in that order.
-            string name = request.awb();
-            Category primary = (Category)request.avv();
-            Category secondary = (Category)request.avv();
-            Category tertiary = (Category)request.avv();
+            string name = request.ReadString();
+            Category primary = (Category)request.ReadByte();
+            Category secondary = (Category)request.ReadByte();
+            Category tertiary = (Category)request.ReadByte();
             ColumnInfo item = new ColumnInfo(name, primary, secondary, tertiary);
             list.Add(item);
         }
@@ -70,18 +70,18 @@ public class RecordGateway {
     public RowList ReadEntries(string name)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507209), false);
-        request.abd(name);
-        request.awo();
-        uint num = request.awf();
+        request.Write(name);
+        request.Send();
+        uint num = request.ReadUInt32();
         RowList result = new RowList();
         // The same uint-to-int capacity cast as in ReadRecords applies here.
         result.Capacity = (int)num;
         for (int i = 0; i < (long)(ulong)num; i++)
         {
             // Each entry is a name, a kind and a size, in that order.
-            string entryName = request.awb();
-            ParamKind kind = (ParamKind)request.avv();
-            int size = (int)request.avz();
+            string entryName = request.ReadString();
+            ParamKind kind = (ParamKind)request.ReadByte();
+            int size = (int)request.ReadInt64();
             Descriptor value = new Descriptor(entryName, kind, size);
             result.Add(value);
         }
@@ -91,39 +91,39 @@ public class RecordGateway {
     public void Commit()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507235), false);
-        request.awo();
+        request.Send();
     }
 
     public void Rollback()
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507292), false);
-        request.awo();
+        request.Send();
     }
 
     public void Flush()
     {
         // This is the only command created with the third argument set to true.
         BinaryStream request = CreateCommand(StringTable.wd(1285507316), true);
-        request.awo();
+        request.Send();
     }
 
     public bool ExecuteCheck(string sql, ArgumentList arguments)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507306), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, arguments);
-        request.awo();
-        bool value = request.abd();
+        request.Send();
+        bool value = request.ReadBoolean();
         return value;
     }
 
     public int ExecuteWrite(string sql, ArgumentList arguments)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507847), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, arguments);
-        request.awo();
-        int value = (int)request.avz();
+        request.Send();
+        int value = (int)request.ReadInt64();
         return value;
     }
 
@@ -134,53 +134,53 @@ public class RecordGateway {
     public Cursor OpenCursor(string sql, BlockList blocks, ArgumentList arguments, ParameterList parameters, int first, int second)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507893), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, blocks);
         Write(request, arguments);
         Write(request, parameters);
-        request.abd(first);
-        request.abd(second);
-        request.awo();
+        request.Write(first);
+        request.Write(second);
+        request.Send();
         return new Cursor(this, request);
     }
 
     public int ExecuteScalar(string sql, EntryList entries)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507879), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, entries);
-        request.awo();
-        int value = request.avx();
+        request.Send();
+        int value = request.ReadInt32();
         return value;
     }
 
     public int ExecuteScalarWith(string sql, EntryList entries, ArgumentList arguments)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507882), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, entries);
         Write(request, arguments);
-        request.awo();
-        int value = request.avx();
+        request.Send();
+        int value = request.ReadInt32();
         return value;
     }
 
     public int ExecuteUpdate(string sql, ArgumentList arguments)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507929), false);
-        request.abd(sql);
+        request.Write(sql);
         Write(request, arguments);
-        request.awo();
-        int value = request.avx();
+        request.Send();
+        int value = request.ReadInt32();
         return value;
     }
     
     public int ExecuteCount(string name)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507912), false);
-        request.abd(name);
-        request.awo();
-        int value = request.avx();
+        request.Write(name);
+        request.Send();
+        int value = request.ReadInt32();
         return value;
     }
     
@@ -194,10 +194,10 @@ public class RecordGateway {
     /// </summary>
     private void Write(BinaryStream request, BlockList blocks)
     {
-        request.abe((uint)blocks.Count);
+        request.Write((uint)blocks.Count);
         foreach (PageKey e in blocks)
         {
-            request.abd(e.key);
+            request.Write(e.key);
         }
     }
 
@@ -206,21 +206,21 @@ public class RecordGateway {
         // A null list is written as count 0, the same as an empty list.
         if (arguments == null)
         {
-            request.abe(0u);
+            request.Write(0u);
             return;
         }
-        request.abe((uint)arguments.Count);
+        request.Write((uint)arguments.Count);
         foreach (ArgumentItem value in arguments)
         {
             // Every item writes its kind. Only Argument items go on to write a name, a filter kind
             // and their values.
-            request.abd((byte)value.adx);
+            request.Write((byte)value.adx);
             if (value.adx != ArgumentKind.Argument)
             {
                 continue;
             }
-            request.abd(value.ady);
-            request.abd((byte)value.adz);
+            request.Write(value.ady);
+            request.Write((byte)value.adz);
             Write(request, value.aea);
         }
     }
@@ -229,14 +229,14 @@ public class RecordGateway {
     {
         if (parameters == null)
         {
-            request.abe(0u);
+            request.Write(0u);
             return;
         }
-        request.abe((uint)parameters.Count);
+        request.Write((uint)parameters.Count);
         foreach (ParamItem v in parameters)
         {
-            request.abd(v.adv);
-            request.abd((byte)v.adw);
+            request.Write(v.adv);
+            request.Write((byte)v.adw);
         }
     }
 
@@ -245,17 +245,17 @@ public class RecordGateway {
     /// </summary>
     private void Write(BinaryStream request, EntryList entries)
     {
-        request.abe((uint)entries.Count);
+        request.Write((uint)entries.Count);
         foreach (ClauseItem e in entries)
         {
-            request.abd(e.jm);
+            request.Write(e.jm);
             Write(request, e.jn);
         }
     }
 
     private void Write(BinaryStream request, ConditionList conditions)
     {
-        request.abe((uint)conditions.Count);
+        request.Write((uint)conditions.Count);
         foreach (Condition value in conditions)
         {
             Write(request, value);
@@ -264,54 +264,54 @@ public class RecordGateway {
 
     private void Write(BinaryStream request, Condition condition)
     {
-        BinaryStream.ValueKind a = condition.ayx();
+        BinaryStream.ValueKind a = condition.GetKind();
         // Each value is written according to its kind, so the reader must branch on the same kind.
         switch (a)
         {
             case BinaryStream.ValueKind.Int16:
-                request.abd(condition.ayy());
+                request.Write(condition.AsInt16());
                 break;
             case BinaryStream.ValueKind.Int32:
-                request.abd(condition.ayz());
+                request.Write(condition.AsInt32());
                 break;
             case BinaryStream.ValueKind.Int64:
-                request.abd(condition.aza());
+                request.Write(condition.AsInt64());
                 break;
             case BinaryStream.ValueKind.String:
-                request.abd(condition.azb());
+                request.Write(condition.AsString());
                 break;
             case BinaryStream.ValueKind.Boolean:
-                request.abd(condition.azc());
+                request.Write(condition.AsBoolean());
                 break;
             case BinaryStream.ValueKind.Double:
-                request.abd(condition.azd());
+                request.Write(condition.AsDouble());
                 break;
             case BinaryStream.ValueKind.Time:
                 // A time span is sent as a date on 2000-01-01, so 1h30m becomes 2000-01-01 01:30.
-                request.abe(new DateTime(2000, 1, 1).Add(condition.aze()));
+                request.WriteTime(new DateTime(2000, 1, 1).Add(condition.AsTimeSpan()));
                 break;
             case BinaryStream.ValueKind.Binary:
-                request.abf(condition.aks());
+                request.Write(condition.AsBytes());
                 break;
             case BinaryStream.ValueKind.DateTime:
-                request.abd(condition.azf());
+                request.Write(condition.AsDateTime());
                 break;
             default:
-                // Kinds without a case here go to awe.
-                request.awe();
+                // Kinds without a case here go to WriteNull.
+                request.WriteNull();
                 break;
         }
     }
 
     public PageInfo ReadRecord(BinaryStream request)
     {
-        string account = request.awb();
-        string @string = request.awb();
-        string name = request.awb();
-        Category type = (Category)request.avv();
-        string text = request.awb();
-        bool active = request.abd();
-        string text2 = request.awb();
+        string account = request.ReadString();
+        string @string = request.ReadString();
+        string name = request.ReadString();
+        Category type = (Category)request.ReadByte();
+        string text = request.ReadString();
+        bool active = request.ReadBoolean();
+        string text2 = request.ReadString();
         return new PageInfo(account, @string, name, type, text, active, text2);
     }
 }

@@ -936,15 +936,15 @@ internal sealed class ReportExporter
 
             ConditionList conditions = new ConditionList();
             if (this.GetRequireRegion())
-                conditions.Add(Condition.azk(StringTable.wd(1285491974)));
+                conditions.Add(Condition.FromString(StringTable.wd(1285491974)));
             if (this.GetRequireSource())
-                conditions.Add(Condition.azk(StringTable.wd(1285509248)));
+                conditions.Add(Condition.FromString(StringTable.wd(1285509248)));
             if (this.GetRequireRoute())
-                conditions.Add(Condition.azk(StringTable.wd(1285491982)));
+                conditions.Add(Condition.FromString(StringTable.wd(1285491982)));
             if (this.GetRequireDepartment())
-                conditions.Add(Condition.azk(StringTable.wd(1285492022)));
+                conditions.Add(Condition.FromString(StringTable.wd(1285492022)));
             if (this.GetRequireDestination())
-                conditions.Add(Condition.azk(StringTable.wd(1285492030)));
+                conditions.Add(Condition.FromString(StringTable.wd(1285492030)));
 
             // An operator is added only between conditions, never before the first one. This keeps
             // the expression well formed for any count of conditions.
@@ -973,7 +973,7 @@ internal sealed class ReportExporter
             return go;
         }
 
-        // A non-null cursor is taken to be positioned on its first row. wn() moves to the next row
+        // A non-null cursor is taken to be positioned on its first row. MoveNext() moves to the next row
         // and ends the loop after the last. Any row that fails in CollectItems stops the whole
         // stage with false.
         if (header != null)
@@ -993,7 +993,7 @@ internal sealed class ReportExporter
                 if (!this.CollectItems(stage, header, record))
                     return go;
             }
-            while (header.wn());
+            while (header.MoveNext());
         }
 
         go = true;
@@ -1015,18 +1015,18 @@ internal sealed class ReportExporter
         {
             case ReportStage.Primary:
                 type_code = StringTable.wd(1285492022);
-                document_id = header.wn(StringTable.wd(1285512250)).ayy();
-                document_date = header.wn(StringTable.wd(1285491673)).azf();
+                document_id = header.GetField(StringTable.wd(1285512250)).AsInt16();
+                document_date = header.GetField(StringTable.wd(1285491673)).AsDateTime();
                 break;
             case ReportStage.Secondary:
                 type_code = StringTable.wd(1285491982);
-                document_id = header.wn(StringTable.wd(1285512250)).ayy();
-                document_date = header.wn(StringTable.wd(1285491673)).azf();
+                document_id = header.GetField(StringTable.wd(1285512250)).AsInt16();
+                document_date = header.GetField(StringTable.wd(1285491673)).AsDateTime();
                 break;
             case ReportStage.Combined:
                 type_code = StringTable.wd(1285492030);
-                document_id = header.wn(StringTable.wd(1285492126)).ayy();
-                document_date = header.wn(StringTable.wd(1285491234)).azf();
+                document_id = header.GetField(StringTable.wd(1285492126)).AsInt16();
+                document_date = header.GetField(StringTable.wd(1285491234)).AsDateTime();
                 break;
             default:
                 break;
@@ -1061,7 +1061,7 @@ internal sealed class ReportExporter
                 // This applies only when IncludeArchived is set. An item is skipped when its
                 // formatted id does not occur inside the formatted source filter.
                 if (this.GetIncludeArchived()
-                    && !string.Format(StringTable.wd(1285492162), this.GetSourceFilter()).Contains(string.Format(StringTable.wd(1285492162), items.wn(StringTable.wd(1285492214)).ayy())))
+                    && !string.Format(StringTable.wd(1285492162), this.GetSourceFilter()).Contains(string.Format(StringTable.wd(1285492162), items.GetField(StringTable.wd(1285492214)).AsInt16())))
                     continue;
 
                 // Without a link row, an item is dropped here before IsKeyAllowed is consulted.
@@ -1073,11 +1073,11 @@ internal sealed class ReportExporter
                                                  StringTable.wd(1285492216),
                                                  DataAccess.QueryHelper.abk(new string[]
                                                  {
-                                                     string.Format(StringTable.wd(1285492201), items.wn(StringTable.wd(1285492214)).ayy()),
-                                                     string.Format(StringTable.wd(1285491719), items.wn(StringTable.wd(1285491765)).ayy())
+                                                     string.Format(StringTable.wd(1285492201), items.GetField(StringTable.wd(1285492214)).AsInt16()),
+                                                     string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
                                                  }),
                                                  (BlockList)null, (ParameterList)null, 0, -1);
-                    if (link == null || !this.IsKeyAllowed(string.Format(StringTable.wd(1285491748), link.wn(StringTable.wd(1285512285)).ayy(), link.wn(StringTable.wd(1285491798)).ayy())))
+                    if (link == null || !this.IsKeyAllowed(string.Format(StringTable.wd(1285491748), link.GetField(StringTable.wd(1285512285)).AsInt16(), link.GetField(StringTable.wd(1285491798)).AsInt16())))
                         continue;
                 }
 
@@ -1085,7 +1085,7 @@ internal sealed class ReportExporter
                                                StringTable.wd(1285491800),
                                                DataAccess.QueryHelper.abk(new string[]
                                                {
-                                                   string.Format(StringTable.wd(1285491719), items.wn(StringTable.wd(1285491765)).ayy())
+                                                   string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
                                                }),
                                                (BlockList)null, (ParameterList)null, 0, -1);
                 // An item with no status record adds no row, whatever the other filters would
@@ -1124,7 +1124,7 @@ internal sealed class ReportExporter
                     // does.
                     if (this.GetMatchSubject())
                     {
-                        matched = items.wn(StringTable.wd(1285512257)).azb().ToLower().Contains(this.GetSubjectPattern().ToLower());
+                        matched = items.GetField(StringTable.wd(1285512257)).AsString().ToLower().Contains(this.GetSubjectPattern().ToLower());
                         if (this.GetContainsSubject())
                         {
                             if (matched)
@@ -1141,7 +1141,7 @@ internal sealed class ReportExporter
                     // are dropped.
                     if (this.GetExcludeSubject())
                     {
-                        matched = items.wn(StringTable.wd(1285491785)).azb().ToLower().Contains(this.GetSenderPattern().ToLower());
+                        matched = items.GetField(StringTable.wd(1285491785)).AsString().ToLower().Contains(this.GetSenderPattern().ToLower());
                         if (this.GetCaseSensitive())
                         {
                             if (matched)
@@ -1157,7 +1157,7 @@ internal sealed class ReportExporter
                     // pattern.
                     if (this.GetMatchWholeWord())
                     {
-                        matched = items.wn(StringTable.wd(1285512369)).azb().ToLower().Contains(this.GetBodyPattern().ToLower());
+                        matched = items.GetField(StringTable.wd(1285512369)).AsString().ToLower().Contains(this.GetBodyPattern().ToLower());
                         if (this.GetIncludeAttachments())
                         {
                             if (matched)
@@ -1171,35 +1171,35 @@ internal sealed class ReportExporter
 
                     DataRow row = this.GetReportTable().NewRow();
                     row[StringTable.wd(1285512407)] = Guid.NewGuid();
-                    row[StringTable.wd(1285491835)] = items.wn(StringTable.wd(1285512257)).azb();
-                    row[StringTable.wd(1285491819)] = items.wn(StringTable.wd(1285491866)).azb();
-                    row[StringTable.wd(1285491841)] = items.wn(StringTable.wd(1285491903)).aza();
+                    row[StringTable.wd(1285491835)] = items.GetField(StringTable.wd(1285512257)).AsString();
+                    row[StringTable.wd(1285491819)] = items.GetField(StringTable.wd(1285491866)).AsString();
+                    row[StringTable.wd(1285491841)] = items.GetField(StringTable.wd(1285491903)).AsInt64();
                     row[StringTable.wd(1285491873)] = this.GetDirectionText(items);
-                    row[StringTable.wd(1285491932)] = items.wn(StringTable.wd(1285491913)).aza();
-                    row[StringTable.wd(1285491966)] = items.wn(StringTable.wd(1285491947)).aza();
-                    row[StringTable.wd(1285492497)] = items.wn(StringTable.wd(1285492495)).ayy();
-                    row[StringTable.wd(1285492529)] = DateFormatter.ju(items.wn(StringTable.wd(1285491913)).aza(),
-                                                                       (DataTypeCode)items.wn(StringTable.wd(1285492495)).ayy(),
-                                                                       items.wn(StringTable.wd(1285491947)).aza(),
+                    row[StringTable.wd(1285491932)] = items.GetField(StringTable.wd(1285491913)).AsInt64();
+                    row[StringTable.wd(1285491966)] = items.GetField(StringTable.wd(1285491947)).AsInt64();
+                    row[StringTable.wd(1285492497)] = items.GetField(StringTable.wd(1285492495)).AsInt16();
+                    row[StringTable.wd(1285492529)] = DateFormatter.ju(items.GetField(StringTable.wd(1285491913)).AsInt64(),
+                                                                       (DataTypeCode)items.GetField(StringTable.wd(1285492495)).AsInt16(),
+                                                                       items.GetField(StringTable.wd(1285491947)).AsInt64(),
                                                                        DataTypeCode.Base,
                                                                        true);
                     // Every item of one header gets the same date, read from the header in the
                     // switch above.
                     row[StringTable.wd(1285492522)] = document_date;
-                    row[StringTable.wd(1285492550)] = items.wn(StringTable.wd(1285491785)).azb();
-                    row[StringTable.wd(1285492596)] = items.wn(StringTable.wd(1285512369)).azb();
-                    row[StringTable.wd(1285492578)] = items.wn(StringTable.wd(1285492628)).azb();
-                    row[StringTable.wd(1285492634)] = items.wn(StringTable.wd(1285492620)).azb();
-                    row[StringTable.wd(1285492670)] = items.wn(StringTable.wd(1285492651)).azb();
-                    row[StringTable.wd(1285492700)] = items.wn(StringTable.wd(1285492683)).azc();
-                    row[StringTable.wd(1285492734)] = items.wn(StringTable.wd(1285492714)).azb();
-                    row[StringTable.wd(1285492250)] = items.wn(StringTable.wd(1285492232)).azb();
-                    row[StringTable.wd(1285492282)] = items.wn(StringTable.wd(1285492264)).azb();
-                    row[StringTable.wd(1285492314)] = items.wn(StringTable.wd(1285492214)).ayy();
-                    row[StringTable.wd(1285492340)] = items.wn(StringTable.wd(1285491765)).ayy();
-                    row[StringTable.wd(1285492333)] = header.wn(StringTable.wd(1285492714)).azb();
-                    row[StringTable.wd(1285492358)] = header.wn(StringTable.wd(1285492232)).azb();
-                    row[StringTable.wd(1285492401)] = header.wn(StringTable.wd(1285492264)).azb();
+                    row[StringTable.wd(1285492550)] = items.GetField(StringTable.wd(1285491785)).AsString();
+                    row[StringTable.wd(1285492596)] = items.GetField(StringTable.wd(1285512369)).AsString();
+                    row[StringTable.wd(1285492578)] = items.GetField(StringTable.wd(1285492628)).AsString();
+                    row[StringTable.wd(1285492634)] = items.GetField(StringTable.wd(1285492620)).AsString();
+                    row[StringTable.wd(1285492670)] = items.GetField(StringTable.wd(1285492651)).AsString();
+                    row[StringTable.wd(1285492700)] = items.GetField(StringTable.wd(1285492683)).AsBoolean();
+                    row[StringTable.wd(1285492734)] = items.GetField(StringTable.wd(1285492714)).AsString();
+                    row[StringTable.wd(1285492250)] = items.GetField(StringTable.wd(1285492232)).AsString();
+                    row[StringTable.wd(1285492282)] = items.GetField(StringTable.wd(1285492264)).AsString();
+                    row[StringTable.wd(1285492314)] = items.GetField(StringTable.wd(1285492214)).AsInt16();
+                    row[StringTable.wd(1285492340)] = items.GetField(StringTable.wd(1285491765)).AsInt16();
+                    row[StringTable.wd(1285492333)] = header.GetField(StringTable.wd(1285492714)).AsString();
+                    row[StringTable.wd(1285492358)] = header.GetField(StringTable.wd(1285492232)).AsString();
+                    row[StringTable.wd(1285492401)] = header.GetField(StringTable.wd(1285492264)).AsString();
                     // These three columns start empty and are filled later by FillLinkedData. A
                     // row whose link lookup finds nothing keeps the empty strings.
                     row[StringTable.wd(1285492396)] = string.Empty;
@@ -1214,7 +1214,7 @@ internal sealed class ReportExporter
                     this.GetReportTable().Rows.Add(row);
                 }
             }
-            while (items.wn());
+            while (items.MoveNext());
         }
 
         go = true;
@@ -1229,29 +1229,29 @@ internal sealed class ReportExporter
     private string GetDirectionText(Cursor cursor)
     {
         string text = string.Empty;
-        string kind = cursor.wn(StringTable.wd(1285488953)).azb();
+        string kind = cursor.GetField(StringTable.wd(1285488953)).AsString();
 
         if (kind == StringTable.wd(1285492022))
         {
-            text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285488990) : StringTable.wd(1285488936);
+            text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285488990) : StringTable.wd(1285488936);
         }
         else if (kind == StringTable.wd(1285491982))
         {
-            text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285488936) : StringTable.wd(1285488990);
+            text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285488936) : StringTable.wd(1285488990);
         }
         else if (kind == StringTable.wd(1285492030))
         {
-            string source = cursor.wn(StringTable.wd(1285488964)).azb();
+            string source = cursor.GetField(StringTable.wd(1285488964)).AsString();
             if (source == StringTable.wd(1285492030))
-                text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285489019) : StringTable.wd(1285489013);
+                text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285489019) : StringTable.wd(1285489013);
             else if (source == StringTable.wd(1285492022))
-                text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285489013) : StringTable.wd(1285489019);
+                text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285489013) : StringTable.wd(1285489019);
             else if (source == StringTable.wd(1285491982))
-                text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285489013) : StringTable.wd(1285488993);
+                text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285489013) : StringTable.wd(1285488993);
             else if (source == StringTable.wd(1285509248))
-                text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285489053) : StringTable.wd(1285489047);
+                text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285489053) : StringTable.wd(1285489047);
             else if (source == StringTable.wd(1285491974))
-                text = cursor.wn(StringTable.wd(1285492683)).azc() ? StringTable.wd(1285489047) : StringTable.wd(1285489053);
+                text = cursor.GetField(StringTable.wd(1285492683)).AsBoolean() ? StringTable.wd(1285489047) : StringTable.wd(1285489053);
         }
 
         return text;
@@ -1293,10 +1293,10 @@ internal sealed class ReportExporter
                                     (BlockList)null, (ParameterList)null, 0, -1);
             if (cursor != null)
             {
-                row[StringTable.wd(1285492396)] = cursor.wn(StringTable.wd(1285489071)).azb();
+                row[StringTable.wd(1285492396)] = cursor.GetField(StringTable.wd(1285489071)).AsString();
                 // The second lookup uses the parent id from the first, so the linked subject and
                 // body are filled only when both lookups return a row.
-                parent_id = cursor.wn(StringTable.wd(1285491798)).ayy();
+                parent_id = cursor.GetField(StringTable.wd(1285491798)).AsInt16();
 
                 cursor = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
                                         StringTable.wd(1285512309),
@@ -1308,8 +1308,8 @@ internal sealed class ReportExporter
                                         (BlockList)null, (ParameterList)null, 0, -1);
                 if (cursor != null)
                 {
-                    row[StringTable.wd(1285492421)] = cursor.wn(StringTable.wd(1285512257)).azb();
-                    row[StringTable.wd(1285492478)] = cursor.wn(StringTable.wd(1285512369)).azb();
+                    row[StringTable.wd(1285492421)] = cursor.GetField(StringTable.wd(1285512257)).AsString();
+                    row[StringTable.wd(1285492478)] = cursor.GetField(StringTable.wd(1285512369)).AsString();
                 }
             }
 

@@ -25,7 +25,7 @@ public sealed class HostFixture : IDisposable
         for (int i = 0; i < nameValues.Length; i += 2)
         {
             object v = nameValues[i + 1];
-            Condition c = v is string ? Condition.azk((string)v) : v is DateTime ? new Condition(BinaryStream.ValueKind.DateTime, v)
+            Condition c = v is string ? Condition.FromString((string)v) : v is DateTime ? new Condition(BinaryStream.ValueKind.DateTime, v)
                 : v is bool ? new Condition(BinaryStream.ValueKind.Boolean, v) : new Condition(BinaryStream.ValueKind.Int32, v);
             row.AddArgument((string)nameValues[i], FilterKind.Equal, c);
         }
@@ -52,7 +52,7 @@ public class EngineTests
             Assert.True(f.Host.Store.ExecuteCheck("T", DataAccess.QueryHelper.abk(new[] { "Name='beta'" })));
             var update = DataAccess.QueryHelper.abk(new[] { "Name='beta'", "N=20" });
             Assert.Equal(1, f.Host.Store.ExecuteUpdate("T", update));
-            Assert.Equal(20, DataAccess.abj(f.Host.Store, "T", DataAccess.QueryHelper.abk(new[] { "Name='beta'" }), null, null, 0, -1).wn("N").ayz());
+            Assert.Equal(20, DataAccess.abj(f.Host.Store, "T", DataAccess.QueryHelper.abk(new[] { "Name='beta'" }), null, null, 0, -1).GetField("N").AsInt32());
             f.Host.Store.Commit();
             f.Insert("T", "Name", "delta", "N", 4);
             f.Host.Store.Rollback();

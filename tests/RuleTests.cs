@@ -19,10 +19,10 @@ public class RuleTests
         string head = StringTable.wd(1285508581) + "F" + StringTable.wd(1285508589);
         string not = StringTable.wd(1285508130);
         Assert.Equal(head + StringTable.wd(1285508117) + "5", Sql(FilterKind.Equal, new Condition(BinaryStream.ValueKind.Int32, 5)));
-        Assert.Equal(head + not + StringTable.wd(1285508183) + "%O''B%'", Sql(FilterKind.NotContains, Condition.azk("O'B")));
-        Assert.Equal(head + StringTable.wd(1285508183) + "ab%'", Sql(FilterKind.StartsWith, Condition.azk("ab")));
-        Assert.Equal(head + StringTable.wd(1285508183) + "%ab'", Sql(FilterKind.EndsWith, Condition.azk("ab")));
-        Assert.Equal(head + StringTable.wd(1285508185) + "1,'x')", Sql(FilterKind.In, new Condition(BinaryStream.ValueKind.Int32, 1), Condition.azk("x")));
+        Assert.Equal(head + not + StringTable.wd(1285508183) + "%O''B%'", Sql(FilterKind.NotContains, Condition.FromString("O'B")));
+        Assert.Equal(head + StringTable.wd(1285508183) + "ab%'", Sql(FilterKind.StartsWith, Condition.FromString("ab")));
+        Assert.Equal(head + StringTable.wd(1285508183) + "%ab'", Sql(FilterKind.EndsWith, Condition.FromString("ab")));
+        Assert.Equal(head + StringTable.wd(1285508185) + "1,'x')", Sql(FilterKind.In, new Condition(BinaryStream.ValueKind.Int32, 1), Condition.FromString("x")));
         Assert.Equal(head + not + StringTable.wd(1285508174) + "1" + StringTable.wd(1285508556) + "2",
             Sql(FilterKind.NotBetween, new Condition(BinaryStream.ValueKind.Int32, 1), new Condition(BinaryStream.ValueKind.Int32, 2)));
         var tokens = new ArgumentList();
