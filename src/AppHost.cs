@@ -115,7 +115,7 @@ internal sealed class Availability
         return host.ShowMessageBox(question, Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, false) == DialogResult.Yes ? CheckResult.Available : CheckResult.NotAvailable;
     }
 
-    public bool HasLookup(int year) { return host.Store != null && DataAccess.abj(host.Store, year) != null; }
+    public bool HasLookup(int year) { return host.Store != null && DataAccess.FindLookup(host.Store, year) != null; }
     public CheckResult HasPrimaryTable() { return HasRows(StringTable.wd(1285491621)); }
     public CheckResult HasSecondaryTable() { return HasRows(StringTable.wd(1285491217)); }
     public CheckResult HasCombinedTable() { return HasRows(StringTable.wd(1285491202)); }

@@ -78,14 +78,14 @@ internal sealed class ImportSource
         this.keepEmpty = keepEmpty;
     }
 
-    public bool alc()
+    public bool Load()
     {
-        rows = DataAccess.abj(store, table, null, null, null, 0, -1, keepEmpty);
+        rows = DataAccess.QueryTable(store, table, null, null, null, 0, -1, keepEmpty);
         if (rows == null) error = "No rows in " + table;
         return rows != null;
     }
 
-    public DataTable azs() { return rows; }
+    public DataTable GetRows() { return rows; }
 
-    public string azv() { return error; }
+    public string GetError() { return error; }
 }

@@ -12,16 +12,16 @@ internal static class DataAccess
     /// <summary>The engine table of lookup records, one a year, with the fields ID and Year.</summary>
     public const string LookupTable = "Lookup";
 
-    public static Cursor abj(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second)
+    public static Cursor OpenCursor(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second)
     {
         Cursor cursor = gateway.OpenCursor(table, blocks ?? new BlockList(), filter, parameters, first, second);
         return cursor.MoveNext() ? cursor : null;
     }
 
     /// <summary>Rows as a table; with keepEmpty false, no rows give null.</summary>
-    public static DataTable abj(RecordStore store, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second, bool keepEmpty)
+    public static DataTable QueryTable(RecordStore store, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second, bool keepEmpty)
     {
-        Cursor cursor = abj(store, table, filter, blocks, parameters, first, second);
+        Cursor cursor = OpenCursor(store, table, filter, blocks, parameters, first, second);
         DataTable result = new DataTable(table);
         if (cursor == null) return keepEmpty ? result : null;
         do
@@ -39,22 +39,22 @@ internal static class DataAccess
         return result;
     }
 
-    public static LookupResult abj(RecordStore store, int year)
+    public static LookupResult FindLookup(RecordStore store, int year)
     {
-        List<LookupResult> found = Lookups(store, QueryHelper.abk(new[] { "Year=" + year }), 1);
+        List<LookupResult> found = Lookups(store, QueryHelper.BuildFilter(new[] { "Year=" + year }), 1);
         return found.Count == 0 ? null : found[0];
     }
 
     /// <summary>The lookup record of the date's year, or with byDate false every lookup record.</summary>
-    public static List<LookupResult> abj(RecordStore store, bool byDate, DateTime date)
+    public static List<LookupResult> FindLookups(RecordStore store, bool byDate, DateTime date)
     {
-        return Lookups(store, byDate ? QueryHelper.abk(new[] { "Year=" + date.Year }) : null, -1);
+        return Lookups(store, byDate ? QueryHelper.BuildFilter(new[] { "Year=" + date.Year }) : null, -1);
     }
 
     private static List<LookupResult> Lookups(RecordStore store, ArgumentList filter, int max)
     {
         List<LookupResult> result = new List<LookupResult>();
-        Cursor cursor = abj(store, LookupTable, filter, null, null, 0, max);
+        Cursor cursor = OpenCursor(store, LookupTable, filter, null, null, 0, max);
         if (cursor != null)
         {
             do result.Add(new LookupResult(cursor.GetField("ID").AsInt32(), cursor.GetField("Year").AsInt32()));
@@ -68,10 +68,10 @@ internal static class DataAccess
         private static readonly string[] Operators = { ">=", "<=", "<>", "=", "<", ">" };
         private static readonly FilterKind[] Kinds = { FilterKind.GreaterOrEqual, FilterKind.LessOrEqual, FilterKind.NotEqual, FilterKind.Equal, FilterKind.Less, FilterKind.Greater };
 
-        public static ArgumentList abk(string[] conditions)
+        public static ArgumentList BuildFilter(string[] conditions)
         {
             ArgumentList result = new ArgumentList();
-            abk(ref result, conditions);
+            BuildFilter(ref result, conditions);
             return result;
         }
 
@@ -79,7 +79,7 @@ internal static class DataAccess
         /// Appends "name op value" conditions joined by commas (AND). A text without an operator
         /// becomes an argument with no filter.
         /// </summary>
-        public static void abk(ref ArgumentList arguments, string[] conditions)
+        public static void BuildFilter(ref ArgumentList arguments, string[] conditions)
         {
             for (int i = 0; i < conditions.Length; i++)
             {
@@ -100,8 +100,8 @@ internal static class DataAccess
             }
         }
 
-        /// <summary>A date as a quoted literal that abk reads back as a DateTime.</summary>
-        public static string abl(DateTime date)
+        /// <summary>A date as a quoted literal that BuildFilter reads back as a DateTime.</summary>
+        public static string DateLiteral(DateTime date)
         {
             return "'" + date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
         }
@@ -124,10 +124,10 @@ internal static class DataAccess
     }
 }
 
-/// <summary>One lookup record: jp is its ID, used in the queries of its period.</summary>
+/// <summary>One lookup record: its Id is used in the queries of its period.</summary>
 public sealed class LookupResult
 {
-    public readonly int jp;
+    public readonly int Id;
     public readonly int Year;
-    public LookupResult(int id, int year) { jp = id; Year = year; }
+    public LookupResult(int id, int year) { Id = id; Year = year; }
 }

@@ -613,9 +613,9 @@ internal sealed class ReportExporter
         // load uses the new start.
         this.CalculatePeriod();
         if (this.GetUseDateRange())
-            this.SetRecords(DataAccess.abj(this.GetHost().GetSession().GetStore(), true, this.GetPeriodStart()));
+            this.SetRecords(DataAccess.FindLookups(this.GetHost().GetSession().GetStore(), true, this.GetPeriodStart()));
         else
-            this.SetRecords(DataAccess.abj(this.GetHost().GetSession().GetStore(), false, DateTime.Now));
+            this.SetRecords(DataAccess.FindLookups(this.GetHost().GetSession().GetStore(), false, DateTime.Now));
 
         string missing_format = StringTable.wd(1285517867);
         if (!this.GetHost().GetAvailability().HasLookup(this.GetHost().GetSession().GetYear()))
@@ -889,41 +889,41 @@ internal sealed class ReportExporter
                 break;
         }
 
-        string progress = string.Format(StringTable.wd(1285491286), caption, record.jp);
+        string progress = string.Format(StringTable.wd(1285491286), caption, record.Id);
         this.GetHost().GetStatusLine().SetText(progress);
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
-        ArgumentList arguments = DataAccess.QueryHelper.abk(new string[]
+        ArgumentList arguments = DataAccess.QueryHelper.BuildFilter(new string[]
         {
-            string.Format(StringTable.wd(1285491337), record.jp),
+            string.Format(StringTable.wd(1285491337), record.Id),
             string.Format(StringTable.wd(1285491384), type_value),
-            string.Format(StringTable.wd(1285491368), date_field, DataAccess.QueryHelper.abl(this.GetPeriodStart())),
-            string.Format(StringTable.wd(1285491399), date_field, DataAccess.QueryHelper.abl(this.GetPeriodEnd()))
+            string.Format(StringTable.wd(1285491368), date_field, DataAccess.QueryHelper.DateLiteral(this.GetPeriodStart())),
+            string.Format(StringTable.wd(1285491399), date_field, DataAccess.QueryHelper.DateLiteral(this.GetPeriodEnd()))
         });
 
         if (!string.IsNullOrEmpty(filter1))
         {
             arguments.AddComma();
-            DataAccess.QueryHelper.abk(ref arguments, new string[] { string.Format(StringTable.wd(1285491446), filter1) });
+            DataAccess.QueryHelper.BuildFilter(ref arguments, new string[] { string.Format(StringTable.wd(1285491446), filter1) });
         }
 
         if (!string.IsNullOrEmpty(filter2))
         {
             arguments.AddComma();
-            DataAccess.QueryHelper.abk(ref arguments, new string[] { string.Format(StringTable.wd(1285491428), filter2) });
+            DataAccess.QueryHelper.BuildFilter(ref arguments, new string[] { string.Format(StringTable.wd(1285491428), filter2) });
         }
 
         if (!string.IsNullOrEmpty(filter3))
         {
             arguments.AddComma();
-            DataAccess.QueryHelper.abk(ref arguments, new string[] { string.Format(StringTable.wd(1285491990), filter3) });
+            DataAccess.QueryHelper.BuildFilter(ref arguments, new string[] { string.Format(StringTable.wd(1285491990), filter3) });
         }
 
         if (!string.IsNullOrEmpty(filter4))
         {
             arguments.AddComma();
-            DataAccess.QueryHelper.abk(ref arguments, new string[] { string.Format(StringTable.wd(1285491446), filter4) });
+            DataAccess.QueryHelper.BuildFilter(ref arguments, new string[] { string.Format(StringTable.wd(1285491446), filter4) });
         }
 
         // The combined stage adds one parenthesised group holding a sub-group per selected flag,
@@ -961,12 +961,12 @@ internal sealed class ReportExporter
 
             arguments.AddCloseParen();
             arguments.AddComma();
-            DataAccess.QueryHelper.abk(ref arguments, new string[] { StringTable.wd(1285492012) });
+            DataAccess.QueryHelper.BuildFilter(ref arguments, new string[] { StringTable.wd(1285492012) });
         }
 
         // The cancel flag is checked right after the query, and then on every 10th row below. A
         // long result set is abandoned within ten rows of a cancel request.
-        Cursor header = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(), table_name, arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        Cursor header = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(), table_name, arguments, (BlockList)null, (ParameterList)null, 0, -1);
         if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
@@ -1032,14 +1032,14 @@ internal sealed class ReportExporter
                 break;
         }
 
-        ArgumentList arguments = DataAccess.QueryHelper.abk(new string[]
+        ArgumentList arguments = DataAccess.QueryHelper.BuildFilter(new string[]
         {
-            string.Format(StringTable.wd(1285491337), record.jp),
+            string.Format(StringTable.wd(1285491337), record.Id),
             string.Format(StringTable.wd(1285492111), type_code),
             string.Format(StringTable.wd(1285492134), document_id)
         });
 
-        Cursor items = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(), StringTable.wd(1285492177), arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        Cursor items = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(), StringTable.wd(1285492177), arguments, (BlockList)null, (ParameterList)null, 0, -1);
         if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
@@ -1069,9 +1069,9 @@ internal sealed class ReportExporter
                 // nothing will match.
                 if (this.GetRunExternalCommand())
                 {
-                    Cursor link = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
+                    Cursor link = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
                                                  StringTable.wd(1285492216),
-                                                 DataAccess.QueryHelper.abk(new string[]
+                                                 DataAccess.QueryHelper.BuildFilter(new string[]
                                                  {
                                                      string.Format(StringTable.wd(1285492201), items.GetField(StringTable.wd(1285492214)).AsInt16()),
                                                      string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
@@ -1081,9 +1081,9 @@ internal sealed class ReportExporter
                         continue;
                 }
 
-                Cursor status = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
+                Cursor status = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
                                                StringTable.wd(1285491800),
-                                               DataAccess.QueryHelper.abk(new string[]
+                                               DataAccess.QueryHelper.BuildFilter(new string[]
                                                {
                                                    string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
                                                }),
@@ -1283,9 +1283,9 @@ internal sealed class ReportExporter
 
             row.BeginEdit();
 
-            cursor = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
+            cursor = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
                                     StringTable.wd(1285492216),
-                                    DataAccess.QueryHelper.abk(new string[]
+                                    DataAccess.QueryHelper.BuildFilter(new string[]
                                     {
                                         string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
                                         string.Format(StringTable.wd(1285491719), (int)row[StringTable.wd(1285492340)])
@@ -1298,9 +1298,9 @@ internal sealed class ReportExporter
                 // body are filled only when both lookups return a row.
                 parent_id = cursor.GetField(StringTable.wd(1285491798)).AsInt16();
 
-                cursor = DataAccess.abj((RecordGateway)this.GetHost().GetSession().GetStore(),
+                cursor = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
                                         StringTable.wd(1285512309),
-                                        DataAccess.QueryHelper.abk(new string[]
+                                        DataAccess.QueryHelper.BuildFilter(new string[]
                                         {
                                             string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
                                             string.Format(StringTable.wd(1285491719), parent_id)
@@ -1435,10 +1435,10 @@ internal sealed class ReportExporter
     private void BuildKeyFilter()
     {
         ImportSource source = new ImportSource(this.GetHost().GetSession().GetStore(), this.GetHost().GetSession().GetSourceTable(), false);
-        source.alc();
+        source.Load();
 
         BindingSource bs = new BindingSource();
-        bs.DataSource = source.azs();
+        bs.DataSource = source.GetRows();
         bs.Sort = StringTable.wd(1285512447);
 
         int group_id = 0;

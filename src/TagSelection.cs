@@ -83,7 +83,7 @@ internal sealed class TagSelection
 		{
 			StringTable.wd(1285502031)
 		};
-		SetTable(DataAccess.abj(store, tableName, DataAccess.QueryHelper.abk(filter), null, null, 0, -1, true));
+		SetTable(DataAccess.QueryTable(store, tableName, DataAccess.QueryHelper.BuildFilter(filter), null, null, 0, -1, true));
 		return true;
 	}
 

@@ -178,12 +178,12 @@ internal sealed class TransferRequest
 		DateTime now = DateTime.Now;
 		// Tries the current year's record first, then the previous year's. Only if both are
 		// missing does preparation fail.
-		LookupResult lookup = DataAccess.abj(store, now.Year);
+		LookupResult lookup = DataAccess.FindLookup(store, now.Year);
 		if (lookup == null)
 		{
 			RecordStore store2 = GetContext().GetSession().GetStore();
 			DateTime now2 = DateTime.Now;
-			lookup = DataAccess.abj(store2, now2.Year - 1);
+			lookup = DataAccess.FindLookup(store2, now2.Year - 1);
 			if (lookup == null)
 			{
 				SetLastError(StringTable.wd(1285501780));
@@ -196,31 +196,31 @@ internal sealed class TransferRequest
 		{
 		case ImportMode.First:
 			tableName = StringTable.wd(1285501861);
-			filter = DataAccess.QueryHelper.abk(new string[2]
+			filter = DataAccess.QueryHelper.BuildFilter(new string[2]
 			{
-				string.Format(StringTable.wd(1285491337), lookup.jp),
+				string.Format(StringTable.wd(1285491337), lookup.Id),
 				StringTable.wd(1285501864)
 			});
 			break;
 		case ImportMode.Second:
 			tableName = StringTable.wd(1285501894);
-			filter = DataAccess.QueryHelper.abk(new string[2]
+			filter = DataAccess.QueryHelper.BuildFilter(new string[2]
 			{
-				string.Format(StringTable.wd(1285491337), lookup.jp),
+				string.Format(StringTable.wd(1285491337), lookup.Id),
 				StringTable.wd(1285501864)
 			});
 			break;
 		case ImportMode.Third:
 			tableName = StringTable.wd(1285501896);
-			filter = DataAccess.QueryHelper.abk(new string[2]
+			filter = DataAccess.QueryHelper.BuildFilter(new string[2]
 			{
-				string.Format(StringTable.wd(1285491337), lookup.jp),
+				string.Format(StringTable.wd(1285491337), lookup.Id),
 				StringTable.wd(1285501864)
 			});
 			break;
 		case ImportMode.Custom:
 			tableName = StringTable.wd(1285501946);
-			filter = DataAccess.QueryHelper.abk(new string[1]
+			filter = DataAccess.QueryHelper.BuildFilter(new string[1]
 			{
 				StringTable.wd(1285501932)
 			});
@@ -238,7 +238,7 @@ internal sealed class TransferRequest
 		}
 		else
 		{
-			SetResultTable(DataAccess.abj(GetContext().GetSession().GetStore(), tableName, filter, null, null, 0, -1, true));
+			SetResultTable(DataAccess.QueryTable(GetContext().GetSession().GetStore(), tableName, filter, null, null, 0, -1, true));
 		}
 		result = true;
 		return result;
@@ -248,9 +248,9 @@ internal sealed class TransferRequest
 	{
 		DataTable result = null;
 		ImportSource source = new ImportSource(GetContext().GetSession().GetStore(), GetContext().GetSession().GetSourceTable(), false);
-		if (!source.alc())
+		if (!source.Load())
 		{
-			SetLastError(source.azv());
+			SetLastError(source.GetError());
 			return result;
 		}
 		// The result has three columns: a Guid id, a formatted display text and a name.
@@ -259,7 +259,7 @@ internal sealed class TransferRequest
 		result.Columns.Add(StringTable.wd(1285500977), typeof(string));
 		result.Columns.Add(StringTable.wd(1285512257), typeof(string));
 		// Rows are read in sorted order, and those whose flag column holds -1 are left out.
-		DataRow[] rows = source.azs().Select(string.Empty, StringTable.wd(1285501467));
+		DataRow[] rows = source.GetRows().Select(string.Empty, StringTable.wd(1285501467));
 		foreach (DataRow dataRow in rows)
 		{
 			if (Convert.ToInt32(dataRow[StringTable.wd(1285512250)]) != -1)

@@ -46,13 +46,13 @@ public class EngineTests
             f.Insert("T", "Name", "beta", "N", 2);
             f.Insert("T", "Name", "gamma", "N", 3);
             Assert.Equal(3, f.Host.Store.ExecuteCount("T"));
-            var filter = DataAccess.QueryHelper.abk(new[] { "N>=2" });
-            DataTable rows = DataAccess.abj(f.Host.Store, "T", filter, null, new ParameterList { new ParamItem("N", Criteria.Descending) }, 0, -1, true);
+            var filter = DataAccess.QueryHelper.BuildFilter(new[] { "N>=2" });
+            DataTable rows = DataAccess.QueryTable(f.Host.Store, "T", filter, null, new ParameterList { new ParamItem("N", Criteria.Descending) }, 0, -1, true);
             Assert.Equal(new[] { "gamma", "beta" }, new[] { rows.Rows[0]["Name"], rows.Rows[1]["Name"] });
-            Assert.True(f.Host.Store.ExecuteCheck("T", DataAccess.QueryHelper.abk(new[] { "Name='beta'" })));
-            var update = DataAccess.QueryHelper.abk(new[] { "Name='beta'", "N=20" });
+            Assert.True(f.Host.Store.ExecuteCheck("T", DataAccess.QueryHelper.BuildFilter(new[] { "Name='beta'" })));
+            var update = DataAccess.QueryHelper.BuildFilter(new[] { "Name='beta'", "N=20" });
             Assert.Equal(1, f.Host.Store.ExecuteUpdate("T", update));
-            Assert.Equal(20, DataAccess.abj(f.Host.Store, "T", DataAccess.QueryHelper.abk(new[] { "Name='beta'" }), null, null, 0, -1).GetField("N").AsInt32());
+            Assert.Equal(20, DataAccess.OpenCursor(f.Host.Store, "T", DataAccess.QueryHelper.BuildFilter(new[] { "Name='beta'" }), null, null, 0, -1).GetField("N").AsInt32());
             f.Host.Store.Commit();
             f.Insert("T", "Name", "delta", "N", 4);
             f.Host.Store.Rollback();
