@@ -6,8 +6,7 @@ using System.Text;
 
 /// <summary>
 /// INI sections held in memory. The source is the INI text itself, or with isFile a file path
-/// that is read at once and written by arf. The short names and the long names (BindFile,
-/// SaveFile, Close) are the same calls.
+/// that is read at once and written by Save.
 /// </summary>
 internal sealed class ConfigStore
 {
@@ -39,30 +38,30 @@ internal sealed class ConfigStore
         return section;
     }
 
-    public string jh(string section, string key, string defaultValue)
+    public string Read(string section, string key, string defaultValue)
     {
         string value;
         return sections.ContainsKey(section) && sections[section].TryGetValue(key, out value) ? value : defaultValue;
     }
 
-    public int jh(string section, string key, int defaultValue)
+    public int Read(string section, string key, int defaultValue)
     {
         int value;
-        return int.TryParse(jh(section, key, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+        return int.TryParse(Read(section, key, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
     }
 
-    public bool jh(string section, string key, bool defaultValue)
+    public bool Read(string section, string key, bool defaultValue)
     {
         bool value;
-        return bool.TryParse(jh(section, key, null), out value) ? value : defaultValue;
+        return bool.TryParse(Read(section, key, null), out value) ? value : defaultValue;
     }
 
-    public void jh(string section, string key, string value, bool unused) { Section(section)[key] = value ?? string.Empty; }
-    public void jh(string section, string key, int value, bool unused) { jh(section, key, value.ToString(CultureInfo.InvariantCulture), unused); }
-    public void jh(string section, string key, bool value, bool unused) { jh(section, key, value.ToString(), unused); }
+    public void Write(string section, string key, string value, bool unused) { Section(section)[key] = value ?? string.Empty; }
+    public void Write(string section, string key, int value, bool unused) { Write(section, key, value.ToString(CultureInfo.InvariantCulture), unused); }
+    public void Write(string section, string key, bool value, bool unused) { Write(section, key, value.ToString(), unused); }
 
     /// <summary>Builds the text from the sections, and writes it to the file when there is one.</summary>
-    public void arf()
+    public void Save()
     {
         StringBuilder sb = new StringBuilder();
         foreach (var section in sections)
@@ -74,31 +73,21 @@ internal sealed class ConfigStore
         if (isFile) File.WriteAllText(source, text);
     }
 
-    /// <summary>The file path, or for an in-memory store its text as of the last arf.</summary>
-    public string jh() { return isFile ? source : text; }
-    public void ji() { sections.Clear(); }
-
-    public string BindFile(string group, string entry, string defaultValue) { return jh(group, entry, defaultValue); }
-    public int BindFile(string group, string entry, int defaultValue) { return jh(group, entry, defaultValue); }
-    public bool BindFile(string group, string entry, bool defaultValue) { return jh(group, entry, defaultValue); }
-    public void BindFile(string group, string entry, string value, bool unused) { jh(group, entry, value, unused); }
-    public void BindFile(string group, string entry, int value, bool unused) { jh(group, entry, value, unused); }
-    public void BindFile(string group, string entry, bool value, bool unused) { jh(group, entry, value, unused); }
-    public void SaveFile() { arf(); }
-    public string BindFile() { return jh(); }
-    public void Close() { ji(); }
+    /// <summary>The file path, or for an in-memory store its text as of the last Save.</summary>
+    public string GetSource() { return isFile ? source : text; }
+    public void Clear() { sections.Clear(); }
 }
 
 /// <summary>Reads and writes the text of a settings file.</summary>
 internal static class ConfigFile
 {
-    public static bool aff(string path, out string text)
+    public static bool TryRead(string path, out string text)
     {
         try { text = File.ReadAllText(path); return true; }
         catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { text = string.Empty; return false; }
     }
 
-    public static bool afd(string path, string text)
+    public static bool TryWrite(string path, string text)
     {
         try { File.WriteAllText(path, text); return true; }
         catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) { return false; }
@@ -108,17 +97,17 @@ internal static class ConfigFile
 /// <summary>Section and entry names of the Options settings.</summary>
 internal static class Constants
 {
-    public const string Group_Default = "Options";
-    public const string Entry_DataFile = "AutoStart";
-    public const string Entry_EF_StateCode = "Mode";
-    public const string Entry_EF_BrandCode = "Priority";
-    public const string Entry_EF_Name = "Retention";
-    public const string Entry_EF_Address = "Format";
-    public const string Entry_EF_AddressNumber = "Layout";
-    public const string Entry_EF_ZipCode = "Limit";
-    public const string Entry_EF_City = "Order";
-    public const string Entry_EF_State = "Sorting";
-    public const string Entry_EF_Country = "Density";
+    public const string Group_Options = "Options";
+    public const string Entry_AutoStart = "AutoStart";
+    public const string Entry_Mode = "Mode";
+    public const string Entry_Priority = "Priority";
+    public const string Entry_Retention = "Retention";
+    public const string Entry_Format = "Format";
+    public const string Entry_Layout = "Layout";
+    public const string Entry_Limit = "Limit";
+    public const string Entry_Order = "Order";
+    public const string Entry_Sorting = "Sorting";
+    public const string Entry_Density = "Density";
 }
 
 /// <summary>The argument texts SetupRunner hands the helper; the tokens are its placeholders.</summary>
@@ -143,18 +132,18 @@ internal sealed class AppSettings
 
     private ConfigStore Open() { return new ConfigStore(path, true); }
 
-    public ModeKind axc() { return axd() == 0 ? ModeKind.Immediate : ModeKind.Scheduled; }
-    public int axd() { return Open().jh(Section, "Target", 0); }
-    public DateTime axe() { return DateTime.Parse(Open().jh(Section, "Time", "2000-01-01 12:00:00"), CultureInfo.InvariantCulture); }
-    public AppHost adu() { return host; }
-    public void adu(ModeTarget target) { Save("Target", ((int)target).ToString(CultureInfo.InvariantCulture)); }
-    public void adu(DateTime time) { Save("Time", time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)); }
+    public ModeKind GetMode() { return GetTarget() == 0 ? ModeKind.Immediate : ModeKind.Scheduled; }
+    public int GetTarget() { return Open().Read(Section, "Target", 0); }
+    public DateTime GetTime() { return DateTime.Parse(Open().Read(Section, "Time", "2000-01-01 12:00:00"), CultureInfo.InvariantCulture); }
+    public AppHost GetHost() { return host; }
+    public void SetTarget(ModeTarget target) { Save("Target", ((int)target).ToString(CultureInfo.InvariantCulture)); }
+    public void SetTime(DateTime time) { Save("Time", time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)); }
 
     private void Save(string key, string value)
     {
         ConfigStore store = Open();
-        store.jh(Section, key, value, false);
-        store.arf();
-        store.ji();
+        store.Write(Section, key, value, false);
+        store.Save();
+        store.Clear();
     }
 }

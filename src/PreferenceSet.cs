@@ -197,21 +197,21 @@ internal sealed class PreferenceSet
     public bool LoadSettings()
     {
         ConfigStore ini = new ConfigStore(this.DataFolder, false);
-        // Entry keys and property names differ; this mapping must match SaveSettings entry for
-        // entry, or after a round trip the values land in the wrong properties.
-        this.AutoStart = ini.BindFile(Constants.Group_Default, Constants.Entry_DataFile, true);
+        // This mapping must match SaveSettings entry for entry, or after a round trip the values
+        // land in the wrong properties.
+        this.AutoStart = ini.Read(Constants.Group_Options, Constants.Entry_AutoStart, true);
         // Casting an int to an enum accepts any value, including numbers with no named ChoiceIndex
         // member.
-        this.Mode      = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_StateCode, 0);
-        this.Priority  = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_BrandCode, 0);
-        this.Retention = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Name, 0);
-        this.Format    = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Address, 0);
-        this.Layout    = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_AddressNumber, 0);
-        this.Limit     = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_ZipCode, 0);
-        this.Order     = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_City, 0);
-        this.Sorting   = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_State, 0);
-        this.Density   = (ChoiceIndex) ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Country, 0);
-        ini.Close();
+        this.Mode      = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Mode, 0);
+        this.Priority  = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Priority, 0);
+        this.Retention = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Retention, 0);
+        this.Format    = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Format, 0);
+        this.Layout    = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Layout, 0);
+        this.Limit     = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Limit, 0);
+        this.Order     = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Order, 0);
+        this.Sorting   = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Sorting, 0);
+        this.Density   = (ChoiceIndex) ini.Read(Constants.Group_Options, Constants.Entry_Density, 0);
+        ini.Clear();
         ini = null;
 
         // When AutoStart is true, the nine values just read are replaced by the defaults, and
@@ -233,22 +233,22 @@ internal sealed class PreferenceSet
         // The store is opened with an empty path rather than DataFolder, and DataFolder is set
         // afterwards from the path the store reports.
         ConfigStore ini = new ConfigStore(string.Empty, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_DataFile, this.AutoStart, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_AutoStart, this.AutoStart, false);
         // Each enum is stored as its integer, so renumbering ChoiceIndex members changes what
         // files that are already saved load as.
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_StateCode, (int) this.Mode, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_BrandCode, (int) this.Priority, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Name,      (int) this.Retention, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Address,   (int) this.Format, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_AddressNumber, (int) this.Layout, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_ZipCode,   (int) this.Limit, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_City,      (int) this.Order, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_State,     (int) this.Sorting, false);
-        ini.BindFile(Constants.Group_Default, Constants.Entry_EF_Country,   (int) this.Density, false);
-        ini.SaveFile();
+        ini.Write(Constants.Group_Options, Constants.Entry_Mode, (int) this.Mode, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Priority, (int) this.Priority, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Retention, (int) this.Retention, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Format, (int) this.Format, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Layout, (int) this.Layout, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Limit, (int) this.Limit, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Order, (int) this.Order, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Sorting, (int) this.Sorting, false);
+        ini.Write(Constants.Group_Options, Constants.Entry_Density, (int) this.Density, false);
+        ini.Save();
         // Read before Close, and only after SaveFile has run.
-        this.DataFolder = ini.BindFile();
-        ini.Close();
+        this.DataFolder = ini.GetSource();
+        ini.Clear();
         ini = null;
 
         return true;

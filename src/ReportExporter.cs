@@ -314,10 +314,10 @@ internal sealed class ReportExporter
         string file_name = string.Empty;
 
         // When no saved file exists, file_name stays empty and the store is built from it. Each
-        // setting then takes the default passed to jh.
+        // setting then takes the default passed to Read.
         if (File.Exists(this.ComposeFilePath()))
         {
-            if (!ConfigFile.aff(this.ComposeFilePath(), out file_name))
+            if (!ConfigFile.TryRead(this.ComposeFilePath(), out file_name))
             {
                 this.SetErrorMessage(string.Format(StringTable.wd(1285521343), this.ComposeFilePath()));
                 return go;
@@ -326,54 +326,54 @@ internal sealed class ReportExporter
 
         string section = StringTable.wd(1285514949);
         ConfigStore wf_main = new ConfigStore(file_name, false);
-        this.SetRequireAssembly(wf_main.jh(section, StringTable.wd(1285521386), true));
-        this.SetRequireRegion(wf_main.jh(section, StringTable.wd(1285520896), true));
-        this.SetRequireDepartment(wf_main.jh(section, StringTable.wd(1285520933), true));
-        this.SetRequireRoute(wf_main.jh(section, StringTable.wd(1285520980), true));
-        this.SetRequireDivision(wf_main.jh(section, StringTable.wd(1285520962), true));
-        this.SetRequireSource(wf_main.jh(section, StringTable.wd(1285521018), true));
-        this.SetRequireDestination(wf_main.jh(section, StringTable.wd(1285521041), true));
-        this.SetUseDateRange(wf_main.jh(section, StringTable.wd(1285521039), true));
+        this.SetRequireAssembly(wf_main.Read(section, StringTable.wd(1285521386), true));
+        this.SetRequireRegion(wf_main.Read(section, StringTable.wd(1285520896), true));
+        this.SetRequireDepartment(wf_main.Read(section, StringTable.wd(1285520933), true));
+        this.SetRequireRoute(wf_main.Read(section, StringTable.wd(1285520980), true));
+        this.SetRequireDivision(wf_main.Read(section, StringTable.wd(1285520962), true));
+        this.SetRequireSource(wf_main.Read(section, StringTable.wd(1285521018), true));
+        this.SetRequireDestination(wf_main.Read(section, StringTable.wd(1285521041), true));
+        this.SetUseDateRange(wf_main.Read(section, StringTable.wd(1285521039), true));
 
         // Start and end are parsed with the invariant culture, matching how SaveSettings writes
         // them, so the values round-trip whatever the user's culture. A stored value that cannot
         // be parsed makes Convert.ToDateTime throw.
-        this.SetPeriod((ModeKind)wf_main.jh(section, StringTable.wd(1285521063), 0));
-        this.SetPeriodStart(Convert.ToDateTime(wf_main.jh(section, StringTable.wd(1285521116), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
-        this.SetPeriodEnd(Convert.ToDateTime(wf_main.jh(section, StringTable.wd(1285521141), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
-        this.SetIncludeArchived(wf_main.jh(section, StringTable.wd(1285521134), false));
+        this.SetPeriod((ModeKind)wf_main.Read(section, StringTable.wd(1285521063), 0));
+        this.SetPeriodStart(Convert.ToDateTime(wf_main.Read(section, StringTable.wd(1285521116), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
+        this.SetPeriodEnd(Convert.ToDateTime(wf_main.Read(section, StringTable.wd(1285521141), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
+        this.SetIncludeArchived(wf_main.Read(section, StringTable.wd(1285521134), false));
 
-        this.SetSourceFilter(wf_main.jh(section, StringTable.wd(1285517598), string.Empty));
-        this.SetRunExternalCommand(wf_main.jh(section, StringTable.wd(1285517582), false));
-        this.SetOutputFolder(wf_main.jh(section, StringTable.wd(1285517605), string.Empty));
-        this.SetIncludeHeader(wf_main.jh(section, StringTable.wd(1285517660), false));
-        this.SetInvertFilter(wf_main.jh(section, StringTable.wd(1285517689), false));
-        this.SetSkipZeroRows(wf_main.jh(section, StringTable.wd(1285517725), false));
-        this.SetMatchSender(wf_main.jh(section, StringTable.wd(1285517706), false));
-        this.SetMatchRecipient(wf_main.jh(section, StringTable.wd(1285517740), false));
-        this.SetMatchOpenStatus(wf_main.jh(section, StringTable.wd(1285517767), false));
-        this.SetMatchPriority(wf_main.jh(section, StringTable.wd(1285517812), false));
-        this.SetMatchClosed(wf_main.jh(section, StringTable.wd(1285517806), false));
+        this.SetSourceFilter(wf_main.Read(section, StringTable.wd(1285517598), string.Empty));
+        this.SetRunExternalCommand(wf_main.Read(section, StringTable.wd(1285517582), false));
+        this.SetOutputFolder(wf_main.Read(section, StringTable.wd(1285517605), string.Empty));
+        this.SetIncludeHeader(wf_main.Read(section, StringTable.wd(1285517660), false));
+        this.SetInvertFilter(wf_main.Read(section, StringTable.wd(1285517689), false));
+        this.SetSkipZeroRows(wf_main.Read(section, StringTable.wd(1285517725), false));
+        this.SetMatchSender(wf_main.Read(section, StringTable.wd(1285517706), false));
+        this.SetMatchRecipient(wf_main.Read(section, StringTable.wd(1285517740), false));
+        this.SetMatchOpenStatus(wf_main.Read(section, StringTable.wd(1285517767), false));
+        this.SetMatchPriority(wf_main.Read(section, StringTable.wd(1285517812), false));
+        this.SetMatchClosed(wf_main.Read(section, StringTable.wd(1285517806), false));
 
-        this.SetMatchSubject(wf_main.jh(section, StringTable.wd(1285517336), false));
-        this.SetSubjectPattern(wf_main.jh(section, StringTable.wd(1285517362), string.Empty));
-        this.SetContainsSubject(wf_main.jh(section, StringTable.wd(1285517359), false));
-        this.SetExcludeSubject(wf_main.jh(section, StringTable.wd(1285517382), false));
-        this.SetSenderPattern(wf_main.jh(section, StringTable.wd(1285517438), string.Empty));
-        this.SetCaseSensitive(wf_main.jh(section, StringTable.wd(1285517417), false));
-        this.SetMatchWholeWord(wf_main.jh(section, StringTable.wd(1285517454), false));
-        this.SetBodyPattern(wf_main.jh(section, StringTable.wd(1285517478), string.Empty));
-        this.SetIncludeAttachments(wf_main.jh(section, StringTable.wd(1285517521), false));
+        this.SetMatchSubject(wf_main.Read(section, StringTable.wd(1285517336), false));
+        this.SetSubjectPattern(wf_main.Read(section, StringTable.wd(1285517362), string.Empty));
+        this.SetContainsSubject(wf_main.Read(section, StringTable.wd(1285517359), false));
+        this.SetExcludeSubject(wf_main.Read(section, StringTable.wd(1285517382), false));
+        this.SetSenderPattern(wf_main.Read(section, StringTable.wd(1285517438), string.Empty));
+        this.SetCaseSensitive(wf_main.Read(section, StringTable.wd(1285517417), false));
+        this.SetMatchWholeWord(wf_main.Read(section, StringTable.wd(1285517454), false));
+        this.SetBodyPattern(wf_main.Read(section, StringTable.wd(1285517478), string.Empty));
+        this.SetIncludeAttachments(wf_main.Read(section, StringTable.wd(1285517521), false));
 
-        this.SetArchiveAfterSend(wf_main.jh(section, StringTable.wd(1285517558), true));
-        this.SetDeleteAfterSend(wf_main.jh(section, StringTable.wd(1285517539), false));
-        this.SetMailTo(wf_main.jh(section, StringTable.wd(1285518109), string.Empty));
-        this.SetMailCc(wf_main.jh(section, StringTable.wd(1285518088), string.Empty));
-        this.SetMailBcc(wf_main.jh(section, StringTable.wd(1285518114), string.Empty));
-        this.SetTemplatePath(wf_main.jh(section, StringTable.wd(1285518175), string.Empty));
-        this.SetShowPreview(wf_main.jh(section, StringTable.wd(1285518153), false));
-        this.SetUseBodyTemplate(wf_main.jh(section, StringTable.wd(1285518183), false));
-        this.SetBodyTemplate(wf_main.jh(section, StringTable.wd(1285518185), string.Empty));
+        this.SetArchiveAfterSend(wf_main.Read(section, StringTable.wd(1285517558), true));
+        this.SetDeleteAfterSend(wf_main.Read(section, StringTable.wd(1285517539), false));
+        this.SetMailTo(wf_main.Read(section, StringTable.wd(1285518109), string.Empty));
+        this.SetMailCc(wf_main.Read(section, StringTable.wd(1285518088), string.Empty));
+        this.SetMailBcc(wf_main.Read(section, StringTable.wd(1285518114), string.Empty));
+        this.SetTemplatePath(wf_main.Read(section, StringTable.wd(1285518175), string.Empty));
+        this.SetShowPreview(wf_main.Read(section, StringTable.wd(1285518153), false));
+        this.SetUseBodyTemplate(wf_main.Read(section, StringTable.wd(1285518183), false));
+        this.SetBodyTemplate(wf_main.Read(section, StringTable.wd(1285518185), string.Empty));
 
         go = true;
         return go;
@@ -389,59 +389,59 @@ internal sealed class ReportExporter
 
         string section = StringTable.wd(1285514949);
         ConfigStore wf_main = new ConfigStore(string.Empty, false);
-        wf_main.jh(section, StringTable.wd(1285521386), this.GetRequireAssembly(), false);
-        wf_main.jh(section, StringTable.wd(1285520896), this.GetRequireRegion(), false);
-        wf_main.jh(section, StringTable.wd(1285520933), this.GetRequireDepartment(), false);
-        wf_main.jh(section, StringTable.wd(1285520980), this.GetRequireRoute(), false);
-        wf_main.jh(section, StringTable.wd(1285520962), this.GetRequireDivision(), false);
-        wf_main.jh(section, StringTable.wd(1285521018), this.GetRequireSource(), false);
-        wf_main.jh(section, StringTable.wd(1285521041), this.GetRequireDestination(), false);
-        wf_main.jh(section, StringTable.wd(1285521039), this.GetUseDateRange(), false);
+        wf_main.Write(section, StringTable.wd(1285521386), this.GetRequireAssembly(), false);
+        wf_main.Write(section, StringTable.wd(1285520896), this.GetRequireRegion(), false);
+        wf_main.Write(section, StringTable.wd(1285520933), this.GetRequireDepartment(), false);
+        wf_main.Write(section, StringTable.wd(1285520980), this.GetRequireRoute(), false);
+        wf_main.Write(section, StringTable.wd(1285520962), this.GetRequireDivision(), false);
+        wf_main.Write(section, StringTable.wd(1285521018), this.GetRequireSource(), false);
+        wf_main.Write(section, StringTable.wd(1285521041), this.GetRequireDestination(), false);
+        wf_main.Write(section, StringTable.wd(1285521039), this.GetUseDateRange(), false);
 
-        wf_main.jh(section, StringTable.wd(1285521063), (int)this.GetPeriod(), false);
-        wf_main.jh(section, StringTable.wd(1285521116), Convert.ToString(this.GetPeriodStart(), CultureInfo.InvariantCulture), false);
-        wf_main.jh(section, StringTable.wd(1285521141), Convert.ToString(this.GetPeriodEnd(), CultureInfo.InvariantCulture), false);
-        wf_main.jh(section, StringTable.wd(1285521134), this.GetIncludeArchived(), false);
+        wf_main.Write(section, StringTable.wd(1285521063), (int)this.GetPeriod(), false);
+        wf_main.Write(section, StringTable.wd(1285521116), Convert.ToString(this.GetPeriodStart(), CultureInfo.InvariantCulture), false);
+        wf_main.Write(section, StringTable.wd(1285521141), Convert.ToString(this.GetPeriodEnd(), CultureInfo.InvariantCulture), false);
+        wf_main.Write(section, StringTable.wd(1285521134), this.GetIncludeArchived(), false);
 
-        wf_main.jh(section, StringTable.wd(1285517598), this.GetSourceFilter(), false);
-        wf_main.jh(section, StringTable.wd(1285517582), this.GetRunExternalCommand(), false);
-        wf_main.jh(section, StringTable.wd(1285517605), this.GetOutputFolder(), false);
-        wf_main.jh(section, StringTable.wd(1285517660), this.GetIncludeHeader(), false);
-        wf_main.jh(section, StringTable.wd(1285517689), this.GetInvertFilter(), false);
-        wf_main.jh(section, StringTable.wd(1285517725), this.GetSkipZeroRows(), false);
-        wf_main.jh(section, StringTable.wd(1285517706), this.GetMatchSender(), false);
-        wf_main.jh(section, StringTable.wd(1285517740), this.GetMatchRecipient(), false);
-        wf_main.jh(section, StringTable.wd(1285517767), this.GetMatchOpenStatus(), false);
-        wf_main.jh(section, StringTable.wd(1285517812), this.GetMatchPriority(), false);
-        wf_main.jh(section, StringTable.wd(1285517806), this.GetMatchClosed(), false);
+        wf_main.Write(section, StringTable.wd(1285517598), this.GetSourceFilter(), false);
+        wf_main.Write(section, StringTable.wd(1285517582), this.GetRunExternalCommand(), false);
+        wf_main.Write(section, StringTable.wd(1285517605), this.GetOutputFolder(), false);
+        wf_main.Write(section, StringTable.wd(1285517660), this.GetIncludeHeader(), false);
+        wf_main.Write(section, StringTable.wd(1285517689), this.GetInvertFilter(), false);
+        wf_main.Write(section, StringTable.wd(1285517725), this.GetSkipZeroRows(), false);
+        wf_main.Write(section, StringTable.wd(1285517706), this.GetMatchSender(), false);
+        wf_main.Write(section, StringTable.wd(1285517740), this.GetMatchRecipient(), false);
+        wf_main.Write(section, StringTable.wd(1285517767), this.GetMatchOpenStatus(), false);
+        wf_main.Write(section, StringTable.wd(1285517812), this.GetMatchPriority(), false);
+        wf_main.Write(section, StringTable.wd(1285517806), this.GetMatchClosed(), false);
 
-        wf_main.jh(section, StringTable.wd(1285517336), this.GetMatchSubject(), false);
-        wf_main.jh(section, StringTable.wd(1285517362), this.GetSubjectPattern(), false);
-        wf_main.jh(section, StringTable.wd(1285517359), this.GetContainsSubject(), false);
-        wf_main.jh(section, StringTable.wd(1285517382), this.GetExcludeSubject(), false);
-        wf_main.jh(section, StringTable.wd(1285517438), this.GetSenderPattern(), false);
-        wf_main.jh(section, StringTable.wd(1285517417), this.GetCaseSensitive(), false);
-        wf_main.jh(section, StringTable.wd(1285517454), this.GetMatchWholeWord(), false);
-        wf_main.jh(section, StringTable.wd(1285517478), this.GetBodyPattern(), false);
-        wf_main.jh(section, StringTable.wd(1285517521), this.GetIncludeAttachments(), false);
+        wf_main.Write(section, StringTable.wd(1285517336), this.GetMatchSubject(), false);
+        wf_main.Write(section, StringTable.wd(1285517362), this.GetSubjectPattern(), false);
+        wf_main.Write(section, StringTable.wd(1285517359), this.GetContainsSubject(), false);
+        wf_main.Write(section, StringTable.wd(1285517382), this.GetExcludeSubject(), false);
+        wf_main.Write(section, StringTable.wd(1285517438), this.GetSenderPattern(), false);
+        wf_main.Write(section, StringTable.wd(1285517417), this.GetCaseSensitive(), false);
+        wf_main.Write(section, StringTable.wd(1285517454), this.GetMatchWholeWord(), false);
+        wf_main.Write(section, StringTable.wd(1285517478), this.GetBodyPattern(), false);
+        wf_main.Write(section, StringTable.wd(1285517521), this.GetIncludeAttachments(), false);
 
-        wf_main.jh(section, StringTable.wd(1285517558), this.GetArchiveAfterSend(), false);
-        wf_main.jh(section, StringTable.wd(1285517539), this.GetDeleteAfterSend(), false);
-        wf_main.jh(section, StringTable.wd(1285518109), this.GetMailTo(), false);
-        wf_main.jh(section, StringTable.wd(1285518088), this.GetMailCc(), false);
-        wf_main.jh(section, StringTable.wd(1285518114), this.GetMailBcc(), false);
-        wf_main.jh(section, StringTable.wd(1285518175), this.GetTemplatePath(), false);
-        wf_main.jh(section, StringTable.wd(1285518153), this.GetShowPreview(), false);
-        wf_main.jh(section, StringTable.wd(1285518183), this.GetUseBodyTemplate(), false);
-        wf_main.jh(section, StringTable.wd(1285518185), this.GetBodyTemplate(), false);
+        wf_main.Write(section, StringTable.wd(1285517558), this.GetArchiveAfterSend(), false);
+        wf_main.Write(section, StringTable.wd(1285517539), this.GetDeleteAfterSend(), false);
+        wf_main.Write(section, StringTable.wd(1285518109), this.GetMailTo(), false);
+        wf_main.Write(section, StringTable.wd(1285518088), this.GetMailCc(), false);
+        wf_main.Write(section, StringTable.wd(1285518114), this.GetMailBcc(), false);
+        wf_main.Write(section, StringTable.wd(1285518175), this.GetTemplatePath(), false);
+        wf_main.Write(section, StringTable.wd(1285518153), this.GetShowPreview(), false);
+        wf_main.Write(section, StringTable.wd(1285518183), this.GetUseBodyTemplate(), false);
+        wf_main.Write(section, StringTable.wd(1285518185), this.GetBodyTemplate(), false);
 
-        wf_main.arf();
-        if (!ConfigFile.afd(this.ComposeFilePath(), wf_main.jh()))
+        wf_main.Save();
+        if (!ConfigFile.TryWrite(this.ComposeFilePath(), wf_main.GetSource()))
             this.SetErrorMessage(string.Format(StringTable.wd(1285518233), this.ComposeFilePath()));
         else
             go = true;
 
-        wf_main.ji();
+        wf_main.Clear();
 
         // The preview check runs only when the constructor's flag and ShowPreview are both set. A
         // failed check returns false even when the file was written.

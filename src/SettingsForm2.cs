@@ -31,7 +31,7 @@ internal sealed class SettingsForm2 : Form {
 
     /// <summary>
     /// The reference is kept as given. ApplyValues passes the chosen values to this same object's
-    /// adu overloads.
+    /// SetTarget and SetTime.
     /// </summary>
     public void SetSettings (AppSettings value)
     {
@@ -46,10 +46,10 @@ internal sealed class SettingsForm2 : Form {
     private void LoadValues()
     {
         // The picker opens at the saved time of day, so OK keeps it unless the user changes it.
-        this.box4.Value = GetSettings().axe();
+        this.box4.Value = GetSettings().GetTime();
         // Combo index 0 means Immediate and index 1 means Scheduled. Any other mode also shows
         // index 0.
-        switch (GetSettings().axc())
+        switch (GetSettings().GetMode())
         {
             case ModeKind.Immediate:
                 this.box3.SelectedIndex = 0;
@@ -72,18 +72,18 @@ internal sealed class SettingsForm2 : Form {
         bool result = false;
         // If the current mode is neither Immediate nor Scheduled, the values are applied without a
         // prompt.
-        switch (GetSettings().axc())
+        switch (GetSettings().GetMode())
         {
             case ModeKind.Immediate:
                 // The prompt appears only when the selection moves away from the current mode. Any
                 // answer other than Yes cancels the whole apply, including the time.
-                if (this.box3.SelectedIndex != 0 && GetSettings().adu().ShowMessageBox(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.box3.SelectedIndex != 0 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }
                 break;
             case ModeKind.Scheduled:
-                if (this.box3.SelectedIndex != 1 && GetSettings().adu().ShowMessageBox(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.box3.SelectedIndex != 1 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }
@@ -91,9 +91,9 @@ internal sealed class SettingsForm2 : Form {
         }
         // The combo index is cast straight to ModeTarget, so the item order in box3 must match
         // ModeTarget values 0 and 1.
-        GetSettings().adu((ModeTarget)this.box3.SelectedIndex);
+        GetSettings().SetTarget((ModeTarget)this.box3.SelectedIndex);
         // The full DateTime is passed on, including the date part the picker opened with.
-        GetSettings().adu(this.box4.Value);
+        GetSettings().SetTime(this.box4.Value);
         result = true;
         return result;
     }

@@ -68,7 +68,7 @@ internal sealed class SetupRunner
 		string iniName = string.Format(StringTable.wd(1285490971), GetContext().GetWorkFolder(), Guid.NewGuid().ToString());
 		GetContext().GetTempFiles().Add(iniName);
 		ConfigStore config = new ConfigStore(iniName, true);
-		config.jh(StringTable.wd(1285514949), StringTable.wd(1285538701), StringTable.wd(1285538750), false);
+		config.Write(StringTable.wd(1285514949), StringTable.wd(1285538701), StringTable.wd(1285538750), false);
 		string modeName = string.Empty;
 		switch (GetMode())
 		{
@@ -85,19 +85,19 @@ internal sealed class SetupRunner
 			modeName = StringTable.wd(1285538794);
 			break;
 		}
-		config.jh(StringTable.wd(1285514949), StringTable.wd(1285538320), modeName, false);
+		config.Write(StringTable.wd(1285514949), StringTable.wd(1285538320), modeName, false);
 		if (GetMode() == ImportMode2.Setup)
 		{
 			string argumentText = string.Empty;
 			// Only Setup writes the argument text; its placeholders are replaced with the
 			// formatted setting value and the host folder.
-			argumentText = ((GetSettings().axd() != 0) ? ResourceStrings.GetPrimaryText() : ResourceStrings.GetSecondaryText());
-			argumentText = argumentText.Replace(StringTable.wd(1285538316), GetSettings().axe().ToString(StringTable.wd(1285538367)));
+			argumentText = ((GetSettings().GetTarget() != 0) ? ResourceStrings.GetPrimaryText() : ResourceStrings.GetSecondaryText());
+			argumentText = argumentText.Replace(StringTable.wd(1285538316), GetSettings().GetTime().ToString(StringTable.wd(1285538367)));
 			argumentText = argumentText.Replace(StringTable.wd(1285538336), string.Format(StringTable.wd(1285538396), GetContext().GetProgramFolder()));
-			config.jh(StringTable.wd(1285514949), StringTable.wd(1285538377), argumentText, false);
+			config.Write(StringTable.wd(1285514949), StringTable.wd(1285538377), argumentText, false);
 		}
-		config.arf();
-		config.ji();
+		config.Save();
+		config.Clear();
 		// The helper gets only the file name, so every setting must be written to the file before
 		// it starts.
 		try
@@ -123,18 +123,18 @@ internal sealed class SetupRunner
 		// Reopened so that values written by the helper process are read, not the ones cached from
 		// before.
 		config = new ConfigStore(iniName, true);
-		if (!config.jh(StringTable.wd(1285514949), StringTable.wd(1285538439), false))
+		if (!config.Read(StringTable.wd(1285514949), StringTable.wd(1285538439), false))
 		{
-			SetLastError(config.jh(StringTable.wd(1285514949), StringTable.wd(1285538442), string.Empty));
-			config.ji();
+			SetLastError(config.Read(StringTable.wd(1285514949), StringTable.wd(1285538442), string.Empty));
+			config.Clear();
 			return result;
 		}
 		// In Verify mode a successful run can still fail if the returned text contains the marker,
 		// compared in lower case.
-		if (GetMode() == ImportMode2.Verify && config.jh(StringTable.wd(1285514949), StringTable.wd(1285538377), string.Empty).ToLower().Contains(StringTable.wd(1285538471)))
+		if (GetMode() == ImportMode2.Verify && config.Read(StringTable.wd(1285514949), StringTable.wd(1285538377), string.Empty).ToLower().Contains(StringTable.wd(1285538471)))
 		{
 			SetLastError(StringTable.wd(1285538520));
-			config.ji();
+			config.Clear();
 			return result;
 		}
 		result = true;

@@ -75,7 +75,7 @@ public class JobTests
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
         var host = new AppHost(NewFolder());
         var settings = new AppSettings(host);
-        settings.adu(ModeTarget.Scheduled);
+        settings.SetTarget(ModeTarget.Scheduled);
         Func<ImportMode2, SetupRunner> run = mode => { var r = new SetupRunner(host, mode); r.SetSettings(settings); Assert.True(r.Run(), r.GetLastError()); return r; };
         run(ImportMode2.Setup);
         Assert.True(File.Exists("setup.marker"));
@@ -231,9 +231,9 @@ public class JobTests
     {
         var host = new AppHost(NewFolder());
         // The saved time of day is kept when only the mode is changed.
-        new AppSettings(host).adu(new DateTime(2000, 1, 1, 7, 30, 0));
+        new AppSettings(host).SetTime(new DateTime(2000, 1, 1, 7, 30, 0));
         FromMenu<SettingsForm2>(host, 8, -1, d => { Find<ComboBox>(d).SelectedIndex = 1; Find<ToolStrip>(d).Items[0].PerformClick(); });
-        Assert.Equal(ModeKind.Scheduled, new AppSettings(host).axc());
-        Assert.Equal(new TimeSpan(7, 30, 0), new AppSettings(host).axe().TimeOfDay);
+        Assert.Equal(ModeKind.Scheduled, new AppSettings(host).GetMode());
+        Assert.Equal(new TimeSpan(7, 30, 0), new AppSettings(host).GetTime().TimeOfDay);
     }
 }

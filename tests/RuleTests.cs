@@ -35,15 +35,15 @@ public class RuleTests
     public void ConfigStoreKeepsValuesThroughText()
     {
         var store = new ConfigStore(string.Empty, false);
-        store.jh("S", "b", true, false);
-        store.BindFile("S", "i", 42, false);
-        store.jh("S", "s", "text", false);
-        store.arf();
-        var again = new ConfigStore(store.jh(), false);
-        Assert.True(again.BindFile("S", "b", false));
-        Assert.Equal(42, again.jh("S", "i", 0));
-        Assert.Equal("text", again.jh("S", "s", "x"));
-        Assert.Equal(7, again.jh("S", "missing", 7));
+        store.Write("S", "b", true, false);
+        store.Write("S", "i", 42, false);
+        store.Write("S", "s", "text", false);
+        store.Save();
+        var again = new ConfigStore(store.GetSource(), false);
+        Assert.True(again.Read("S", "b", false));
+        Assert.Equal(42, again.Read("S", "i", 0));
+        Assert.Equal("text", again.Read("S", "s", "x"));
+        Assert.Equal(7, again.Read("S", "missing", 7));
     }
 
     [Fact]
