@@ -26,7 +26,7 @@ internal sealed class AppHost : IDisposable
     public AppHost(string workFolder)
     {
         Directory.CreateDirectory(workFolder);
-        this.workFolder = AppServices.br.xt(workFolder);
+        this.workFolder = AppServices.Helpers.WithSeparator(workFolder);
         session = new DataSession(this);
         availability = new Availability(this);
     }
@@ -54,7 +54,7 @@ internal sealed class AppHost : IDisposable
     public MailSettings GetMailSettings() { return mail ?? (mail = new MailSettings(GetWorkFolder() + "mail.ini")); }
 
     public string GetWorkFolder() { return workFolder; }
-    public string GetProgramFolder() { return AppServices.br.xt(AppDomain.CurrentDomain.BaseDirectory); }
+    public string GetProgramFolder() { return AppServices.Helpers.WithSeparator(AppDomain.CurrentDomain.BaseDirectory); }
     public List<string> GetTempFiles() { return tempFiles; }
     public bool IsCancelRequested() { return CancelRequested; }
 

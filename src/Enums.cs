@@ -39,7 +39,7 @@ public enum ReportStage { Primary, Secondary, Combined }
 public enum StatusCode { None, New, Draft, Received, Open, Urgent, Closed, Cancelled }
 
 /// <summary>Decimal places of an amount: Base has none.</summary>
-public enum DataTypeCode { Base = 0, Tenths = 1, Hundredths = 2, Thousandths = 3 }
+public enum DecimalPlaces { Base = 0, Tenths = 1, Hundredths = 2, Thousandths = 3 }
 
 public enum ErrorCode { FileNotFound, LoadFailed, NotInitialized }
 

@@ -708,7 +708,7 @@ internal sealed class ReportExporter
             }
         }
 
-        string file_path = string.Format(StringTable.wd(1285490971), this.GetDeleteAfterSend() ? AppServices.br.xt(this.GetMailBcc()) : this.GetHost().GetWorkFolder(), period_text);
+        string file_path = string.Format(StringTable.wd(1285490971), this.GetDeleteAfterSend() ? AppServices.Helpers.WithSeparator(this.GetMailBcc()) : this.GetHost().GetWorkFolder(), period_text);
         // Deleting first means a locked or read-only old file is reported with its own message
         // before the save is attempted.
         if (File.Exists(file_path))
@@ -1100,18 +1100,18 @@ internal sealed class ReportExporter
                         matched = false;
                         if (this.GetMatchSender())
                         {
-                            if (AppServices.br.xs(status) == StatusCode.New || AppServices.br.xs(status) == StatusCode.Draft)
+                            if (AppServices.Helpers.GetStatus(status) == StatusCode.New || AppServices.Helpers.GetStatus(status) == StatusCode.Draft)
                                 matched = true;
                         }
-                        if (this.GetMatchRecipient() && AppServices.br.xs(status) == StatusCode.Received)
+                        if (this.GetMatchRecipient() && AppServices.Helpers.GetStatus(status) == StatusCode.Received)
                             matched = true;
-                        if (this.GetMatchOpenStatus() && AppServices.br.xs(status) == StatusCode.Open)
+                        if (this.GetMatchOpenStatus() && AppServices.Helpers.GetStatus(status) == StatusCode.Open)
                             matched = true;
-                        if (this.GetMatchPriority() && AppServices.br.xs(status) == StatusCode.Urgent)
+                        if (this.GetMatchPriority() && AppServices.Helpers.GetStatus(status) == StatusCode.Urgent)
                             matched = true;
                         if (this.GetMatchClosed())
                         {
-                            if (AppServices.br.xs(status) == StatusCode.Closed || AppServices.br.xs(status) == StatusCode.Cancelled)
+                            if (AppServices.Helpers.GetStatus(status) == StatusCode.Closed || AppServices.Helpers.GetStatus(status) == StatusCode.Cancelled)
                                 matched = true;
                         }
                         if (!matched)
@@ -1178,11 +1178,11 @@ internal sealed class ReportExporter
                     row[StringTable.wd(1285491932)] = items.GetField(StringTable.wd(1285491913)).AsInt64();
                     row[StringTable.wd(1285491966)] = items.GetField(StringTable.wd(1285491947)).AsInt64();
                     row[StringTable.wd(1285492497)] = items.GetField(StringTable.wd(1285492495)).AsInt16();
-                    row[StringTable.wd(1285492529)] = DateFormatter.ju(items.GetField(StringTable.wd(1285491913)).AsInt64(),
-                                                                       (DataTypeCode)items.GetField(StringTable.wd(1285492495)).AsInt16(),
-                                                                       items.GetField(StringTable.wd(1285491947)).AsInt64(),
-                                                                       DataTypeCode.Base,
-                                                                       true);
+                    row[StringTable.wd(1285492529)] = AmountCalculator.Multiply(items.GetField(StringTable.wd(1285491913)).AsInt64(),
+                                                                                (DecimalPlaces)items.GetField(StringTable.wd(1285492495)).AsInt16(),
+                                                                                items.GetField(StringTable.wd(1285491947)).AsInt64(),
+                                                                                DecimalPlaces.Base,
+                                                                                true);
                     // Every item of one header gets the same date, read from the header in the
                     // switch above.
                     row[StringTable.wd(1285492522)] = document_date;
@@ -1399,8 +1399,8 @@ internal sealed class ReportExporter
         {
             case ModeKind.Week:
                 DateTime week_start, week_end;
-                AppServices.br.xs(DateTime.Now, out week_start, out week_end);
-                // Both bounds move back 7 days, so the report covers the week before the one xs
+                AppServices.Helpers.GetWeek(DateTime.Now, out week_start, out week_end);
+                // Both bounds move back 7 days, so the report covers the week before the one GetWeek
                 // returns for the current time.
                 this.SetPeriodStart(week_start.AddDays(-7));
                 this.SetPeriodEnd(week_end.AddDays(-7));
@@ -1465,7 +1465,7 @@ internal sealed class ReportExporter
             // The filter is replaced for every entry, so Position, Current and the indexer only
             // see the rows of that one group.
             bs.Filter = string.Format(StringTable.wd(1285492201), group_id);
-            if (AppServices.br.xs(bs, StringTable.wd(1285512369), code))
+            if (AppServices.Helpers.MoveTo(bs, StringTable.wd(1285512369), code))
             {
                 key = string.Format(StringTable.wd(1285491748), group_id, ((DataRowView)bs.Current).Row[StringTable.wd(1285512250)]);
                 if (!this.mKeyFilter.ContainsKey(key))

@@ -82,9 +82,9 @@ public class RuleTests
     public void PeriodAndKeyRules()
     {
         DateTime start, end;
-        AppServices.br.xs(new DateTime(2026, 12, 19), out start, out end);
+        AppServices.Helpers.GetWeek(new DateTime(2026, 12, 19), out start, out end);
         Assert.Equal(new[] { new DateTime(2026, 12, 14), new DateTime(2026, 12, 20) }, new[] { start, end });
-        Assert.Equal(12.5m, DateFormatter.ju(125, DataTypeCode.Tenths, 1, DataTypeCode.Base, true));
+        Assert.Equal(12.5m, AmountCalculator.Multiply(125, DecimalPlaces.Tenths, 1, DecimalPlaces.Base, true));
     }
 }
 
