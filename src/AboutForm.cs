@@ -378,7 +378,7 @@ internal sealed class AboutForm : Form
         // 
         // lcsHr2
         // 
-        this.lcsHr2.LineStyle = BorderStyle2.Solid;
+        this.lcsHr2.LineStyle = LineStyle.Solid;
         this.lcsHr2.BorderStyle = BevelStyle.Raised;
         this.lcsHr2.LineColor = System.Drawing.SystemColors.ButtonHighlight;
         this.lcsHr2.Location = new System.Drawing.Point(12, 160);
@@ -390,7 +390,7 @@ internal sealed class AboutForm : Form
         // 
         // lcsHr1
         // 
-        this.lcsHr1.LineStyle = BorderStyle2.Solid;
+        this.lcsHr1.LineStyle = LineStyle.Solid;
         this.lcsHr1.BorderStyle = BevelStyle.Raised;
         this.lcsHr1.LineColor = System.Drawing.SystemColors.ButtonHighlight;
         this.lcsHr1.Location = new System.Drawing.Point(12, 96);

@@ -44,7 +44,7 @@ internal sealed class AppHost : IDisposable
     /// <summary>Loads the engine and opens the data session on it.</summary>
     public void Connect()
     {
-        Bridge.Initialize(EnginePath, GetWorkFolder(), aq.Default);
+        Bridge.Initialize(EnginePath, GetWorkFolder(), NltHelper.Default);
         Store = Bridge.QueryConnection();
     }
 

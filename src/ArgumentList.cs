@@ -23,12 +23,12 @@ public sealed class ArgumentList : List<ArgumentItem> {
         this.Add(new ArgumentItem(ArgumentKind.Operator));
     }
 
-    public void AddArgument(string e, FilterKind p, Condition v) {
-        this.Add(new ArgumentItem(e, p, v));
+    public void AddArgument(string name, FilterKind filter, Condition value) {
+        this.Add(new ArgumentItem(name, filter, value));
     }
 
-    public void AddArgumentList(string e, FilterKind p, ConditionList v) {
-        this.Add(new ArgumentItem(e, p, v));
+    public void AddArgumentList(string name, FilterKind filter, ConditionList values) {
+        this.Add(new ArgumentItem(name, filter, values));
     }
 
     /// <summary>
@@ -36,8 +36,8 @@ public sealed class ArgumentList : List<ArgumentItem> {
     /// </summary>
     public string ToSql() {
         StringBuilder sb = new StringBuilder();
-        foreach (ArgumentItem em in this) {
-            switch (em.adx) {
+        foreach (ArgumentItem item in this) {
+            switch (item.Kind) {
                 default:
                 continue;
                 case ArgumentKind.OpenParen:
@@ -57,30 +57,30 @@ public sealed class ArgumentList : List<ArgumentItem> {
             }
             // Each argument starts with its name between two table strings. A filter kind without
             // a case below adds nothing after that.
-            sb.Append(StringTable.wd(1285508581) + em.ady + StringTable.wd(1285508589));
-            FilterKind p = em.adz;
-            switch (p) {
+            sb.Append(StringTable.wd(1285508581) + item.Name + StringTable.wd(1285508589));
+            FilterKind filter = item.Filter;
+            switch (filter) {
                 default:
                 continue;
                 case FilterKind.Equal:
                 // Comparison filters use only the first value. An empty value list throws
                 // ArgumentOutOfRangeException.
-                sb.Append(StringTable.wd(1285508117) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508117) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.NotEqual:
-                sb.Append(StringTable.wd(1285508125) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508125) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.Less:
-                sb.Append(StringTable.wd(1285508100) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508100) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.LessOrEqual:
-                sb.Append(StringTable.wd(1285508108) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508108) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.Greater:
-                sb.Append(StringTable.wd(1285508147) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508147) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.GreaterOrEqual:
-                sb.Append(StringTable.wd(1285508155) + em.aea[0].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508155) + item.Values[0].ToSqlLiteral());
                 continue;
                 case FilterKind.StartsWith:
                 case FilterKind.NotStartsWith:
@@ -89,48 +89,48 @@ public sealed class ArgumentList : List<ArgumentItem> {
                 case FilterKind.Contains:
                 case FilterKind.NotContains:
                 // The negated forms add one shared table string before the pattern text.
-                if (p == FilterKind.NotStartsWith || p == FilterKind.NotEndsWith || p == FilterKind.NotContains) {
+                if (filter == FilterKind.NotStartsWith || filter == FilterKind.NotEndsWith || filter == FilterKind.NotContains) {
                     sb.Append(StringTable.wd(1285508130));
                 }
                 sb.Append(StringTable.wd(1285508183));
                 // The wildcards are placed so that StartsWith gives abc%, EndsWith gives %abc and
                 // Contains gives %abc%.
-                if (p == FilterKind.EndsWith || p == FilterKind.NotEndsWith || p == FilterKind.Contains || p == FilterKind.NotContains) {
+                if (filter == FilterKind.EndsWith || filter == FilterKind.NotEndsWith || filter == FilterKind.Contains || filter == FilterKind.NotContains) {
                     sb.Append('%');
                 }
-                string pattern = em.aea[0].AsString();
+                string pattern = item.Values[0].AsString();
                 // Single quotes are doubled, so O'Brien becomes O''Brien. A null pattern adds
                 // nothing.
                 sb.Append(pattern == null ? null : pattern.Replace("'", "''"));
-                if (p == FilterKind.StartsWith || p == FilterKind.NotStartsWith || p == FilterKind.Contains || p == FilterKind.NotContains) {
+                if (filter == FilterKind.StartsWith || filter == FilterKind.NotStartsWith || filter == FilterKind.Contains || filter == FilterKind.NotContains) {
                     sb.Append('%');
                 }
                 sb.Append('\'');
                 continue;
                 case FilterKind.In:
                 case FilterKind.NotIn:
-                if (p == FilterKind.NotIn) {
+                if (filter == FilterKind.NotIn) {
                     sb.Append(StringTable.wd(1285508130));
                 }
                 sb.Append(StringTable.wd(1285508185));
                 // Values are separated by commas with no spaces. An empty list leaves nothing
                 // between the opening text and ')'.
-                for (int i = 0; i < em.aea.Count; i++) {
+                for (int i = 0; i < item.Values.Count; i++) {
                     if (i != 0) {
                         sb.Append(',');
                     }
-                    sb.Append(em.aea[i].ToSqlLiteral());
+                    sb.Append(item.Values[i].ToSqlLiteral());
                 }
                 sb.Append(')');
                 continue;
                 case FilterKind.Between:
                 case FilterKind.NotBetween:
-                if (p == FilterKind.NotBetween) {
+                if (filter == FilterKind.NotBetween) {
                     sb.Append(StringTable.wd(1285508130));
                 }
                 // Only the first two values are used. Fewer than two throws
                 // ArgumentOutOfRangeException.
-                sb.Append(StringTable.wd(1285508174) + em.aea[0].ToSqlLiteral() + StringTable.wd(1285508556) + em.aea[1].ToSqlLiteral());
+                sb.Append(StringTable.wd(1285508174) + item.Values[0].ToSqlLiteral() + StringTable.wd(1285508556) + item.Values[1].ToSqlLiteral());
                 continue;
             }
         }

@@ -5,19 +5,19 @@ using System.Windows.Forms;
 /// <summary>A horizontal rule: a line and its shadow below it.</summary>
 internal sealed class Divider : Control
 {
-    public BorderStyle2 LineStyle { get; set; }
+    public LineStyle LineStyle { get; set; }
     public new BevelStyle BorderStyle { get; set; }
     public Color LineColor { get; set; }
     public Color ShadowColor { get; set; }
 
     protected override void OnPaint(PaintEventArgs e)
     {
-        if (LineStyle == BorderStyle2.None) return;
+        if (LineStyle == LineStyle.None) return;
         bool raised = BorderStyle == BevelStyle.Raised;
         using (Pen top = new Pen(raised ? ShadowColor : LineColor))
         using (Pen bottom = new Pen(raised ? LineColor : ShadowColor))
         {
-            top.DashStyle = bottom.DashStyle = LineStyle == BorderStyle2.Dashed ? System.Drawing.Drawing2D.DashStyle.Dash : System.Drawing.Drawing2D.DashStyle.Solid;
+            top.DashStyle = bottom.DashStyle = LineStyle == LineStyle.Dashed ? System.Drawing.Drawing2D.DashStyle.Dash : System.Drawing.Drawing2D.DashStyle.Solid;
             e.Graphics.DrawLine(top, 0, 0, Width, 0);
             e.Graphics.DrawLine(bottom, 0, 1, Width, 1);
         }

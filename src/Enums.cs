@@ -10,7 +10,7 @@ public enum ChoiceIndex
 
 public enum ImportMode { bvc, bvm, bvh, bww, bvv, First, Second, Third, DataSource, Custom }
 
-public enum ImportMode2 { Setup, Update, Verify, Remove }
+public enum SetupMode { Setup, Update, Verify, Remove }
 
 public enum ModeKind { Immediate, Scheduled, Week, Month }
 
@@ -18,13 +18,13 @@ public enum ModeTarget { Immediate, Scheduled }
 
 public enum Category : byte { None, Text, Number, Date, Flag }
 
-public enum aq { Default, Alternate }
+public enum NltHelper { Default, Alternate }
 
 public enum FilterKind : byte { None, Equal, NotEqual, Less, LessOrEqual, Greater, GreaterOrEqual, StartsWith, NotStartsWith, EndsWith, NotEndsWith, Contains, NotContains, In, NotIn, Between, NotBetween }
 
 public enum ArgumentKind : byte { Argument, OpenParen, CloseParen, Comma, Operator }
 
-public enum Criteria : byte { Ascending, Descending }
+public enum SortDirection : byte { Ascending, Descending }
 
 public enum ParamKind : byte { Null, String, Int32, Int64, Int16, Byte, Boolean, Double, DateTime, UInt32, Binary }
 
@@ -43,6 +43,6 @@ public enum DecimalPlaces { Base = 0, Tenths = 1, Hundredths = 2, Thousandths = 
 
 public enum ErrorCode { FileNotFound, LoadFailed, NotInitialized }
 
-public enum BorderStyle2 { None, Solid, Dashed }
+public enum LineStyle { None, Solid, Dashed }
 
 public enum BevelStyle { Flat, Raised, Lowered }

@@ -10,33 +10,33 @@ public sealed class PageInfoList : List<PageInfo> { }
 /// <summary>One filter token: a kind, and for Argument a name, a filter kind and its values.</summary>
 public sealed class ArgumentItem
 {
-    public readonly ArgumentKind adx;
-    public readonly string ady;
-    public readonly FilterKind adz;
-    public readonly ConditionList aea;
-    public ArgumentItem(ArgumentKind kind) { adx = kind; }
-    public ArgumentItem(string name, FilterKind kind, Condition value) : this(name, kind, new ConditionList { value }) { }
-    public ArgumentItem(string name, FilterKind kind, ConditionList values)
+    public readonly ArgumentKind Kind;
+    public readonly string Name;
+    public readonly FilterKind Filter;
+    public readonly ConditionList Values;
+    public ArgumentItem(ArgumentKind kind) { Kind = kind; }
+    public ArgumentItem(string name, FilterKind filter, Condition value) : this(name, filter, new ConditionList { value }) { }
+    public ArgumentItem(string name, FilterKind filter, ConditionList values)
     {
-        adx = ArgumentKind.Argument;
-        ady = name;
-        adz = kind;
-        aea = values;
+        Kind = ArgumentKind.Argument;
+        Name = name;
+        Filter = filter;
+        Values = values;
     }
 }
 
 public sealed class ParamItem
 {
-    public readonly string adv;
-    public readonly Criteria adw;
-    public ParamItem(string name, Criteria kind) { adv = name; adw = kind; }
+    public readonly string Name;
+    public readonly SortDirection Direction;
+    public ParamItem(string name, SortDirection direction) { Name = name; Direction = direction; }
 }
 
 public sealed class ClauseItem
 {
-    public readonly string jm;
-    public readonly ConditionList jn;
-    public ClauseItem(string name, Condition condition) { jm = name; jn = new ConditionList { condition }; }
+    public readonly string Name;
+    public readonly ConditionList Values;
+    public ClauseItem(string name, Condition condition) { Name = name; Values = new ConditionList { condition }; }
 }
 
 public sealed class Descriptor

@@ -50,7 +50,7 @@ internal sealed class MainForm : Form
         Add(null, "Tag selection", SelectTags);
         Add(null, "Mode and time", () => { using (SettingsForm2 form = new SettingsForm2()) { form.SetSettings(new AppSettings(host)); form.ShowDialog(this); } });
         ToolStripMenuItem setup = Add(null, "Setup helper", null);
-        foreach (ImportMode2 mode in Enum.GetValues(typeof(ImportMode2)))
+        foreach (SetupMode mode in Enum.GetValues(typeof(SetupMode)))
             Add(setup, mode.ToString(), () => RunSetup(mode));
     }
 
@@ -106,7 +106,7 @@ internal sealed class MainForm : Form
         if (selection.ShowFilterDialog()) ShowStatus(selection.BuildSelectionText());
     }
 
-    private void RunSetup(ImportMode2 mode)
+    private void RunSetup(SetupMode mode)
     {
         SetupRunner runner = new SetupRunner(host, mode);
         runner.SetSettings(new AppSettings(host));

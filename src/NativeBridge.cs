@@ -45,7 +45,7 @@ public sealed partial class NativeBridge
 	/// Search order: common program files, its x86 twin on a 64-bit OS, then program files and its
 	/// x86 twin. The first existing library wins, and an empty string means none was found.
 	/// </summary>
-	public string FindInstallPath(aq nltHelper)
+	public string FindInstallPath(NltHelper nltHelper)
 	{
 		string text = string.Empty;
 		if (string.IsNullOrEmpty(text))
@@ -67,7 +67,7 @@ public sealed partial class NativeBridge
 		return text;
 	}
 
-	private string SearchCommonFolder(string folder, aq nltHelper)
+	private string SearchCommonFolder(string folder, NltHelper nltHelper)
 	{
 		string text = string.Empty;
 		if (!string.IsNullOrEmpty(folder))
@@ -84,7 +84,7 @@ public sealed partial class NativeBridge
 		return text;
 	}
 
-	private string SearchVendorFolder(string folder, aq nltHelper)
+	private string SearchVendorFolder(string folder, NltHelper nltHelper)
 	{
 		string text = string.Empty;
 		if (!string.IsNullOrEmpty(folder))
@@ -109,7 +109,7 @@ public sealed partial class NativeBridge
 	/// A missing INI gives an empty result. The value read is treated as a folder and resolved like
 	/// the other search places. Values over 65535 characters are truncated by the API.
 	/// </summary>
-	private string ReadPathFromIni(string iniPath, aq nltHelper)
+	private string ReadPathFromIni(string iniPath, NltHelper nltHelper)
 	{
 		if (string.IsNullOrEmpty(iniPath) || !File.Exists(iniPath))
 		{
@@ -120,7 +120,7 @@ public sealed partial class NativeBridge
 		return ResolveLibrary(stringBuilder.ToString(), nltHelper);
 	}
 
-	private string SearchProgramFolder(string folder, aq nltHelper)
+	private string SearchProgramFolder(string folder, NltHelper nltHelper)
 	{
 		string text = string.Empty;
 		if (!string.IsNullOrEmpty(folder))
@@ -137,13 +137,13 @@ public sealed partial class NativeBridge
 		return text;
 	}
 
-	private string ResolveLibrary(string folder, aq nltHelper)
+	private string ResolveLibrary(string folder, NltHelper nltHelper)
 	{
 		if (!string.IsNullOrEmpty(folder))
 		{
 			// The file name depends on the helper kind and on process bitness, because a process
 			// can only load a DLL of its own bitness.
-			string text = (nltHelper != aq.Alternate) ? ((!Environment.Is64BitProcess) ? Path.Combine(folder, StringTable.wd(1285507657)) : Path.Combine(folder, StringTable.wd(1285507666))) : ((!Environment.Is64BitProcess) ? Path.Combine(folder, StringTable.wd(1285507640)) : Path.Combine(folder, StringTable.wd(1285507598)));
+			string text = (nltHelper != NltHelper.Alternate) ? ((!Environment.Is64BitProcess) ? Path.Combine(folder, StringTable.wd(1285507657)) : Path.Combine(folder, StringTable.wd(1285507666))) : ((!Environment.Is64BitProcess) ? Path.Combine(folder, StringTable.wd(1285507640)) : Path.Combine(folder, StringTable.wd(1285507598)));
 			// A path is returned only if the file exists, so callers can treat an empty result as
 			// "try the next place".
 			if (File.Exists(text))
@@ -158,7 +158,7 @@ public sealed partial class NativeBridge
 	/// Frees any module already loaded, so calling Initialize again replaces the library instead of
 	/// leaking the old handle.
 	/// </summary>
-	public void Initialize(string nltPath, string workingDir, aq nltHelper)
+	public void Initialize(string nltPath, string workingDir, NltHelper nltHelper)
 	{
 		Unload();
 		if (string.IsNullOrWhiteSpace(nltPath) || !File.Exists(nltPath))

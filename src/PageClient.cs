@@ -59,13 +59,13 @@ public sealed class PageClient : RecordGateway {
         result.Send();
 
         // Field order is fixed: a string, an int, then three strings.
-        string acount = result.ReadString();
-        int serial = result.ReadInt32();
         string name = result.ReadString();
-        string secret = result.ReadString();
-        string group = result.ReadString();
+        int count = result.ReadInt32();
+        string title = result.ReadString();
+        string author = result.ReadString();
+        string date = result.ReadString();
 
-        return new PageSummary(acount, serial, name, secret, group);
+        return new PageSummary(name, count, title, author, date);
 
     }
     public PageList GetPageList() { 

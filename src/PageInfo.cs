@@ -1,7 +1,7 @@
 using System.Net.Mail;
 
 /// <summary>
-/// Read-only record. Parameter names do not match the fields, so values are assigned by position.
+/// Read-only record.
 /// </summary>
 public sealed class PageInfo {
     public readonly string title;
@@ -11,13 +11,13 @@ public sealed class PageInfo {
     public readonly string version;
     public readonly bool isReadOnly;
     public readonly string description;
-    public PageInfo(string zinfo,string this_from,string this_subject,Category this_to,string this_sentDate,bool this_hasAttachments,string this_body) {
-        this.title =zinfo;
-        this.path = this_from;
-        this.author = this_subject;
-        this.format = this_to;
-        this.version = this_sentDate;
-        this.isReadOnly = this_hasAttachments;
-        this.description = this_body;
+    public PageInfo(string title,string path,string author,Category format,string version,bool isReadOnly,string description) {
+        this.title =title;
+        this.path = path;
+        this.author = author;
+        this.format = format;
+        this.version = version;
+        this.isReadOnly = isReadOnly;
+        this.description = description;
     }
 }

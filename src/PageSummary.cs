@@ -4,14 +4,11 @@ public sealed class PageSummary {
     public readonly string title;
     public readonly string author;
     public readonly string date;
-    /// <summary>
-    /// Assignment is positional. For example, serial fills count and secret fills author.
-    /// </summary>
-    public PageSummary(string acount , int serial , string name , string secret , string group) {
-        this.name = acount;
-        this.count = serial;
-        this.title = name;
-        this.author = secret;
-        this.date = group;
+    public PageSummary(string name , int count , string title , string author , string date) {
+        this.name = name;
+        this.count = count;
+        this.title = title;
+        this.author = author;
+        this.date = date;
     }
 }

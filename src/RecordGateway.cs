@@ -184,9 +184,9 @@ public class RecordGateway {
         return value;
     }
     
-    protected BinaryStream CreateCommand(string head, bool space)
+    protected BinaryStream CreateCommand(string name, bool isDispose)
     {
-        return bridge.CreateChannel(head, key, space);
+        return bridge.CreateChannel(name, key, isDispose);
     }
 
     /// <summary>
@@ -195,9 +195,9 @@ public class RecordGateway {
     private void Write(BinaryStream request, BlockList blocks)
     {
         request.Write((uint)blocks.Count);
-        foreach (PageKey e in blocks)
+        foreach (PageKey block in blocks)
         {
-            request.Write(e.key);
+            request.Write(block.key);
         }
     }
 
@@ -210,18 +210,18 @@ public class RecordGateway {
             return;
         }
         request.Write((uint)arguments.Count);
-        foreach (ArgumentItem value in arguments)
+        foreach (ArgumentItem item in arguments)
         {
             // Every item writes its kind. Only Argument items go on to write a name, a filter kind
             // and their values.
-            request.Write((byte)value.adx);
-            if (value.adx != ArgumentKind.Argument)
+            request.Write((byte)item.Kind);
+            if (item.Kind != ArgumentKind.Argument)
             {
                 continue;
             }
-            request.Write(value.ady);
-            request.Write((byte)value.adz);
-            Write(request, value.aea);
+            request.Write(item.Name);
+            request.Write((byte)item.Filter);
+            Write(request, item.Values);
         }
     }
 
@@ -233,10 +233,10 @@ public class RecordGateway {
             return;
         }
         request.Write((uint)parameters.Count);
-        foreach (ParamItem v in parameters)
+        foreach (ParamItem parameter in parameters)
         {
-            request.Write(v.adv);
-            request.Write((byte)v.adw);
+            request.Write(parameter.Name);
+            request.Write((byte)parameter.Direction);
         }
     }
 
@@ -246,10 +246,10 @@ public class RecordGateway {
     private void Write(BinaryStream request, EntryList entries)
     {
         request.Write((uint)entries.Count);
-        foreach (ClauseItem e in entries)
+        foreach (ClauseItem entry in entries)
         {
-            request.Write(e.jm);
-            Write(request, e.jn);
+            request.Write(entry.Name);
+            Write(request, entry.Values);
         }
     }
 
@@ -264,9 +264,9 @@ public class RecordGateway {
 
     private void Write(BinaryStream request, Condition condition)
     {
-        BinaryStream.ValueKind a = condition.GetKind();
+        BinaryStream.ValueKind kind = condition.GetKind();
         // Each value is written according to its kind, so the reader must branch on the same kind.
-        switch (a)
+        switch (kind)
         {
             case BinaryStream.ValueKind.Int16:
                 request.Write(condition.AsInt16());
@@ -305,13 +305,13 @@ public class RecordGateway {
 
     public PageInfo ReadRecord(BinaryStream request)
     {
-        string account = request.ReadString();
-        string @string = request.ReadString();
-        string name = request.ReadString();
-        Category type = (Category)request.ReadByte();
-        string text = request.ReadString();
-        bool active = request.ReadBoolean();
-        string text2 = request.ReadString();
-        return new PageInfo(account, @string, name, type, text, active, text2);
+        string title = request.ReadString();
+        string path = request.ReadString();
+        string author = request.ReadString();
+        Category format = (Category)request.ReadByte();
+        string version = request.ReadString();
+        bool isReadOnly = request.ReadBoolean();
+        string description = request.ReadString();
+        return new PageInfo(title, path, author, format, version, isReadOnly, description);
     }
 }

@@ -5,13 +5,13 @@ internal sealed class SetupRunner
 {
 	private AppHost context;
 
-	private ImportMode2 mode;
+	private SetupMode mode;
 
 	private AppSettings settings;
 
 	private string lastError;
 
-	public SetupRunner(AppHost contextFlowManagerCls, ImportMode2 targetApp)
+	public SetupRunner(AppHost contextFlowManagerCls, SetupMode targetApp)
 	{
 		SetContext(contextFlowManagerCls);
 		SetMode(targetApp);
@@ -27,12 +27,12 @@ internal sealed class SetupRunner
 		context = contextFlowManagerCls;
 	}
 
-	public ImportMode2 GetMode()
+	public SetupMode GetMode()
 	{
 		return mode;
 	}
 
-	public void SetMode(ImportMode2 targetApp)
+	public void SetMode(SetupMode targetApp)
 	{
 		mode = targetApp;
 	}
@@ -72,21 +72,21 @@ internal sealed class SetupRunner
 		string modeName = string.Empty;
 		switch (GetMode())
 		{
-		case ImportMode2.Setup:
+		case SetupMode.Setup:
 			modeName = StringTable.wd(1285538774);
 			break;
-		case ImportMode2.Update:
+		case SetupMode.Update:
 			modeName = StringTable.wd(1285538761);
 			break;
-		case ImportMode2.Verify:
+		case SetupMode.Verify:
 			modeName = StringTable.wd(1285538812);
 			break;
-		case ImportMode2.Remove:
+		case SetupMode.Remove:
 			modeName = StringTable.wd(1285538794);
 			break;
 		}
 		config.Write(StringTable.wd(1285514949), StringTable.wd(1285538320), modeName, false);
-		if (GetMode() == ImportMode2.Setup)
+		if (GetMode() == SetupMode.Setup)
 		{
 			string argumentText = string.Empty;
 			// Only Setup writes the argument text; its placeholders are replaced with the
@@ -131,7 +131,7 @@ internal sealed class SetupRunner
 		}
 		// In Verify mode a successful run can still fail if the returned text contains the marker,
 		// compared in lower case.
-		if (GetMode() == ImportMode2.Verify && config.Read(StringTable.wd(1285514949), StringTable.wd(1285538377), string.Empty).ToLower().Contains(StringTable.wd(1285538471)))
+		if (GetMode() == SetupMode.Verify && config.Read(StringTable.wd(1285514949), StringTable.wd(1285538377), string.Empty).ToLower().Contains(StringTable.wd(1285538471)))
 		{
 			SetLastError(StringTable.wd(1285538520));
 			config.Clear();

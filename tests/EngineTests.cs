@@ -47,7 +47,7 @@ public class EngineTests
             f.Insert("T", "Name", "gamma", "N", 3);
             Assert.Equal(3, f.Host.Store.ExecuteCount("T"));
             var filter = DataAccess.QueryHelper.BuildFilter(new[] { "N>=2" });
-            DataTable rows = DataAccess.QueryTable(f.Host.Store, "T", filter, null, new ParameterList { new ParamItem("N", Criteria.Descending) }, 0, -1, true);
+            DataTable rows = DataAccess.QueryTable(f.Host.Store, "T", filter, null, new ParameterList { new ParamItem("N", SortDirection.Descending) }, 0, -1, true);
             Assert.Equal(new[] { "gamma", "beta" }, new[] { rows.Rows[0]["Name"], rows.Rows[1]["Name"] });
             Assert.True(f.Host.Store.ExecuteCheck("T", DataAccess.QueryHelper.BuildFilter(new[] { "Name='beta'" })));
             var update = DataAccess.QueryHelper.BuildFilter(new[] { "Name='beta'", "N=20" });
@@ -88,10 +88,10 @@ public class EngineTests
     public void LoadErrors()
     {
         var bridge = new NativeBridge();
-        Assert.Equal(ErrorCode.FileNotFound, Assert.Throws<NativeLoadException>(() => bridge.Initialize("/no/such/lib.so", "/tmp", aq.Default)).Code);
+        Assert.Equal(ErrorCode.FileNotFound, Assert.Throws<NativeLoadException>(() => bridge.Initialize("/no/such/lib.so", "/tmp", NltHelper.Default)).Code);
         Assert.Equal(ErrorCode.NotInitialized, Assert.Throws<NativeLoadException>(() => bridge.QueryText()).Code);
         string notLibrary = Path.GetTempFileName();
-        Assert.Equal(ErrorCode.LoadFailed, Assert.Throws<NativeLoadException>(() => bridge.Initialize(notLibrary, "/tmp", aq.Default)).Code);
+        Assert.Equal(ErrorCode.LoadFailed, Assert.Throws<NativeLoadException>(() => bridge.Initialize(notLibrary, "/tmp", NltHelper.Default)).Code);
     }
 
     [Fact]

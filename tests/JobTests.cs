@@ -76,11 +76,11 @@ public class JobTests
         var host = new AppHost(NewFolder());
         var settings = new AppSettings(host);
         settings.SetTarget(ModeTarget.Scheduled);
-        Func<ImportMode2, SetupRunner> run = mode => { var r = new SetupRunner(host, mode); r.SetSettings(settings); Assert.True(r.Run(), r.GetLastError()); return r; };
-        run(ImportMode2.Setup);
+        Func<SetupMode, SetupRunner> run = mode => { var r = new SetupRunner(host, mode); r.SetSettings(settings); Assert.True(r.Run(), r.GetLastError()); return r; };
+        run(SetupMode.Setup);
         Assert.True(File.Exists("setup.marker"));
-        var remove = new SetupRunner(host, ImportMode2.Remove); remove.SetSettings(settings); Assert.True(remove.Run());
-        var verify = new SetupRunner(host, ImportMode2.Verify); verify.SetSettings(settings);
+        var remove = new SetupRunner(host, SetupMode.Remove); remove.SetSettings(settings); Assert.True(remove.Run());
+        var verify = new SetupRunner(host, SetupMode.Verify); verify.SetSettings(settings);
         // With the marker removed, Verify fails with its message.
         Assert.False(verify.Run());
         Assert.Equal(StringTable.wd(1285538520), verify.GetLastError());
