@@ -30,7 +30,7 @@ internal sealed class AboutForm : Form
     /// Model must be assigned before the window is shown, because loading, the mail link and the
     /// licence display all read Model.ProgramSettings and a null Model throws there.
     /// </summary>
-    private AppModel _projectSettings;
+    private AppModel _model;
 
     /// <summary>
     /// Constructor initiates the designer-generated program structure.
@@ -47,8 +47,8 @@ internal sealed class AboutForm : Form
     /// <value>The model.</value>
     public AppModel Model
     {
-        get { return this._projectSettings; }
-        set { this._projectSettings = value; }
+        get { return this._model; }
+        set { this._model = value; }
     }
 
 
@@ -169,7 +169,7 @@ internal sealed class AboutForm : Form
     {
         System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo();
         psi.UseShellExecute = true;
-        psi.FileName = string.Format(Strings.Form_About_ProgrammFolder, this.llMail.Text, this.Model.ProgramSettings.AssemblyVersion, this.Model.ProgramSettings.AssemblyCopyright);
+        psi.FileName = string.Format(Strings.Form_About_MailTo, this.llMail.Text, this.Model.ProgramSettings.AssemblyVersion, this.Model.ProgramSettings.AssemblyCopyright);
         System.Diagnostics.Process.Start(psi);
     }
 

@@ -14,11 +14,11 @@ internal sealed class ImportSession
     private DataTable table;
     private string errorKey;
 
-    public ImportSession(AppHost start, ImportMode mode, string data)
+    public ImportSession(AppHost application, ImportMode mode, string source)
     {
-        SetApplication(start);
+        SetApplication(application);
         SetMode(mode);
-        SetSource(data);
+        SetSource(source);
 
         // The table is built last. ParseEntries and LoadRows look up its two columns by name.
         InitializeTable();
@@ -29,9 +29,9 @@ internal sealed class ImportSession
         return this.application;
     }
 
-    public void SetApplication(AppHost start)
+    public void SetApplication(AppHost application)
     {
-        this.application = start;
+        this.application = application;
     }
 
     public ImportMode GetMode()
@@ -49,9 +49,9 @@ internal sealed class ImportSession
         return this.source;
     }
 
-    public void SetSource(string data)
+    public void SetSource(string source)
     {
-        this.source = data;
+        this.source = source;
     }
 
     public DataTable GetTable()
@@ -59,9 +59,9 @@ internal sealed class ImportSession
         return this.table;
     }
 
-    public void SetTable(DataTable data)
+    public void SetTable(DataTable table)
     {
-        this.table = data;
+        this.table = table;
     }
 
     public string GetErrorKey()
@@ -69,9 +69,9 @@ internal sealed class ImportSession
         return this.errorKey;
     }
 
-    private void SetErrorKey(string errmsg)
+    private void SetErrorKey(string value)
     {
-        this.errorKey = errmsg;
+        this.errorKey = value;
     }
 
     public bool Run()
@@ -134,16 +134,16 @@ internal sealed class ImportSession
         if (!string.IsNullOrEmpty(this.GetSource()))
         {
             // Split keeps empty segments, so "a;;b" gives three rows and the middle one is empty.
-            var params_ = this.GetSource().Split(';');
+            var values = this.GetSource().Split(';');
 
-            foreach (var param in params_)
+            foreach (var value in values)
             {
                 // Rows are appended to any already present, so parsing twice duplicates entries.
                 // An empty or null source adds no rows.
-                var dr = this.GetTable().NewRow();
-                dr[StringTable.wd(1285512407)] = Guid.NewGuid();
-                dr[StringTable.wd(1285504884)] = param;
-                this.GetTable().Rows.Add(dr);
+                var row = this.GetTable().NewRow();
+                row[StringTable.wd(1285512407)] = Guid.NewGuid();
+                row[StringTable.wd(1285504884)] = value;
+                this.GetTable().Rows.Add(row);
             }       
         }
         return true;

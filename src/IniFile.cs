@@ -11,9 +11,9 @@ internal sealed class IniFile
 	[DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]
 	private static extern long WritePrivateProfileString(string section, string key, string value, string fileName);
 
-	public IniFile(string sFile)
+	public IniFile(string path)
 	{
-		filePath = sFile;
+		filePath = path;
 	}
 
 	public string ReadString(string section, string key, string defaultValue)

@@ -85,10 +85,10 @@ internal sealed class LogImporter
     /// <returns>True if the series table was filled successfuly, false otherwise.</returns>
     public bool ScanLogFiles()
     {
-        int sgidFindStartIndex;
-        string sgid;
+        int valueStartIndex;
+        string text;
         DataRow dr;
-        string sgidFind;
+        string marker;
         int valueEndIndex;
 
         // GetFiles sits outside the try blocks, so a missing TempPath throws out of this method.
@@ -96,17 +96,17 @@ internal sealed class LogImporter
         {
             try
             {
-                sgidFind = "<sgid>";
-                sgid = System.IO.File.ReadAllText(fileName);
+                marker = "<sgid>";
+                text = System.IO.File.ReadAllText(fileName);
 
                 // The date lies between the end of the "<sgid>" marker and the next double quote;
                 // if the marker is at index 0, the date starts at 6, and a quote at 16 gives a
                 // 10-character date.
-                sgidFindStartIndex = sgid.IndexOf(sgidFind);
-                if (sgidFindStartIndex > -1)
+                valueStartIndex = text.IndexOf(marker);
+                if (valueStartIndex > -1)
                 {
-                    sgidFindStartIndex += sgidFind.Length;
-                    valueEndIndex = sgid.IndexOf("\"", sgidFindStartIndex);
+                    valueStartIndex += marker.Length;
+                    valueEndIndex = text.IndexOf("\"", valueStartIndex);
 
                     if (valueEndIndex > -1)
                     {
@@ -114,16 +114,16 @@ internal sealed class LogImporter
                         // swallowed by the outer catch, so both cases leave no row and no message.
                         try
                         {
-                            DateTime serDate = Convert.ToDateTime(sgid.Substring(sgidFindStartIndex, valueEndIndex - sgidFindStartIndex), System.Globalization.CultureInfo.InvariantCulture);
+                            DateTime seriesDate = Convert.ToDateTime(text.Substring(valueStartIndex, valueEndIndex - valueStartIndex), System.Globalization.CultureInfo.InvariantCulture);
 
                             dr = this.Table.NewRow();
                             // Rows are added with a fresh ID on every call and the table is never
                             // cleared, so a second scan adds the same files again.
                             dr["ID"] = Guid.NewGuid();
-                            dr["Date"] = serDate;
+                            dr["Date"] = seriesDate;
                             // The number is everything after the quote up to the end of the file,
                             // including any trailing line break.
-                            dr["Number"] = sgid.Substring(valueEndIndex + 1);
+                            dr["Number"] = text.Substring(valueEndIndex + 1);
                             this.Table.Rows.Add(dr);
                         }
                         catch

@@ -73,29 +73,29 @@ public sealed class PageClient : RecordGateway {
         result.Send();
 
         // The entry count comes first and presizes the list. A zero count returns an empty list.
-        uint param = result.ReadUInt32();
-        PageList information = new PageList();
-        information.Capacity = (int) param;
-        for(int i = 0; i < param; ++i) {
+        uint count = result.ReadUInt32();
+        PageList list = new PageList();
+        list.Capacity = (int) count;
+        for(int i = 0; i < count; ++i) {
             // Each entry is two strings, symbol first and then value.
             string symbol = result.ReadString();
             string val    = result.ReadString();
-            PageItem inf = new PageItem(symbol, val);
-            information.Add(inf);
+            PageItem item = new PageItem(symbol, val);
+            list.Add(item);
         }
-        return information;
+        return list;
     }
     public PageInfoList GetPageEntries() { 
         BinaryStream result = CreateCommand( StringTable.wd(1285508530) , false );
         result.Send();
-        uint param = result.ReadUInt32();
-        PageInfoList information = new PageInfoList();
-        information.Capacity = (int) param;
-        for(int i = 0; i < param; ++i) {
-            PageInfo inf = ReadRecord(result);
-            information.Add(inf);
+        uint count = result.ReadUInt32();
+        PageInfoList list = new PageInfoList();
+        list.Capacity = (int) count;
+        for(int i = 0; i < count; ++i) {
+            PageInfo item = ReadRecord(result);
+            list.Add(item);
         }
-        return information;
+        return list;
     }
 
     public PageInfo GetPageInfo(string data) {

@@ -12,8 +12,8 @@ internal static class Program
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
-        var ba = new AppHost();
+        var host = new AppHost();
 
-        Application.Run(new MainForm(ba));
+        Application.Run(new MainForm(host));
     }
 }

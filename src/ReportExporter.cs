@@ -23,7 +23,7 @@ internal sealed class ReportExporter
     /// </summary>
     private Dictionary<string, int> mKeyFilter;
     private AppHost mHost;
-    private bool mCancelled;
+    private bool mManual;
     private BackgroundWorker mWorker;
     private bool mRequireAssembly;
     private bool mRequireRegion;
@@ -77,13 +77,13 @@ internal sealed class ReportExporter
     #region Constructors
 
     /// <summary>
-    /// The constructor's flag is stored as the cancelled flag, which SaveSettings later reads to
+    /// The constructor's flag is stored as the manual flag, which SaveSettings later reads to
     /// decide on the preview check.
     /// </summary>
-    public ReportExporter(AppHost parent, bool am_manual)
+    public ReportExporter(AppHost parent, bool manual)
     {
         this.SetHost(parent);
-        this.SetCancelled(am_manual);
+        this.SetManual(manual);
 
         // The report table needs all its columns before any collection, because rows are created
         // from it with NewRow.
@@ -99,8 +99,8 @@ internal sealed class ReportExporter
     public AppHost GetHost() { return this.mHost; }
     public void SetHost(AppHost value) { this.mHost = value; }
 
-    public bool GetCancelled() { return this.mCancelled; }
-    public void SetCancelled(bool value) { this.mCancelled = value; }
+    public bool GetManual() { return this.mManual; }
+    public void SetManual(bool value) { this.mManual = value; }
 
     public BackgroundWorker GetWorker() { return this.mWorker; }
     public void SetWorker(BackgroundWorker value) { this.mWorker = value; }
@@ -311,13 +311,13 @@ internal sealed class ReportExporter
     public bool LoadSettings()
     {
         bool go = false;
-        string file_name = string.Empty;
+        string file_text = string.Empty;
 
         // When no saved file exists, file_name stays empty and the store is built from it. Each
         // setting then takes the default passed to Read.
         if (File.Exists(this.ComposeFilePath()))
         {
-            if (!ConfigFile.TryRead(this.ComposeFilePath(), out file_name))
+            if (!ConfigFile.TryRead(this.ComposeFilePath(), out file_text))
             {
                 this.SetErrorMessage(string.Format(StringTable.wd(1285521343), this.ComposeFilePath()));
                 return go;
@@ -325,55 +325,55 @@ internal sealed class ReportExporter
         }
 
         string section = StringTable.wd(1285514949);
-        ConfigStore wf_main = new ConfigStore(file_name, false);
-        this.SetRequireAssembly(wf_main.Read(section, StringTable.wd(1285521386), true));
-        this.SetRequireRegion(wf_main.Read(section, StringTable.wd(1285520896), true));
-        this.SetRequireDepartment(wf_main.Read(section, StringTable.wd(1285520933), true));
-        this.SetRequireRoute(wf_main.Read(section, StringTable.wd(1285520980), true));
-        this.SetRequireDivision(wf_main.Read(section, StringTable.wd(1285520962), true));
-        this.SetRequireSource(wf_main.Read(section, StringTable.wd(1285521018), true));
-        this.SetRequireDestination(wf_main.Read(section, StringTable.wd(1285521041), true));
-        this.SetUseDateRange(wf_main.Read(section, StringTable.wd(1285521039), true));
+        ConfigStore settings = new ConfigStore(file_text, false);
+        this.SetRequireAssembly(settings.Read(section, StringTable.wd(1285521386), true));
+        this.SetRequireRegion(settings.Read(section, StringTable.wd(1285520896), true));
+        this.SetRequireDepartment(settings.Read(section, StringTable.wd(1285520933), true));
+        this.SetRequireRoute(settings.Read(section, StringTable.wd(1285520980), true));
+        this.SetRequireDivision(settings.Read(section, StringTable.wd(1285520962), true));
+        this.SetRequireSource(settings.Read(section, StringTable.wd(1285521018), true));
+        this.SetRequireDestination(settings.Read(section, StringTable.wd(1285521041), true));
+        this.SetUseDateRange(settings.Read(section, StringTable.wd(1285521039), true));
 
         // Start and end are parsed with the invariant culture, matching how SaveSettings writes
         // them, so the values round-trip whatever the user's culture. A stored value that cannot
         // be parsed makes Convert.ToDateTime throw.
-        this.SetPeriod((ModeKind)wf_main.Read(section, StringTable.wd(1285521063), 0));
-        this.SetPeriodStart(Convert.ToDateTime(wf_main.Read(section, StringTable.wd(1285521116), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
-        this.SetPeriodEnd(Convert.ToDateTime(wf_main.Read(section, StringTable.wd(1285521141), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
-        this.SetIncludeArchived(wf_main.Read(section, StringTable.wd(1285521134), false));
+        this.SetPeriod((ModeKind)settings.Read(section, StringTable.wd(1285521063), 0));
+        this.SetPeriodStart(Convert.ToDateTime(settings.Read(section, StringTable.wd(1285521116), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
+        this.SetPeriodEnd(Convert.ToDateTime(settings.Read(section, StringTable.wd(1285521141), Convert.ToString(DateTime.Now.Date, CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
+        this.SetIncludeArchived(settings.Read(section, StringTable.wd(1285521134), false));
 
-        this.SetSourceFilter(wf_main.Read(section, StringTable.wd(1285517598), string.Empty));
-        this.SetRunExternalCommand(wf_main.Read(section, StringTable.wd(1285517582), false));
-        this.SetOutputFolder(wf_main.Read(section, StringTable.wd(1285517605), string.Empty));
-        this.SetIncludeHeader(wf_main.Read(section, StringTable.wd(1285517660), false));
-        this.SetInvertFilter(wf_main.Read(section, StringTable.wd(1285517689), false));
-        this.SetSkipZeroRows(wf_main.Read(section, StringTable.wd(1285517725), false));
-        this.SetMatchSender(wf_main.Read(section, StringTable.wd(1285517706), false));
-        this.SetMatchRecipient(wf_main.Read(section, StringTable.wd(1285517740), false));
-        this.SetMatchOpenStatus(wf_main.Read(section, StringTable.wd(1285517767), false));
-        this.SetMatchPriority(wf_main.Read(section, StringTable.wd(1285517812), false));
-        this.SetMatchClosed(wf_main.Read(section, StringTable.wd(1285517806), false));
+        this.SetSourceFilter(settings.Read(section, StringTable.wd(1285517598), string.Empty));
+        this.SetRunExternalCommand(settings.Read(section, StringTable.wd(1285517582), false));
+        this.SetOutputFolder(settings.Read(section, StringTable.wd(1285517605), string.Empty));
+        this.SetIncludeHeader(settings.Read(section, StringTable.wd(1285517660), false));
+        this.SetInvertFilter(settings.Read(section, StringTable.wd(1285517689), false));
+        this.SetSkipZeroRows(settings.Read(section, StringTable.wd(1285517725), false));
+        this.SetMatchSender(settings.Read(section, StringTable.wd(1285517706), false));
+        this.SetMatchRecipient(settings.Read(section, StringTable.wd(1285517740), false));
+        this.SetMatchOpenStatus(settings.Read(section, StringTable.wd(1285517767), false));
+        this.SetMatchPriority(settings.Read(section, StringTable.wd(1285517812), false));
+        this.SetMatchClosed(settings.Read(section, StringTable.wd(1285517806), false));
 
-        this.SetMatchSubject(wf_main.Read(section, StringTable.wd(1285517336), false));
-        this.SetSubjectPattern(wf_main.Read(section, StringTable.wd(1285517362), string.Empty));
-        this.SetContainsSubject(wf_main.Read(section, StringTable.wd(1285517359), false));
-        this.SetExcludeSubject(wf_main.Read(section, StringTable.wd(1285517382), false));
-        this.SetSenderPattern(wf_main.Read(section, StringTable.wd(1285517438), string.Empty));
-        this.SetCaseSensitive(wf_main.Read(section, StringTable.wd(1285517417), false));
-        this.SetMatchWholeWord(wf_main.Read(section, StringTable.wd(1285517454), false));
-        this.SetBodyPattern(wf_main.Read(section, StringTable.wd(1285517478), string.Empty));
-        this.SetIncludeAttachments(wf_main.Read(section, StringTable.wd(1285517521), false));
+        this.SetMatchSubject(settings.Read(section, StringTable.wd(1285517336), false));
+        this.SetSubjectPattern(settings.Read(section, StringTable.wd(1285517362), string.Empty));
+        this.SetContainsSubject(settings.Read(section, StringTable.wd(1285517359), false));
+        this.SetExcludeSubject(settings.Read(section, StringTable.wd(1285517382), false));
+        this.SetSenderPattern(settings.Read(section, StringTable.wd(1285517438), string.Empty));
+        this.SetCaseSensitive(settings.Read(section, StringTable.wd(1285517417), false));
+        this.SetMatchWholeWord(settings.Read(section, StringTable.wd(1285517454), false));
+        this.SetBodyPattern(settings.Read(section, StringTable.wd(1285517478), string.Empty));
+        this.SetIncludeAttachments(settings.Read(section, StringTable.wd(1285517521), false));
 
-        this.SetArchiveAfterSend(wf_main.Read(section, StringTable.wd(1285517558), true));
-        this.SetDeleteAfterSend(wf_main.Read(section, StringTable.wd(1285517539), false));
-        this.SetMailTo(wf_main.Read(section, StringTable.wd(1285518109), string.Empty));
-        this.SetMailCc(wf_main.Read(section, StringTable.wd(1285518088), string.Empty));
-        this.SetMailBcc(wf_main.Read(section, StringTable.wd(1285518114), string.Empty));
-        this.SetTemplatePath(wf_main.Read(section, StringTable.wd(1285518175), string.Empty));
-        this.SetShowPreview(wf_main.Read(section, StringTable.wd(1285518153), false));
-        this.SetUseBodyTemplate(wf_main.Read(section, StringTable.wd(1285518183), false));
-        this.SetBodyTemplate(wf_main.Read(section, StringTable.wd(1285518185), string.Empty));
+        this.SetArchiveAfterSend(settings.Read(section, StringTable.wd(1285517558), true));
+        this.SetDeleteAfterSend(settings.Read(section, StringTable.wd(1285517539), false));
+        this.SetMailTo(settings.Read(section, StringTable.wd(1285518109), string.Empty));
+        this.SetMailCc(settings.Read(section, StringTable.wd(1285518088), string.Empty));
+        this.SetMailBcc(settings.Read(section, StringTable.wd(1285518114), string.Empty));
+        this.SetTemplatePath(settings.Read(section, StringTable.wd(1285518175), string.Empty));
+        this.SetShowPreview(settings.Read(section, StringTable.wd(1285518153), false));
+        this.SetUseBodyTemplate(settings.Read(section, StringTable.wd(1285518183), false));
+        this.SetBodyTemplate(settings.Read(section, StringTable.wd(1285518185), string.Empty));
 
         go = true;
         return go;
@@ -388,64 +388,64 @@ internal sealed class ReportExporter
         bool go = false;
 
         string section = StringTable.wd(1285514949);
-        ConfigStore wf_main = new ConfigStore(string.Empty, false);
-        wf_main.Write(section, StringTable.wd(1285521386), this.GetRequireAssembly(), false);
-        wf_main.Write(section, StringTable.wd(1285520896), this.GetRequireRegion(), false);
-        wf_main.Write(section, StringTable.wd(1285520933), this.GetRequireDepartment(), false);
-        wf_main.Write(section, StringTable.wd(1285520980), this.GetRequireRoute(), false);
-        wf_main.Write(section, StringTable.wd(1285520962), this.GetRequireDivision(), false);
-        wf_main.Write(section, StringTable.wd(1285521018), this.GetRequireSource(), false);
-        wf_main.Write(section, StringTable.wd(1285521041), this.GetRequireDestination(), false);
-        wf_main.Write(section, StringTable.wd(1285521039), this.GetUseDateRange(), false);
+        ConfigStore settings = new ConfigStore(string.Empty, false);
+        settings.Write(section, StringTable.wd(1285521386), this.GetRequireAssembly(), false);
+        settings.Write(section, StringTable.wd(1285520896), this.GetRequireRegion(), false);
+        settings.Write(section, StringTable.wd(1285520933), this.GetRequireDepartment(), false);
+        settings.Write(section, StringTable.wd(1285520980), this.GetRequireRoute(), false);
+        settings.Write(section, StringTable.wd(1285520962), this.GetRequireDivision(), false);
+        settings.Write(section, StringTable.wd(1285521018), this.GetRequireSource(), false);
+        settings.Write(section, StringTable.wd(1285521041), this.GetRequireDestination(), false);
+        settings.Write(section, StringTable.wd(1285521039), this.GetUseDateRange(), false);
 
-        wf_main.Write(section, StringTable.wd(1285521063), (int)this.GetPeriod(), false);
-        wf_main.Write(section, StringTable.wd(1285521116), Convert.ToString(this.GetPeriodStart(), CultureInfo.InvariantCulture), false);
-        wf_main.Write(section, StringTable.wd(1285521141), Convert.ToString(this.GetPeriodEnd(), CultureInfo.InvariantCulture), false);
-        wf_main.Write(section, StringTable.wd(1285521134), this.GetIncludeArchived(), false);
+        settings.Write(section, StringTable.wd(1285521063), (int)this.GetPeriod(), false);
+        settings.Write(section, StringTable.wd(1285521116), Convert.ToString(this.GetPeriodStart(), CultureInfo.InvariantCulture), false);
+        settings.Write(section, StringTable.wd(1285521141), Convert.ToString(this.GetPeriodEnd(), CultureInfo.InvariantCulture), false);
+        settings.Write(section, StringTable.wd(1285521134), this.GetIncludeArchived(), false);
 
-        wf_main.Write(section, StringTable.wd(1285517598), this.GetSourceFilter(), false);
-        wf_main.Write(section, StringTable.wd(1285517582), this.GetRunExternalCommand(), false);
-        wf_main.Write(section, StringTable.wd(1285517605), this.GetOutputFolder(), false);
-        wf_main.Write(section, StringTable.wd(1285517660), this.GetIncludeHeader(), false);
-        wf_main.Write(section, StringTable.wd(1285517689), this.GetInvertFilter(), false);
-        wf_main.Write(section, StringTable.wd(1285517725), this.GetSkipZeroRows(), false);
-        wf_main.Write(section, StringTable.wd(1285517706), this.GetMatchSender(), false);
-        wf_main.Write(section, StringTable.wd(1285517740), this.GetMatchRecipient(), false);
-        wf_main.Write(section, StringTable.wd(1285517767), this.GetMatchOpenStatus(), false);
-        wf_main.Write(section, StringTable.wd(1285517812), this.GetMatchPriority(), false);
-        wf_main.Write(section, StringTable.wd(1285517806), this.GetMatchClosed(), false);
+        settings.Write(section, StringTable.wd(1285517598), this.GetSourceFilter(), false);
+        settings.Write(section, StringTable.wd(1285517582), this.GetRunExternalCommand(), false);
+        settings.Write(section, StringTable.wd(1285517605), this.GetOutputFolder(), false);
+        settings.Write(section, StringTable.wd(1285517660), this.GetIncludeHeader(), false);
+        settings.Write(section, StringTable.wd(1285517689), this.GetInvertFilter(), false);
+        settings.Write(section, StringTable.wd(1285517725), this.GetSkipZeroRows(), false);
+        settings.Write(section, StringTable.wd(1285517706), this.GetMatchSender(), false);
+        settings.Write(section, StringTable.wd(1285517740), this.GetMatchRecipient(), false);
+        settings.Write(section, StringTable.wd(1285517767), this.GetMatchOpenStatus(), false);
+        settings.Write(section, StringTable.wd(1285517812), this.GetMatchPriority(), false);
+        settings.Write(section, StringTable.wd(1285517806), this.GetMatchClosed(), false);
 
-        wf_main.Write(section, StringTable.wd(1285517336), this.GetMatchSubject(), false);
-        wf_main.Write(section, StringTable.wd(1285517362), this.GetSubjectPattern(), false);
-        wf_main.Write(section, StringTable.wd(1285517359), this.GetContainsSubject(), false);
-        wf_main.Write(section, StringTable.wd(1285517382), this.GetExcludeSubject(), false);
-        wf_main.Write(section, StringTable.wd(1285517438), this.GetSenderPattern(), false);
-        wf_main.Write(section, StringTable.wd(1285517417), this.GetCaseSensitive(), false);
-        wf_main.Write(section, StringTable.wd(1285517454), this.GetMatchWholeWord(), false);
-        wf_main.Write(section, StringTable.wd(1285517478), this.GetBodyPattern(), false);
-        wf_main.Write(section, StringTable.wd(1285517521), this.GetIncludeAttachments(), false);
+        settings.Write(section, StringTable.wd(1285517336), this.GetMatchSubject(), false);
+        settings.Write(section, StringTable.wd(1285517362), this.GetSubjectPattern(), false);
+        settings.Write(section, StringTable.wd(1285517359), this.GetContainsSubject(), false);
+        settings.Write(section, StringTable.wd(1285517382), this.GetExcludeSubject(), false);
+        settings.Write(section, StringTable.wd(1285517438), this.GetSenderPattern(), false);
+        settings.Write(section, StringTable.wd(1285517417), this.GetCaseSensitive(), false);
+        settings.Write(section, StringTable.wd(1285517454), this.GetMatchWholeWord(), false);
+        settings.Write(section, StringTable.wd(1285517478), this.GetBodyPattern(), false);
+        settings.Write(section, StringTable.wd(1285517521), this.GetIncludeAttachments(), false);
 
-        wf_main.Write(section, StringTable.wd(1285517558), this.GetArchiveAfterSend(), false);
-        wf_main.Write(section, StringTable.wd(1285517539), this.GetDeleteAfterSend(), false);
-        wf_main.Write(section, StringTable.wd(1285518109), this.GetMailTo(), false);
-        wf_main.Write(section, StringTable.wd(1285518088), this.GetMailCc(), false);
-        wf_main.Write(section, StringTable.wd(1285518114), this.GetMailBcc(), false);
-        wf_main.Write(section, StringTable.wd(1285518175), this.GetTemplatePath(), false);
-        wf_main.Write(section, StringTable.wd(1285518153), this.GetShowPreview(), false);
-        wf_main.Write(section, StringTable.wd(1285518183), this.GetUseBodyTemplate(), false);
-        wf_main.Write(section, StringTable.wd(1285518185), this.GetBodyTemplate(), false);
+        settings.Write(section, StringTable.wd(1285517558), this.GetArchiveAfterSend(), false);
+        settings.Write(section, StringTable.wd(1285517539), this.GetDeleteAfterSend(), false);
+        settings.Write(section, StringTable.wd(1285518109), this.GetMailTo(), false);
+        settings.Write(section, StringTable.wd(1285518088), this.GetMailCc(), false);
+        settings.Write(section, StringTable.wd(1285518114), this.GetMailBcc(), false);
+        settings.Write(section, StringTable.wd(1285518175), this.GetTemplatePath(), false);
+        settings.Write(section, StringTable.wd(1285518153), this.GetShowPreview(), false);
+        settings.Write(section, StringTable.wd(1285518183), this.GetUseBodyTemplate(), false);
+        settings.Write(section, StringTable.wd(1285518185), this.GetBodyTemplate(), false);
 
-        wf_main.Save();
-        if (!ConfigFile.TryWrite(this.ComposeFilePath(), wf_main.GetSource()))
+        settings.Save();
+        if (!ConfigFile.TryWrite(this.ComposeFilePath(), settings.GetSource()))
             this.SetErrorMessage(string.Format(StringTable.wd(1285518233), this.ComposeFilePath()));
         else
             go = true;
 
-        wf_main.Clear();
+        settings.Clear();
 
         // The preview check runs only when the constructor's flag and ShowPreview are both set. A
         // failed check returns false even when the file was written.
-        if (this.GetCancelled())
+        if (this.GetManual())
         {
             if (this.GetShowPreview())
             {

@@ -11,13 +11,13 @@ using System.Windows.Forms;
 internal sealed class SettingsForm2 : Form {
     private IContainer                             components;
     private ToolStrip                              toolStrip;
-    private ToolStripButton                        box1;
-    private ToolStripButton                        box2;
+    private ToolStripButton                        okButton;
+    private ToolStripButton                        cancelButton;
     private SectionLabel                           sectionLabel;
     private Label                                  label1;
-    private ComboBox                               box3;
+    private ComboBox                               modeBox;
     private Label                                  label2;
-    private DateTimePicker                         box4;
+    private DateTimePicker                         timePicker;
     private Label                                  label3;
     private AppSettings                            settings;
 
@@ -46,19 +46,19 @@ internal sealed class SettingsForm2 : Form {
     private void LoadValues()
     {
         // The picker opens at the saved time of day, so OK keeps it unless the user changes it.
-        this.box4.Value = GetSettings().GetTime();
+        this.timePicker.Value = GetSettings().GetTime();
         // Combo index 0 means Immediate and index 1 means Scheduled. Any other mode also shows
         // index 0.
         switch (GetSettings().GetMode())
         {
             case ModeKind.Immediate:
-                this.box3.SelectedIndex = 0;
+                this.modeBox.SelectedIndex = 0;
                 return;
             case ModeKind.Scheduled:
-                this.box3.SelectedIndex = 1;
+                this.modeBox.SelectedIndex = 1;
                 return;
             default:
-                this.box3.SelectedIndex = 0;
+                this.modeBox.SelectedIndex = 0;
                 return;
         }
     }
@@ -77,23 +77,23 @@ internal sealed class SettingsForm2 : Form {
             case ModeKind.Immediate:
                 // The prompt appears only when the selection moves away from the current mode. Any
                 // answer other than Yes cancels the whole apply, including the time.
-                if (this.box3.SelectedIndex != 0 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.modeBox.SelectedIndex != 0 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541776), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }
                 break;
             case ModeKind.Scheduled:
-                if (this.box3.SelectedIndex != 1 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
+                if (this.modeBox.SelectedIndex != 1 && GetSettings().GetHost().ShowMessageBox(StringTable.wd(1285541585), StringTable.wd(1285494963), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, false) != DialogResult.Yes)
                 {
                     return result;
                 }
                 break;
         }
-        // The combo index is cast straight to ModeTarget, so the item order in box3 must match
+        // The combo index is cast straight to ModeTarget, so the item order in modeBox must match
         // ModeTarget values 0 and 1.
-        GetSettings().SetTarget((ModeTarget)this.box3.SelectedIndex);
+        GetSettings().SetTarget((ModeTarget)this.modeBox.SelectedIndex);
         // The full DateTime is passed on, including the date part the picker opened with.
-        GetSettings().SetTime(this.box4.Value);
+        GetSettings().SetTime(this.timePicker.Value);
         result = true;
         return result;
     }
@@ -129,25 +129,25 @@ internal sealed class SettingsForm2 : Form {
     }
 
     /// <summary>
-    /// what is true only when this is reached through Dispose() rather than the finalizer. Only
+    /// disposing is true only when this is reached through Dispose() rather than the finalizer. Only
     /// then are the designer components released.
     /// </summary>
-    protected override void Dispose(bool what) {
-        if (what && components  !=  null)
+    protected override void Dispose(bool disposing) {
+        if (disposing && components  !=  null)
             components.Dispose ();
-        base.Dispose (what);
+        base.Dispose (disposing);
     }
 
     private void InitializeComponent () {
         System.ComponentModel.ComponentResourceManager resources = new ComponentResourceManager (typeof (SettingsForm2));
         this.toolStrip = new ToolStrip ();
-        this.box1 = new ToolStripButton ();
-        this.box2 = new ToolStripButton ();
+        this.okButton = new ToolStripButton ();
+        this.cancelButton = new ToolStripButton ();
         this.sectionLabel = new SectionLabel ();
         this.label1 = new Label ();
-        this.box3 = new ComboBox ();
+        this.modeBox = new ComboBox ();
         this.label2 = new Label ();
-        this.box4 = new DateTimePicker ();
+        this.timePicker = new DateTimePicker ();
         this.label3 = new Label ();
         // Layout is suspended while the properties are set and resumed at the end, so the form
         // lays out once.
@@ -157,8 +157,8 @@ internal sealed class SettingsForm2 : Form {
         // toolStrip
         // 
         this.toolStrip.Items.AddRange (new ToolStripItem [2] {
-            this.box1, 
-            this.box2
+            this.okButton, 
+            this.cancelButton
         });
         this.toolStrip.Location = new System.Drawing.Point (0, 0);
         this.toolStrip.Name = StringTable.wd(1285510632);
@@ -167,25 +167,25 @@ internal sealed class SettingsForm2 : Form {
         this.toolStrip.TabIndex = 9;
         this.toolStrip.Text = StringTable.wd(1285510171);
         // 
-        // box1
+        // okButton
         // 
-        this.box1.AutoToolTip = false;
-        this.box1.Image = ((System.Drawing.Image)(resources.GetObject (StringTable.wd(1285517055))));
-        this.box1.ImageTransparentColor = System.Drawing.Color.Magenta;
-        this.box1.Name = StringTable.wd(1285517037);
-        this.box1.Size = new System.Drawing.Size (43, 22);
-        this.box1.Text = StringTable.wd(1285520246);
-        this.box1.Click += new System.EventHandler (OkClick);
+        this.okButton.AutoToolTip = false;
+        this.okButton.Image = ((System.Drawing.Image)(resources.GetObject (StringTable.wd(1285517055))));
+        this.okButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+        this.okButton.Name = StringTable.wd(1285517037);
+        this.okButton.Size = new System.Drawing.Size (43, 22);
+        this.okButton.Text = StringTable.wd(1285520246);
+        this.okButton.Click += new System.EventHandler (OkClick);
         // 
-        // box2
+        // cancelButton
         // 
-        this.box2.AutoToolTip = false;
-        this.box2.Image = ((System.Drawing.Image)(resources.GetObject (StringTable.wd(1285510154))));
-        this.box2.ImageTransparentColor = System.Drawing.Color.Magenta;
-        this.box2.Name = StringTable.wd(1285510181);
-        this.box2.Size = new System.Drawing.Size (62, 22);
-        this.box2.Text = StringTable.wd(1285513486);
-        this.box2.Click += new System.EventHandler (CancelClick);
+        this.cancelButton.AutoToolTip = false;
+        this.cancelButton.Image = ((System.Drawing.Image)(resources.GetObject (StringTable.wd(1285510154))));
+        this.cancelButton.ImageTransparentColor = System.Drawing.Color.Magenta;
+        this.cancelButton.Name = StringTable.wd(1285510181);
+        this.cancelButton.Size = new System.Drawing.Size (62, 22);
+        this.cancelButton.Text = StringTable.wd(1285513486);
+        this.cancelButton.Click += new System.EventHandler (CancelClick);
         // 
         // sectionLabel
         // 
@@ -211,18 +211,18 @@ internal sealed class SettingsForm2 : Form {
         this.label1.TabIndex = 19;
         this.label1.Text = StringTable.wd(1285537906);
         // 
-        // box3
+        // modeBox
         // 
-        this.box3.DropDownStyle = ComboBoxStyle.DropDownList;
-        this.box3.FormattingEnabled = true;
-        this.box3.Items.AddRange (new object [2] {
+        this.modeBox.DropDownStyle = ComboBoxStyle.DropDownList;
+        this.modeBox.FormattingEnabled = true;
+        this.modeBox.Items.AddRange (new object [2] {
             StringTable.wd(1285537951),
             StringTable.wd(1285537982)
         });
-        this.box3.Location = new System.Drawing.Point (115, 48);
-        this.box3.Name = StringTable.wd(1285537997);
-        this.box3.Size = new System.Drawing.Size (157, 23);
-        this.box3.TabIndex = 18;
+        this.modeBox.Location = new System.Drawing.Point (115, 48);
+        this.modeBox.Name = StringTable.wd(1285537997);
+        this.modeBox.Size = new System.Drawing.Size (157, 23);
+        this.modeBox.TabIndex = 18;
         // 
         // label2
         // 
@@ -233,18 +233,18 @@ internal sealed class SettingsForm2 : Form {
         this.label2.TabIndex = 20;
         this.label2.Text = StringTable.wd(1285538566);
         // 
-        // box4
+        // timePicker
         // 
-        this.box4.CustomFormat = StringTable.wd(1285538574);
-        this.box4.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
-        this.box4.Location = new System.Drawing.Point (295, 48);
-        this.box4.Name = StringTable.wd(1285538610);
+        this.timePicker.CustomFormat = StringTable.wd(1285538574);
+        this.timePicker.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
+        this.timePicker.Location = new System.Drawing.Point (295, 48);
+        this.timePicker.Name = StringTable.wd(1285538610);
         // Spin buttons replace the drop-down calendar for time-of-day entry.
-        this.box4.ShowUpDown = true;
-        this.box4.Size = new System.Drawing.Size (55, 23);
-        this.box4.TabIndex = 21;
+        this.timePicker.ShowUpDown = true;
+        this.timePicker.Size = new System.Drawing.Size (55, 23);
+        this.timePicker.TabIndex = 21;
         // LoadValues sets this same value again when the form loads.
-        this.box4.Value = new System.DateTime (2000, 1, 1, 12, 0, 0, 0);
+        this.timePicker.Value = new System.DateTime (2000, 1, 1, 12, 0, 0, 0);
         // 
         // label3
         // 
@@ -261,10 +261,10 @@ internal sealed class SettingsForm2 : Form {
         this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
         this.ClientSize = new System.Drawing.Size (426, 91);
         this.Controls.Add (this.label3);
-        this.Controls.Add (this.box4);
+        this.Controls.Add (this.timePicker);
         this.Controls.Add (this.label2);
         this.Controls.Add (this.label1);
-        this.Controls.Add (this.box3);
+        this.Controls.Add (this.modeBox);
         this.Controls.Add (this.sectionLabel);
         this.Controls.Add (this.toolStrip);
         this.Font = new System.Drawing.Font (StringTable.wd(1285507347), 9F);

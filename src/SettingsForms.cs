@@ -71,7 +71,7 @@ internal sealed class SettingsForm : FieldsDialog
 internal sealed class SettingsForm3 : FieldsDialog
 {
     private static readonly Type[] Kinds = { typeof(bool), typeof(string), typeof(DateTime), typeof(ModeKind) };
-    private static readonly string[] Skipped = { "Cancelled", "HasRecords", "IsCompleted" };
+    private static readonly string[] Skipped = { "Manual", "HasRecords", "IsCompleted" };
     private ReportExporter exporter;
 
     public void SetSettings(ReportExporter value)

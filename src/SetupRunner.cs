@@ -11,10 +11,10 @@ internal sealed class SetupRunner
 
 	private string lastError;
 
-	public SetupRunner(AppHost contextFlowManagerCls, SetupMode targetApp)
+	public SetupRunner(AppHost context, SetupMode mode)
 	{
-		SetContext(contextFlowManagerCls);
-		SetMode(targetApp);
+		SetContext(context);
+		SetMode(mode);
 	}
 
 	public AppHost GetContext()
@@ -22,9 +22,9 @@ internal sealed class SetupRunner
 		return context;
 	}
 
-	public void SetContext(AppHost contextFlowManagerCls)
+	public void SetContext(AppHost value)
 	{
-		context = contextFlowManagerCls;
+		context = value;
 	}
 
 	public SetupMode GetMode()
@@ -32,9 +32,9 @@ internal sealed class SetupRunner
 		return mode;
 	}
 
-	public void SetMode(SetupMode targetApp)
+	public void SetMode(SetupMode value)
 	{
-		mode = targetApp;
+		mode = value;
 	}
 
 	public AppSettings GetSettings()
@@ -42,9 +42,9 @@ internal sealed class SetupRunner
 		return settings;
 	}
 
-	public void SetSettings(AppSettings paramCls)
+	public void SetSettings(AppSettings value)
 	{
-		settings = paramCls;
+		settings = value;
 	}
 
 	public string GetLastError()

@@ -11,9 +11,9 @@ internal sealed class TagSelection
 
 	private string lastError;
 
-	public TagSelection(AppHost contextFlowManagerCls)
+	public TagSelection(AppHost context)
 	{
-		SetContext(contextFlowManagerCls);
+		SetContext(context);
 	}
 
 	public AppHost GetContext()
@@ -21,9 +21,9 @@ internal sealed class TagSelection
 		return context;
 	}
 
-	public void SetContext(AppHost contextFlowManagerCls)
+	public void SetContext(AppHost value)
 	{
-		context = contextFlowManagerCls;
+		context = value;
 	}
 
 	public DataTable GetTable()

@@ -18,11 +18,11 @@ internal sealed class TransferRequest
 
 	private string lastError;
 
-	public TransferRequest(AppHost contextFlowManagerCls, ImportMode providerCode, bool isRerun)
+	public TransferRequest(AppHost context, ImportMode kind, bool hasChanges)
 	{
-		SetContext(contextFlowManagerCls);
-		SetKind(providerCode);
-		SetHasChanges(isRerun);
+		SetContext(context);
+		SetKind(kind);
+		SetHasChanges(hasChanges);
 	}
 
 	public AppHost GetContext()
@@ -30,9 +30,9 @@ internal sealed class TransferRequest
 		return context;
 	}
 
-	public void SetContext(AppHost contextFlowManagerCls)
+	public void SetContext(AppHost value)
 	{
-		context = contextFlowManagerCls;
+		context = value;
 	}
 
 	public ImportMode GetKind()
@@ -40,9 +40,9 @@ internal sealed class TransferRequest
 		return kind;
 	}
 
-	public void SetKind(ImportMode providerCode)
+	public void SetKind(ImportMode value)
 	{
-		kind = providerCode;
+		kind = value;
 	}
 
 	public bool GetHasChanges()
@@ -50,9 +50,9 @@ internal sealed class TransferRequest
 		return hasChanges;
 	}
 
-	public void SetHasChanges(bool isRerun)
+	public void SetHasChanges(bool value)
 	{
-		hasChanges = isRerun;
+		hasChanges = value;
 	}
 
 	public DataTable GetResultTable()
