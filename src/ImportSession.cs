@@ -91,8 +91,8 @@ internal sealed class ImportSession
         }
 
         // Modes without a prompt leave msg empty and go straight to editing. A prompt answered
-        // with 0 calls ShowInformation instead, and Run returns false.
-        if ((!string.IsNullOrEmpty(msg)) && (this.GetApplication().GetAvailability().Ask(msg) == 0))
+        // NotAvailable calls ShowInformation instead, and Run returns false.
+        if ((!string.IsNullOrEmpty(msg)) && (this.GetApplication().GetAvailability().Ask(msg) == CheckResult.NotAvailable))
         {
             this.GetApplication().ShowInformation(caption);
         }

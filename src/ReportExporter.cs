@@ -629,24 +629,24 @@ internal sealed class ReportExporter
         if (this.GetRunExternalCommand())
             this.BuildKeyFilter();
 
-        // Each required kind needs a non-zero value from the host before any data is read. The
+        // Each required kind needs its table to be available on the host before any data is read. The
         // first missing one is reported and the report stops.
-        if (this.GetRequireAssembly() && (int)this.GetHost().GetAvailability().HasPrimaryTable() == 0)
+        if (this.GetRequireAssembly() && this.GetHost().GetAvailability().HasPrimaryTable() == CheckResult.NotAvailable)
         {
             this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518500)), true);
             return go;
         }
 
-        if (this.GetRequireDivision() && (int)this.GetHost().GetAvailability().HasSecondaryTable() == 0)
+        if (this.GetRequireDivision() && this.GetHost().GetAvailability().HasSecondaryTable() == CheckResult.NotAvailable)
         {
             this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518556)), true);
             return go;
         }
 
-        // The combined stage needs HasCombinedTable() to be non-zero whenever any of its five flags is set.
+        // The combined stage needs HasCombinedTable() to be Available whenever any of its five flags is set.
         if (this.GetRequireRegion() || this.GetRequireSource() || this.GetRequireDepartment() || this.GetRequireDestination() || this.GetRequireRoute())
         {
-            if ((int)this.GetHost().GetAvailability().HasCombinedTable() == 0)
+            if (this.GetHost().GetAvailability().HasCombinedTable() == CheckResult.NotAvailable)
             {
                 this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518567)), true);
                 return go;
@@ -966,7 +966,7 @@ internal sealed class ReportExporter
 
         // The cancel flag is checked right after the query, and then on every 10th row below. A
         // long result set is abandoned within ten rows of a cancel request.
-        Cursor header = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(), table_name, arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        Cursor header = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(), table_name, arguments, null, null, 0, -1);
         if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
@@ -1039,7 +1039,7 @@ internal sealed class ReportExporter
             string.Format(StringTable.wd(1285492134), document_id)
         });
 
-        Cursor items = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(), StringTable.wd(1285492177), arguments, (BlockList)null, (ParameterList)null, 0, -1);
+        Cursor items = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(), StringTable.wd(1285492177), arguments, null, null, 0, -1);
         if (this.GetHost().IsCancelRequested())
         {
             this.SetErrorMessage(StringTable.wd(1285492057));
@@ -1069,25 +1069,25 @@ internal sealed class ReportExporter
                 // nothing will match.
                 if (this.GetRunExternalCommand())
                 {
-                    Cursor link = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
-                                                 StringTable.wd(1285492216),
-                                                 DataAccess.QueryHelper.BuildFilter(new string[]
-                                                 {
-                                                     string.Format(StringTable.wd(1285492201), items.GetField(StringTable.wd(1285492214)).AsInt16()),
-                                                     string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
-                                                 }),
-                                                 (BlockList)null, (ParameterList)null, 0, -1);
+                    Cursor link = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(),
+                                                        StringTable.wd(1285492216),
+                                                        DataAccess.QueryHelper.BuildFilter(new string[]
+                                                        {
+                                                            string.Format(StringTable.wd(1285492201), items.GetField(StringTable.wd(1285492214)).AsInt16()),
+                                                            string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
+                                                        }),
+                                                        null, null, 0, -1);
                     if (link == null || !this.IsKeyAllowed(string.Format(StringTable.wd(1285491748), link.GetField(StringTable.wd(1285512285)).AsInt16(), link.GetField(StringTable.wd(1285491798)).AsInt16())))
                         continue;
                 }
 
-                Cursor status = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
-                                               StringTable.wd(1285491800),
-                                               DataAccess.QueryHelper.BuildFilter(new string[]
-                                               {
-                                                   string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
-                                               }),
-                                               (BlockList)null, (ParameterList)null, 0, -1);
+                Cursor status = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(),
+                                                      StringTable.wd(1285491800),
+                                                      DataAccess.QueryHelper.BuildFilter(new string[]
+                                                      {
+                                                          string.Format(StringTable.wd(1285491719), items.GetField(StringTable.wd(1285491765)).AsInt16())
+                                                      }),
+                                                      null, null, 0, -1);
                 // An item with no status record adds no row, whatever the other filters would
                 // decide.
                 if (status != null)
@@ -1283,14 +1283,14 @@ internal sealed class ReportExporter
 
             row.BeginEdit();
 
-            cursor = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
-                                    StringTable.wd(1285492216),
-                                    DataAccess.QueryHelper.BuildFilter(new string[]
-                                    {
-                                        string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
-                                        string.Format(StringTable.wd(1285491719), (int)row[StringTable.wd(1285492340)])
-                                    }),
-                                    (BlockList)null, (ParameterList)null, 0, -1);
+            cursor = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(),
+                                           StringTable.wd(1285492216),
+                                           DataAccess.QueryHelper.BuildFilter(new string[]
+                                           {
+                                               string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
+                                               string.Format(StringTable.wd(1285491719), (int)row[StringTable.wd(1285492340)])
+                                           }),
+                                           null, null, 0, -1);
             if (cursor != null)
             {
                 row[StringTable.wd(1285492396)] = cursor.GetField(StringTable.wd(1285489071)).AsString();
@@ -1298,14 +1298,14 @@ internal sealed class ReportExporter
                 // body are filled only when both lookups return a row.
                 parent_id = cursor.GetField(StringTable.wd(1285491798)).AsInt16();
 
-                cursor = DataAccess.OpenCursor((RecordGateway)this.GetHost().GetSession().GetStore(),
-                                        StringTable.wd(1285512309),
-                                        DataAccess.QueryHelper.BuildFilter(new string[]
-                                        {
-                                            string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
-                                            string.Format(StringTable.wd(1285491719), parent_id)
-                                        }),
-                                        (BlockList)null, (ParameterList)null, 0, -1);
+                cursor = DataAccess.OpenCursor(this.GetHost().GetSession().GetStore(),
+                                               StringTable.wd(1285512309),
+                                               DataAccess.QueryHelper.BuildFilter(new string[]
+                                               {
+                                                   string.Format(StringTable.wd(1285492201), (int)row[StringTable.wd(1285492314)]),
+                                                   string.Format(StringTable.wd(1285491719), parent_id)
+                                               }),
+                                               null, null, 0, -1);
                 if (cursor != null)
                 {
                     row[StringTable.wd(1285492421)] = cursor.GetField(StringTable.wd(1285512257)).AsString();

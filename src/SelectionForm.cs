@@ -184,10 +184,10 @@ internal sealed class SelectionForm : Form {
     * [イベント] ホットキー押下処理(OK=[Enter]、CANCEL=[Esc])
     ************************************************************************************************/
     private void SelectionForm_KeyDown(object sender, KeyEventArgs e) {
-        // Key code 13 is Enter and 27 is Esc. These reach the form first because KeyPreview is
-        // true, and they go through the buttons so the same handlers run.
-        if(e.KeyValue == 13) okButton.PerformClick();
-        if(e.KeyValue == 27) cancelButton.PerformClick();
+        // Enter and Esc reach the form first because KeyPreview is true, and they go through the
+        // buttons so the same handlers run.
+        if(e.KeyValue == (int) Keys.Enter) okButton.PerformClick();
+        if(e.KeyValue == (int) Keys.Escape) cancelButton.PerformClick();
     }
 
     protected override void Dispose(bool disposing) {

@@ -181,9 +181,7 @@ internal sealed class TransferRequest
 		LookupResult lookup = DataAccess.FindLookup(store, now.Year);
 		if (lookup == null)
 		{
-			RecordStore store2 = GetContext().GetSession().GetStore();
-			DateTime now2 = DateTime.Now;
-			lookup = DataAccess.FindLookup(store2, now2.Year - 1);
+			lookup = DataAccess.FindLookup(GetContext().GetSession().GetStore(), DateTime.Now.Year - 1);
 			if (lookup == null)
 			{
 				SetLastError(StringTable.wd(1285501780));
