@@ -12,16 +12,16 @@ internal static class DataAccess
     /// <summary>The engine table of lookup records, one a year, with the fields ID and Year.</summary>
     public const string LookupTable = "Lookup";
 
-    public static Cursor OpenCursor(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second)
+    public static Cursor OpenCursor(RecordGateway gateway, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int max)
     {
-        Cursor cursor = gateway.OpenCursor(table, blocks ?? new BlockList(), filter, parameters, first, second);
+        Cursor cursor = gateway.OpenCursor(table, blocks ?? new BlockList(), filter, parameters, first, max);
         return cursor.MoveNext() ? cursor : null;
     }
 
     /// <summary>Rows as a table; with keepEmpty false, no rows give null.</summary>
-    public static DataTable QueryTable(RecordStore store, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int second, bool keepEmpty)
+    public static DataTable QueryTable(RecordStore store, string table, ArgumentList filter, BlockList blocks, ParameterList parameters, int first, int max, bool keepEmpty)
     {
-        Cursor cursor = OpenCursor(store, table, filter, blocks, parameters, first, second);
+        Cursor cursor = OpenCursor(store, table, filter, blocks, parameters, first, max);
         DataTable result = new DataTable(table);
         if (cursor == null) return keepEmpty ? result : null;
         do

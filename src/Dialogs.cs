@@ -10,7 +10,7 @@ internal sealed class ImportDialog : GridDialog
 {
     private ImportSession session;
 
-    public void id(ImportSession session)
+    public void SetSession(ImportSession session)
     {
         this.session = session;
         Text = session.GetMode().ToString();
@@ -47,7 +47,7 @@ internal sealed class TransferDialog : GridDialog
 {
     private TransferRequest request;
 
-    public void tn(TransferRequest request)
+    public void SetRequest(TransferRequest request)
     {
         this.request = request;
         Text = request.GetTitleText();

@@ -108,7 +108,7 @@ internal sealed class ImportSession
 
                 using (ImportDialog form = new ImportDialog())
                 {
-                    form.id(this);
+                    form.SetSession(this);
 
                     if (form.ShowDialog() == DialogResult.OK)
                     {

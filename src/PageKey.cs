@@ -3,7 +3,7 @@
 /// </summary>
 public sealed class PageKey {
     public readonly string key;
-    public PageKey(string post) {
-        this.key = post;
+    public PageKey(string key) {
+        this.key = key;
     }
 }

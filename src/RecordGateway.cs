@@ -128,10 +128,10 @@ public class RecordGateway {
     }
 
     /// <summary>
-    /// Request layout: sql, blocks, arguments, parameters, first, second. The Cursor keeps the
+    /// Request layout: sql, blocks, arguments, parameters, first, max. The Cursor keeps the
     /// request so it can read the results.
     /// </summary>
-    public Cursor OpenCursor(string sql, BlockList blocks, ArgumentList arguments, ParameterList parameters, int first, int second)
+    public Cursor OpenCursor(string sql, BlockList blocks, ArgumentList arguments, ParameterList parameters, int first, int max)
     {
         BinaryStream request = CreateCommand(StringTable.wd(1285507893), false);
         request.Write(sql);
@@ -139,7 +139,7 @@ public class RecordGateway {
         Write(request, arguments);
         Write(request, parameters);
         request.Write(first);
-        request.Write(second);
+        request.Write(max);
         request.Send();
         return new Cursor(this, request);
     }

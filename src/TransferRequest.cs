@@ -159,7 +159,7 @@ internal sealed class TransferRequest
 		{
 			using (TransferDialog dialog = new TransferDialog())
 			{
-				dialog.tn(this);
+				dialog.SetRequest(this);
 				// True only when the dialog closes with OK; an unavailable kind or failed
 				// preparation shows a message and returns false.
 				if (dialog.ShowDialog() == DialogResult.OK)
