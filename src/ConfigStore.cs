@@ -113,8 +113,8 @@ internal static class Constants
 /// <summary>The argument texts SetupRunner hands the helper; the tokens are its placeholders.</summary>
 internal static class ResourceStrings
 {
-    public static string GetPrimaryText() { return "scheduled " + StringTable.wd(1285538316) + " " + StringTable.wd(1285538336); }
-    public static string GetSecondaryText() { return "immediate " + StringTable.wd(1285538336); }
+    public static string GetScheduledText() { return "scheduled " + StringTable.wd(1285538316) + " " + StringTable.wd(1285538336); }
+    public static string GetImmediateText() { return "immediate " + StringTable.wd(1285538336); }
 }
 
 /// <summary>The operating mode and time of day, kept in settings.ini in the work folder.</summary>

@@ -14,7 +14,7 @@ internal sealed class SmtpMailSender
     public string UserName;
     public string Password;
     /// <summary>True for a TLS connection.</summary>
-    public bool SecurityMode;
+    public bool EnableSsl;
     public bool ValidateCertificates;
     /// <summary>Addresses separated by ';' or ','.</summary>
     public string Recipients;
@@ -38,7 +38,7 @@ internal sealed class SmtpMailSender
                 message.Body = Body;
                 foreach (string file in (Attachments ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     message.Attachments.Add(new Attachment(file));
-                client.EnableSsl = SecurityMode;
+                client.EnableSsl = EnableSsl;
                 if (UseAuthentication) client.Credentials = new NetworkCredential(UserName, Password);
                 ServicePointManager.ServerCertificateValidationCallback = ValidateCertificates ? null : (RemoteCertificateValidationCallback)((s, c, ch, e) => true);
                 client.Send(message);
@@ -57,17 +57,17 @@ internal sealed class SmtpMailSender
 /// <summary>A mail for the external mail program, written as an INI file that it reads.</summary>
 internal sealed class IniEntry
 {
-    public string Key;
-    public string Section;
-    public string Label;
-    public string Value;
+    public string To;
+    public string Subject;
+    public string Body;
+    public string Attachment;
 
     public void SaveToFile(string path)
     {
         IniFile file = new IniFile(path);
-        file.WriteString("Mail", "To", Key);
-        file.WriteString("Mail", "Subject", Section);
-        file.WriteString("Mail", "Body", Label);
-        file.WriteString("Mail", "Attachment", Value);
+        file.WriteString("Mail", "To", To);
+        file.WriteString("Mail", "Subject", Subject);
+        file.WriteString("Mail", "Body", Body);
+        file.WriteString("Mail", "Attachment", Attachment);
     }
 }

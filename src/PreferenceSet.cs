@@ -18,7 +18,7 @@ internal sealed class PreferenceSet
     private ChoiceIndex _sorting;
     private ChoiceIndex _density;
 
-    private string _caption;
+    private string _errorMessage;
 
     public PreferenceSet(AppHost owner, string dataFolder)
     {
@@ -150,10 +150,10 @@ internal sealed class PreferenceSet
     /// Gets the error MSG.
     /// </summary>
     /// <value>The error MSG.</value>
-    public string Caption
+    public string ErrorMessage
     {
-        get { return this._caption; }
-        private set { this._caption = value; }
+        get { return this._errorMessage; }
+        private set { this._errorMessage = value; }
     }
 
 
@@ -169,8 +169,8 @@ internal sealed class PreferenceSet
 
         if (!this.LoadSettings())
         {
-            // When loading fails the Caption text is shown and the dialog is never opened.
-            this.Owner.ShowError(this.Caption, false);
+            // When loading fails the ErrorMessage text is shown and the dialog is never opened.
+            this.Owner.ShowError(this.ErrorMessage, false);
             return result;
         }
 

@@ -481,7 +481,7 @@ internal sealed class ReportExporter
         // root. CreateReport still saves and sends it.
         if (!preferences.LoadSettings())
         {
-            this.GetHost().ShowError(preferences.Caption, true);
+            this.GetHost().ShowError(preferences.ErrorMessage, true);
             return document;
         }
 
@@ -770,7 +770,7 @@ internal sealed class ReportExporter
             sender.UseAuthentication = this.GetHost().GetMailSettings().UsesAuthentication();
             sender.UserName = this.GetHost().GetMailSettings().GetUserName();
             sender.Password = this.GetHost().GetMailSettings().GetPassword();
-            sender.SecurityMode = this.GetHost().GetMailSettings().UsesSsl();
+            sender.EnableSsl = this.GetHost().GetMailSettings().UsesSsl();
             sender.ValidateCertificates = this.GetHost().GetMailSettings().ValidatesCertificates();
 
             // A body template replaces the To and Cc addresses entirely. Otherwise the Cc text is
@@ -805,18 +805,18 @@ internal sealed class ReportExporter
             IniEntry entry = new IniEntry();
             if (this.GetUseBodyTemplate())
             {
-                entry.Key = this.GetBodyTemplate();
+                entry.To = this.GetBodyTemplate();
             }
             else
             {
-                entry.Key = this.GetMailTo();
+                entry.To = this.GetMailTo();
                 if (!string.IsNullOrEmpty(this.GetMailCc()))
-                    entry.Key = entry.Key + string.Format(StringTable.wd(1285490760), this.GetMailCc());
+                    entry.To = entry.To + string.Format(StringTable.wd(1285490760), this.GetMailCc());
             }
 
-            entry.Section = StringTable.wd(1285490813);
-            entry.Label = string.Format(StringTable.wd(1285490796), this.GetHost().GetSession().GetName());
-            entry.Value = file_path;
+            entry.Subject = StringTable.wd(1285490813);
+            entry.Body = string.Format(StringTable.wd(1285490796), this.GetHost().GetSession().GetName());
+            entry.Attachment = file_path;
 
             string program = this.GetHost().GetMailSettings().UsesFirstProgram() ? StringTable.wd(1285491592) : StringTable.wd(1285491611);
             // Each send writes a new entry file named with a fresh GUID, so two sends never share

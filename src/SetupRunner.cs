@@ -91,7 +91,7 @@ internal sealed class SetupRunner
 			string argumentText = string.Empty;
 			// Only Setup writes the argument text; its placeholders are replaced with the
 			// formatted setting value and the host folder.
-			argumentText = ((GetSettings().GetTarget() != 0) ? ResourceStrings.GetPrimaryText() : ResourceStrings.GetSecondaryText());
+			argumentText = ((GetSettings().GetTarget() != 0) ? ResourceStrings.GetScheduledText() : ResourceStrings.GetImmediateText());
 			argumentText = argumentText.Replace(StringTable.wd(1285538316), GetSettings().GetTime().ToString(StringTable.wd(1285538367)));
 			argumentText = argumentText.Replace(StringTable.wd(1285538336), string.Format(StringTable.wd(1285538396), GetContext().GetProgramFolder()));
 			config.Write(StringTable.wd(1285514949), StringTable.wd(1285538377), argumentText, false);
