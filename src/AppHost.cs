@@ -66,7 +66,7 @@ internal sealed class AppHost : IDisposable
 
     public void ShowError(string message, bool fromWorker) { ShowMessageBox(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, fromWorker); }
     public void ShowInformation(string message, bool fromWorker) { ShowMessageBox(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information, fromWorker); }
-    public void ShowInformation(string caption) { ShowInformation(caption, false); }
+    public void ShowInformation(string message) { ShowInformation(message, false); }
 
     /// <summary>Shows a message; without a user the answer is Yes (or OK).</summary>
     public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, bool fromWorker)
