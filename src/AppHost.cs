@@ -31,8 +31,6 @@ internal sealed class AppHost : IDisposable
         availability = new Availability(this);
     }
 
-    public string TempPath { get { return GetWorkFolder(); } }
-
     /// <summary>The engine library: EnginePath in the work folder's engine.ini, else the one beside the program.</summary>
     public string EnginePath
     {

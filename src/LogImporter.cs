@@ -2,8 +2,8 @@ using System;
 using System.Data;
 
 /// <summary>
-/// Gathers one row per readable *.series file in Owner.TempPath into Table, which is then handed to
-/// RecordPickerForm for the user to choose from.
+/// Gathers one row per readable *.series file in the owner's work folder into Table, which is
+/// then handed to RecordPickerForm for the user to choose from.
 /// </summary>
 internal sealed class LogImporter
 {
@@ -91,8 +91,8 @@ internal sealed class LogImporter
         string marker;
         int valueEndIndex;
 
-        // GetFiles sits outside the try blocks, so a missing TempPath throws out of this method.
-        foreach (string fileName in System.IO.Directory.GetFiles(this.Owner.TempPath, "*.series"))
+        // GetFiles sits outside the try blocks, so a missing work folder throws out of this method.
+        foreach (string fileName in System.IO.Directory.GetFiles(this.Owner.GetWorkFolder(), "*.series"))
         {
             try
             {

@@ -145,9 +145,9 @@ public class JobTests
     public void SeriesNumbersListsReadableFiles()
     {
         var host = new AppHost(NewFolder());
-        File.WriteAllText(Path.Combine(host.TempPath, "a.series"), "<sgid>2026-03-04\"N-1");
-        File.WriteAllText(Path.Combine(host.TempPath, "b.series"), "<sgid>not a date\"N-2");
-        File.WriteAllText(Path.Combine(host.TempPath, "c.txt"), "<sgid>2026-03-04\"N-3");
+        File.WriteAllText(Path.Combine(host.GetWorkFolder(), "a.series"), "<sgid>2026-03-04\"N-1");
+        File.WriteAllText(Path.Combine(host.GetWorkFolder(), "b.series"), "<sgid>not a date\"N-2");
+        File.WriteAllText(Path.Combine(host.GetWorkFolder(), "c.txt"), "<sgid>2026-03-04\"N-3");
         var importer = new LogImporter(host);
         int shown = 0;
         WhenShown<RecordPickerForm>(d => { shown = Find<DataGridView>(d).Rows.Count; d.AcceptButton.PerformClick(); });
