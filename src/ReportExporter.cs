@@ -287,8 +287,8 @@ internal sealed class ReportExporter
     }
 
     /// <summary>
-    /// Begin() and Commit() bracket report creation. The result chooses between the success and failure
-    /// text, shown on the host and sent to the worker when there is one.
+    /// Begin() and Commit() bracket report creation. The result chooses between the success and
+    /// failure text, shown on the host and sent to the worker when there is one.
     /// </summary>
     public bool ExecuteExport()
     {
@@ -629,8 +629,8 @@ internal sealed class ReportExporter
         if (this.GetRunExternalCommand())
             this.BuildKeyFilter();
 
-        // Each required kind needs its table to be available on the host before any data is read. The
-        // first missing one is reported and the report stops.
+        // Each required kind needs its table to be available on the host before any data is read.
+        // The first missing one is reported and the report stops.
         if (this.GetRequireAssembly() && this.GetHost().GetAvailability().HasPrimaryTable() == CheckResult.NotAvailable)
         {
             this.GetHost().ShowError(string.Format(missing_format, StringTable.wd(1285518500)), true);
@@ -643,7 +643,8 @@ internal sealed class ReportExporter
             return go;
         }
 
-        // The combined stage needs HasCombinedTable() to be Available whenever any of its five flags is set.
+        // The combined stage needs HasCombinedTable() to be Available whenever any of its five
+        // flags is set.
         if (this.GetRequireRegion() || this.GetRequireSource() || this.GetRequireDepartment() || this.GetRequireDestination() || this.GetRequireRoute())
         {
             if (this.GetHost().GetAvailability().HasCombinedTable() == CheckResult.NotAvailable)
@@ -653,8 +654,8 @@ internal sealed class ReportExporter
             }
         }
 
-        // HasLinkTable() must succeed for division, source, department or destination. It is not checked
-        // for assembly, region or route alone.
+        // HasLinkTable() must succeed for division, source, department or destination. It is not
+        // checked for assembly, region or route alone.
         if (this.GetRequireDivision() || this.GetRequireSource() || this.GetRequireDepartment() || this.GetRequireDestination())
         {
             if (!this.GetHost().GetAvailability().HasLinkTable())
@@ -758,8 +759,8 @@ internal sealed class ReportExporter
         if (this.GetWorker() != null)
             this.GetWorker().ReportProgress(0, progress);
 
-        // SMTP is used when the connection kind is Smtp or when HasNoMailProgram() returns true. Any other
-        // configuration goes through an entry file and an external program.
+        // SMTP is used when the connection kind is Smtp or when HasNoMailProgram() returns true. Any
+        // other configuration goes through an entry file and an external program.
         if (this.GetHost().GetMailSettings().GetConnectionKind() == ConnectionKind.Smtp || this.GetHost().HasNoMailProgram())
         {
             SmtpMailSender sender = new SmtpMailSender();
@@ -834,7 +835,8 @@ internal sealed class ReportExporter
             process.WaitForExit();
             process.Dispose();
 
-            // The entry file is not deleted here. Its path is handed to the host's GetTempFiles() list.
+            // The entry file is not deleted here. Its path is handed to the host's GetTempFiles()
+            // list.
             this.GetHost().GetTempFiles().Add(entry_file);
         }
 
@@ -973,8 +975,8 @@ internal sealed class ReportExporter
             return go;
         }
 
-        // A non-null cursor is taken to be positioned on its first row. MoveNext() moves to the next row
-        // and ends the loop after the last. Any row that fails in CollectItems stops the whole
+        // A non-null cursor is taken to be positioned on its first row. MoveNext() moves to the next
+        // row and ends the loop after the last. Any row that fails in CollectItems stops the whole
         // stage with false.
         if (header != null)
         {
