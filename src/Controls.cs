@@ -6,7 +6,7 @@ using System.Windows.Forms;
 internal sealed class Divider : Control
 {
     public LineStyle LineStyle { get; set; }
-    public new BevelStyle BorderStyle { get; set; }
+    public BevelStyle BorderStyle { get; set; }
     public Color LineColor { get; set; }
     public Color ShadowColor { get; set; }
 
